@@ -1,0 +1,14 @@
+namespace VSC.Wizard.Provision
+{
+	/// <summary>
+	/// This adds nothing to WizardModel. It only gives the window a concrete model.
+	/// </summary>
+	class ResizeStorageRepositoryWizardModel : WizardModel
+	{
+
+		public ResizeStorageRepositoryWizardModel()
+		{
+		}
+
+	}
+}
