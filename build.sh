@@ -1,0 +1,10 @@
+#!/usr/bin/env bash
+# Builds the solution into out/; `./build.sh test` then runs the tests with Mono.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build VSC.slnx -nologo -v q -clp:ErrorsOnly
+if [ "${1:-}" = "test" ]; then
+  packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
+  cd out
+  MONO_IOMAP=all mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" Tests.dll -noshadow -parallel none "${@:2}"
+fi

@@ -1,0 +1,4 @@
+namespace XenAPI
+{
+    public class Session { }
+}
