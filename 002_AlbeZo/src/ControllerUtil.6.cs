@@ -6,7 +6,6 @@ using System.Text;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using System.Threading;
-using AlbeZo.config;
 using AlbeZo.data;
 
 namespace AlbeZo {

@@ -110,7 +110,7 @@ namespace AlbeZo
                 // overload below unboxes int. Unboxing to the wrong nullable type throws
                 // InvalidCastException. A null id becomes 0.
                 int targetSessionId = decimal.ToInt32((long?) psObject.Properties["TargetSessionId"].Value ?? 0);
-                IList<ElsatraIscsiConnection> conns = new List<ElsatraIscsiConnection>();
+                List<ElsatraIscsiConnection> conns = new List<ElsatraIscsiConnection>();
                 // Each connection entry is read by reflection on its runtime type, not through
                 // PSObject properties. A null entry list makes the foreach throw
                 // NullReferenceException.
@@ -150,7 +150,7 @@ namespace AlbeZo
                 // The clustered toolkit yields int, not long, for these fields, so the casts
                 // differ from the older overload above.
                 int targetSessionId = decimal.ToInt32((int?) psObject.Properties["TargetSessionId"].Value ?? 0);
-                IList<ElsatraIscsiConnection> conns = new List<ElsatraIscsiConnection>();
+                List<ElsatraIscsiConnection> conns = new List<ElsatraIscsiConnection>();
                 var connections = (object[]) psObject.Properties["IscsiSessionConnectionListEntries"].Value;
                 foreach (var connection in connections) {
                     string local_ip = (string) connection.GetType().GetProperty("LocalIpAddress").GetValue(connection, null);

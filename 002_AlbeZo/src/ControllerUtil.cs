@@ -298,7 +298,7 @@ namespace AlbeZo
                 // value defaults to 32-bit.
                 ElsatraAggregate.BlockTypes blockType = (ElsatraAggregate.BlockTypes)Enum.Parse(typeof(ElsatraAggregate.BlockTypes), "BLOCK_TYPE_" + ((string)o.Properties["BlockType"].Value ?? "32_BIT"), true);
                 int? volumeCount = (int?)o.Properties["VolumeCount"].Value;
-                ISet<string> volumeNames = new HashSet<string>();
+                HashSet<string> volumeNames = new HashSet<string>();
                 // Volumes is read only when VolumeCount is present, so a null count leaves the
                 // name set empty. Volume objects are read through reflection, and duplicate names
                 // collapse in the set.

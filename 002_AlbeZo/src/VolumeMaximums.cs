@@ -186,7 +186,7 @@ namespace AlbeZo
 			VolSizes sizes = GetVolSizes(controller, aggr);
 			double size;
 			// Any block type other than 32-bit, including unknown ones, takes the 64-bit limit.
-			if (aggr.BlockType == AggregateBlockType.BLOCK_TYPE_32_BIT)
+			if (aggr.BlockType == ElsatraAggregate.BlockTypes.BLOCK_TYPE_32_BIT)
 			{
 				size = sizes.max32bitdensevol;
 			}
@@ -209,7 +209,7 @@ namespace AlbeZo
 
 			VolSizes sizes = GetVolSizes(controller, aggr);
 			double size;
-			if (aggr.BlockType == AggregateBlockType.BLOCK_TYPE_32_BIT)
+			if (aggr.BlockType == ElsatraAggregate.BlockTypes.BLOCK_TYPE_32_BIT)
 			{
 				size = sizes.max32bitdensesharedvol;
 			}

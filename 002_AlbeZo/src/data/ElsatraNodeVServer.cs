@@ -43,5 +43,14 @@ namespace AlbeZo.data
             return b.ToString();
         }
 
+        public override bool Owns(string ip, string mountPath)
+        {
+            throw new System.NotImplementedException();
+        }
+
+        public override ElsatraVolume GetVolume(string mountPath)
+        {
+            throw new System.NotImplementedException();
+        }
     }
 }
