@@ -195,7 +195,7 @@ namespace System.Management.Automation
                 {
                     continue;
                 }
-                List<CmdletParameter> positions = parameters.Where(p => !named.ContainsKey(p) && p.For(set) != null && p.For(set).Position >= 0)
+                List<CmdletParameter> positions = parameters.Where(p => !named.ContainsKey(p) && p.For(set) != null && p.For(set).Position >= 0 && p.Type != typeof(SwitchParameter))
                     .OrderBy(p => p.For(set).Position).ToList();
                 if (positional.Count > positions.Count)
                 {

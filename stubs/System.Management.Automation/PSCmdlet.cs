@@ -29,7 +29,7 @@ namespace System.Management.Automation
 
         public void WriteObject(object sendToPipeline)
         {
-            Context.Output.Add(PSObject.AsPSObject(sendToPipeline));
+            Context.Output.Add(sendToPipeline == null ? null : PSObject.AsPSObject(sendToPipeline));
         }
 
         /// <summary>
