@@ -69,18 +69,6 @@ namespace System.Management.Automation
             return string.Equals(Name, name, StringComparison.OrdinalIgnoreCase)
                 || Aliases.Any(a => string.Equals(a, name, StringComparison.OrdinalIgnoreCase));
         }
-
-        public void Set(object cmdlet, object value)
-        {
-            if (Member is PropertyInfo)
-            {
-                ((PropertyInfo)Member).SetValue(cmdlet, value, null);
-            }
-            else
-            {
-                ((FieldInfo)Member).SetValue(cmdlet, value);
-            }
-        }
     }
 
     internal static class CommandRunner
@@ -140,7 +128,7 @@ namespace System.Management.Automation
                 {
                     Name = m.Name,
                     Member = m,
-                    Type = m is PropertyInfo ? ((PropertyInfo)m).PropertyType : ((FieldInfo)m).FieldType,
+                    Type = PSPropertyInfo.TypeOf(m),
                     Attributes = m.GetCustomAttributes<ParameterAttribute>(true).ToArray(),
                     Aliases = m.GetCustomAttributes<AliasAttribute>(true).SelectMany(a => a.AliasNames).ToArray()
                 }).ToList());
@@ -236,7 +224,7 @@ namespace System.Management.Automation
                 {
                     throw BindingError(name, "Cannot bind parameter '" + pair.Key.Name + "'. " + (ex.InnerException ?? ex).Message);
                 }
-                pair.Key.Set(cmdlet, value);
+                PSPropertyInfo.Set(pair.Key.Member, cmdlet, value);
                 bound[pair.Key.Name] = value;
             }
             cmdlet.ParameterSetName = chosen;

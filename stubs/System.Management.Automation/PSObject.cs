@@ -78,6 +78,23 @@ namespace System.Management.Automation
             get { return member is PropertyInfo ? ((PropertyInfo)member).GetValue(obj, null) : ((FieldInfo)member).GetValue(obj); }
         }
 
+        internal static Type TypeOf(MemberInfo member)
+        {
+            return member is PropertyInfo ? ((PropertyInfo)member).PropertyType : ((FieldInfo)member).FieldType;
+        }
+
+        internal static void Set(MemberInfo member, object obj, object value)
+        {
+            if (member is PropertyInfo)
+            {
+                ((PropertyInfo)member).SetValue(obj, value, null);
+            }
+            else
+            {
+                ((FieldInfo)member).SetValue(obj, value);
+            }
+        }
+
         internal static PSPropertyInfo Find(object obj, string name)
         {
             MemberInfo member = obj == null ? null : FindMember(obj.GetType(), name);

@@ -188,9 +188,8 @@ namespace System.Management.Automation
             }
             for (int i = 0; i < depth && value != null; i++)
             {
-                object target = PSObject.Unwrap(value);
-                MemberInfo member = PSPropertyInfo.FindMember(target.GetType(), token.Members[i]);
-                value = member == null ? null : member is PropertyInfo ? ((PropertyInfo)member).GetValue(target, null) : ((FieldInfo)member).GetValue(target);
+                PSPropertyInfo property = PSPropertyInfo.Find(PSObject.Unwrap(value), token.Members[i]);
+                value = property == null ? null : property.Value;
             }
             return value;
         }
@@ -206,20 +205,11 @@ namespace System.Management.Automation
             string name = variable.Members.Last();
             object target = PSObject.Unwrap(Read(scope, variable, variable.Members.Count - 1));
             MemberInfo member = target == null ? null : PSPropertyInfo.FindMember(target.GetType(), name);
-            if (member is PropertyInfo && ((PropertyInfo)member).CanWrite)
-            {
-                PropertyInfo property = (PropertyInfo)member;
-                property.SetValue(target, Converter.ToMember(value, property.PropertyType), null);
-            }
-            else if (member is FieldInfo)
-            {
-                FieldInfo field = (FieldInfo)member;
-                field.SetValue(target, Converter.ToMember(value, field.FieldType));
-            }
-            else
+            if (member == null || (member is PropertyInfo && !((PropertyInfo)member).CanWrite))
             {
                 throw new RuntimeException("The property '" + name + "' cannot be found on this object. Verify that the property exists and can be set.");
             }
+            PSPropertyInfo.Set(member, target, Converter.ToMember(value, PSPropertyInfo.TypeOf(member)));
         }
 
         private static List<Token> Tokenize(string line)
