@@ -67,12 +67,12 @@ namespace Tests
         {
             Session session = StartSession();
             XenRef<SR> sr = SR.create(session, null,
-                new Dictionary<string, string> { { "SCSIid", "3600a0980000000000000000000000001" }, { "serial", "lunserial0001" } },
+                new Dictionary<string, string> { { "target", "127.0.0.21" }, { "SCSIid", "360a98000685037516b3257764c6d3458" }, { "serial", "hP7Qk2WvLm4X" } },
                 0, "labiscsi", "", "lvmoiscsi", null, true, null);
 
             Dictionary<string, string> config = StorageRepositoryUtil.GetSRDeviceConfig(session, sr);
 
-            Assert.Equal("lunserial0001", config["serial"]);
+            Assert.Equal("hP7Qk2WvLm4X", config["serial"]);
         }
 
         [Fact]

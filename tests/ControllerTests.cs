@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Management.Automation;
 using AlbeZo;
 using AlbeZo.data;
+using XenAPI;
 using Xunit;
 
 namespace Tests
@@ -152,6 +154,32 @@ namespace Tests
             Assert.Equal(4096, volume.SisSavedSize);
             Assert.Equal(8192, volume.UsedSize);
             Assert.True(volume.LastSisEndDate > DateTime.Now.AddDays(-1));
+        }
+    
+        [Fact]
+        public void NfsStorageRepositoryTakesItsSizeAndDisksFromTheVolume()
+        {
+            TestLab.Create();
+            Session session = new Session("https://127.0.0.11/", "OpaqueRef:3913767b-690b-49d1-9d5b-3e178f9def9c");
+            ControllerManager manager = NewManager();
+            ElsatraPhysicalFiler filer = (ElsatraPhysicalFiler)manager.AddConnection(Connection("127.0.0.21", "root", "filerpass"));
+            ControllerUtilPassthrough passthrough = Passthrough();
+            XenRef<SR> sr = SR.get_by_uuid(session, "9b94dbdc-39d3-46c3-9efa-06dab080983c");
+
+            Dictionary<string, string> config = Chronophasia.StorageRepositoryUtil.GetSRDeviceConfig(session, sr);
+            Assert.True(filer.Owns(config["server"], config["serverPath"]));
+
+            passthrough.ResizeVolume(filer.ConnectionInfo.PSObject, "labnfs", "20g");
+            passthrough.DeleteFile(filer.ConnectionInfo.PSObject, "/vol/labnfs/9b94dbdc-39d3-46c3-9efa-06dab080983c/f18ea221-29b8-490e-9e34-067f4596c5fe.vhd");
+            SR.scan(session, sr);
+            manager.UpdateVolume(filer, "labnfs");
+
+            SR record = SR.get_record(session, sr);
+            Assert.Equal(20L << 30, record.physical_size);
+            Assert.Equal(filer.Volumes["labnfs"].TotalSize, record.physical_size);
+            Assert.Equal(filer.Volumes["labnfs"].UsedSize, record.physical_utilisation);
+            Assert.Equal(new[] { "e28f5879-1546-4896-8400-6efab2356d3d" }, SR.get_VDIs(session, sr).Select(v => VDI.get_location(session, v)));
+            Assert.Equal("labvm", Assert.Single(Chronophasia.StorageRepositoryUtil.FindVMsInStorageRepository(session, sr)).Name);
         }
     }
 }

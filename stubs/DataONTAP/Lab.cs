@@ -3,8 +3,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
+
+// The hypervisor stand-in reads NFS volumes and mapped LUNs from this store.
+[assembly: InternalsVisibleTo("XenAPI")]
 
 namespace DataONTAP.Lab
 {
