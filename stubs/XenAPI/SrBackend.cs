@@ -82,8 +82,8 @@ namespace XenAPI
             StringBuilder xml = new StringBuilder(iscsi ? "<iscsi-target>" : "<Devlist>");
             foreach (Storage.Lun lun in HostLuns(lab, hostRef, deviceConfig, type))
             {
-                xml.AppendFormat(iscsi ? "<LUN><vendor>NETAPP</vendor><serial>{0}</serial><size>{1}</size><SCSIid>{2}</SCSIid></LUN>"
-                    : "<BlockDevice><SCSIid>{2}</SCSIid><vendor>NETAPP</vendor><serial>{0}</serial><size>{1}</size></BlockDevice>",
+                xml.AppendFormat(iscsi ? "<LUN><serial>{0}</serial><size>{1}</size><SCSIid>{2}</SCSIid></LUN>"
+                    : "<BlockDevice><SCSIid>{2}</SCSIid><serial>{0}</serial><size>{1}</size></BlockDevice>",
                     lun.Serial, lun.Size, lun.ScsiId);
             }
             xml.Append(iscsi ? "</iscsi-target>" : "</Devlist>");
@@ -212,7 +212,7 @@ namespace XenAPI
             public string Serial;
             public long Size;
 
-            /// <summary>The SCSI id the hypervisor gives a LUN of this vendor: its NAA prefix and the serial in hex.</summary>
+            /// <summary>The SCSI id the hypervisor gives such a LUN: the vendor's NAA prefix and the serial in hex.</summary>
             public string ScsiId
             {
                 get { return "360a98000" + BitConverter.ToString(Encoding.ASCII.GetBytes(Serial)).Replace("-", "").ToLowerInvariant(); }
