@@ -127,7 +127,7 @@ namespace DataONTAP.PowerShell.SDK
         }
     }
 
-    public class VolumeOption
+    public class VolumeOptionInfo
     {
         public string Name { get; set; }
         public string Value { get; set; }
@@ -141,7 +141,7 @@ namespace DataONTAP.PowerShell.SDK
 
         protected override void Run()
         {
-            Write(Read(s => s.Volume(Name).options.Select(o => new VolumeOption { Name = o.Key, Value = o.Value }).ToList()));
+            Write(Read(s => s.Volume(Name).options.Select(o => new VolumeOptionInfo { Name = o.Key, Value = o.Value }).ToList()));
         }
     }
 
