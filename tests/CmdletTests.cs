@@ -1,0 +1,245 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Management.Automation;
+using System.Management.Automation.Runspaces;
+using AlbeZo;
+using AlbeZo.data;
+using Quatero.Cmdlets;
+using XenAPI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The Vscx cmdlets (003) run as the program runs them: in a runspace that imports VSCX.psd1 from
+    /// the program's folder, with the parameters the wizards pass, on a temp lab.
+    /// </summary>
+    public class CmdletTests
+    {
+        private const string SeedSessionRef = "OpaqueRef:3913767b-690b-49d1-9d5b-3e178f9def9c";
+
+        /// <summary>A temp lab, the start command's session, the controller manager and the VSCX runspace.</summary>
+        private sealed class Lab
+        {
+            public readonly Session Session;
+            public readonly ControllerManager Manager;
+            public readonly Runspace Runspace;
+
+            public Lab()
+            {
+                TestLab.Create();
+                Session = new Session("https://127.0.0.11/", SeedSessionRef);
+                Manager = new OfftapFactory(new OfftapPreferences(), null).ControllerManager;
+                InitialSessionState iss = InitialSessionState.CreateDefault();
+                iss.ImportPSModule(new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VSCX.psd1") });
+                Runspace = RunspaceFactory.CreateRunspace(iss);
+                Runspace.Open();
+            }
+
+            public ElsatraPhysicalFiler Filer7()
+            {
+                return (ElsatraPhysicalFiler)Manager.AddConnection(new ElsatraConnectionInfo("127.0.0.21", "root", "filerpass", 0, false, 30000));
+            }
+
+            public ElsatraDataVServer Svm1()
+            {
+                return ((ElsatraAdminVServer)Manager.AddConnection(new ElsatraConnectionInfo("127.0.0.31", "admin", "clusterpass", 0, false, 30000))).DataVServers["svm1"];
+            }
+
+            /// <summary>A Vscx cmdlet with the controller and session every wizard passes.</summary>
+            public PowerShell Command(string name, ElsatraController controller)
+            {
+                PowerShell ps = PowerShell.Create();
+                ps.Runspace = Runspace;
+                ps.AddCommand(name);
+                ps.AddParameter("Controller", controller.ConnectionInfo.PSObject);
+                ps.AddParameter("XenSession", Session);
+                return ps;
+            }
+
+            public XenRef<SR> Sr(string name)
+            {
+                return SR.get_by_name_label(Session, name).Single();
+            }
+        }
+
+        /// <summary>The keys of the program's user preferences with the cmdlets' default values.</summary>
+        private static Hashtable Preferences()
+        {
+            return new Hashtable
+            {
+                { "volume_sis_enable", true }, { "volume_snap_reserve", 0 }, { "destroy_parent_if_last_clone", false },
+                { "export_to_all_xen_nics", false }, { "nfs_mount_networks", "" }, { "restrict_nfs_mount_networks", "" },
+                { "iscsi_mount_networks", "" }, { "restrict_iscsi_mount_networks", "" }, { "mount_using_hostname", false },
+                { "only_offline", false }, { "volume_wrapper_buffer", 5L }, { "space_reserve_volume_wrapper", false },
+                { "volume_wrapper_autogrow_increment", 5 }, { "volume_wrapper_autogrow_max_multiplier", 2 },
+                { "destroy_volume_if_last_lun", false }, { "export_to_subnet", false }
+            };
+        }
+
+        /// <summary>Runs the command; the errors it wrote are returned with the output.</summary>
+        private static Collection<PSObject> Run(PowerShell ps, out List<ErrorRecord> errors)
+        {
+            Collection<PSObject> output = ps.Invoke();
+            errors = ps.Streams.Error.ToList();
+            return output;
+        }
+
+        private static Collection<PSObject> RunClean(PowerShell ps)
+        {
+            List<ErrorRecord> errors;
+            Collection<PSObject> output = Run(ps, out errors);
+            Assert.True(errors.Count == 0, string.Join("\n", errors.Select(e => e.Exception.ToString())));
+            return output;
+        }
+
+        /// <summary>New-VscxStorageRepository for NFS as the create wizard passes it.</summary>
+        private static PowerShell NewNfs(Lab lab, ElsatraController controller, string name, string container, double size)
+        {
+            PowerShell ps = lab.Command("New-VscxStorageRepository", controller);
+            ps.AddParameter("Name", name);
+            ps.AddParameter("Aggregate", container);
+            if (controller is ElsatraPhysicalFiler)
+            {
+                ps.AddParameter("PreferredIPAddress", ((ElsatraPhysicalFiler)controller).Interfaces.Keys.ToArray());
+            }
+            ps.AddParameter("Size", size);
+            ps.AddParameter("Preferences", Preferences());
+            ps.AddParameter("VolumeOptions", new Hashtable { { "fractional_reserve", "0" }, { "minra", "off" }, { "no_atime_update", "on" }, { "nosnap", "on" } });
+            ps.AddParameter("Reserve", "none");
+            return ps;
+        }
+
+        [Fact]
+        public void NfsRepositoryOnTheSevenModeController()
+        {
+            Lab lab = new Lab();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            PowerShell ps = NewNfs(lab, filer, "nfs7", "aggr1", 2.0 * (1L << 30));
+            ps.AddParameter("AutoGrow", true);
+            ps.AddParameter("Increment", 1.0 * (1L << 30));
+            ps.AddParameter("MaxSize", 4.0 * (1L << 30));
+
+            Assert.Equal("nfs7", RunClean(ps).Single().BaseObject);
+
+            XenRef<SR> sr = lab.Sr("nfs7");
+            Assert.Equal(2, SR.get_PBDs(lab.Session, sr).Count(pbd => PBD.get_currently_attached(lab.Session, pbd)));
+            Assert.Equal(2L << 30, SR.get_record(lab.Session, sr).physical_size);
+            lab.Manager.UpdateController(filer);
+            lab.Manager.UpdateVolume(filer, "nfs7", true);
+            ElsatraVolume volume = filer.Volumes["nfs7"];
+            Assert.True(volume.IsSisEnabled);
+            Assert.Equal(0, volume.SnapshotReservePercentage);
+            Assert.True(volume.IsAutoSizeEnabled);
+            Assert.Equal(4L << 30, volume.AutoSizeMaximum);
+            Assert.Equal("/vol/nfs7", filer.Exports["/vol/nfs7"]);
+        }
+
+        [Fact]
+        public void NfsRepositoryOnTheClusterVserver()
+        {
+            Lab lab = new Lab();
+            ElsatraDataVServer svm = lab.Svm1();
+
+            Assert.Equal("cmnfs2", RunClean(NewNfs(lab, svm, "cmnfs2", "aggr1", 1.0 * (1L << 30))).Single().BaseObject);
+
+            XenRef<SR> sr = lab.Sr("cmnfs2");
+            Dictionary<string, string> config = PBD.get_device_config(lab.Session, SR.get_PBDs(lab.Session, sr)[0]);
+            Assert.Equal(new[] { "127.0.0.32", "/cmnfs2" }, new[] { config["server"], config["serverpath"] });
+            Assert.Equal(1L << 30, SR.get_record(lab.Session, sr).physical_size);
+            lab.Manager.UpdateVolumes(svm);
+            Assert.Equal("/cmnfs2", svm.Volumes["cmnfs2"].JunctionPath);
+        }
+
+        /// <summary>New-VscxStorageRepository for a LUN as the create wizard passes it.</summary>
+        private static PowerShell NewBlock(Lab lab, ElsatraDataController controller, string name, string container, SrProtocols protocol, bool wrapper)
+        {
+            PowerShell ps = lab.Command("New-VscxStorageRepository", controller);
+            ps.AddParameter("Name", name);
+            ps.AddParameter("Container", container);
+            ps.AddParameter("Preferences", Preferences());
+            ps.AddParameter("VolumeOptions", new Hashtable { { "fractional_reserve", "0" }, { "minra", "off" }, { "no_atime_update", "on" }, { "nosnap", "on" } });
+            ps.AddParameter("Size", 1.0 * (1L << 30));
+            ps.AddParameter("Protocol", protocol);
+            ps.AddParameter("Reserve", "none");
+            if (wrapper)
+            {
+                ps.AddParameter("CreateVolumeWrapper");
+            }
+            return ps;
+        }
+
+        [Fact]
+        public void IscsiRepositoryInAVolumeAndInItsOwnWrapper()
+        {
+            Lab lab = new Lab();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+
+            RunClean(NewBlock(lab, filer, "iscsi1", "lunvol", SrProtocols.ISCSI, false));
+            RunClean(NewBlock(lab, filer, "iscsi2", "aggr1", SrProtocols.ISCSI, true));
+
+            lab.Manager.UpdateController(filer);
+            foreach (string path in new[] { "/vol/lunvol/iscsi1", "/vol/iscsi2/iscsi2" })
+            {
+                ElsatraLun lun = filer.Luns[path];
+                XenRef<SR> sr = lab.Sr(path.Split('/').Last());
+                Assert.Equal("lvmoiscsi", SR.get_type(lab.Session, sr));
+                Dictionary<string, string> config = PBD.get_device_config(lab.Session, SR.get_PBDs(lab.Session, sr)[0]);
+                Assert.Equal(lun.SerialNumber, config["serial"]);
+                Assert.Equal("iqn.1992-08.com.netapp:sn.0151745001", config["targetIQN"]);
+                Assert.Equal(1L << 30, SR.get_record(lab.Session, sr).physical_size);
+            }
+            Assert.Equal((1L << 30) + (5L << 30), filer.Volumes["iscsi2"].TotalSize);
+        }
+
+        [Fact]
+        public void FcRepositoryWithTheHostsPortNames()
+        {
+            Lab lab = new Lab();
+            ElsatraDataVServer svm = lab.Svm1();
+            List<string> wwpns = new List<string>();
+            foreach (string address in new[] { "127.0.0.11", "127.0.0.12" })
+            {
+                foreach (string wwpn in lab.Manager.InvokeSsh(address, "root", "xenpass", "cat /sys/class/fc_host/host*/port_name").Trim().Split())
+                {
+                    wwpns.Add(wwpn.StartsWith("0x") ? wwpn.Substring(2) : wwpn);
+                }
+            }
+            PowerShell ps = NewBlock(lab, svm, "fc1", "aggr1", SrProtocols.FCP, true);
+            ps.AddParameter("WorldWidePortName", wwpns.ToArray());
+
+            RunClean(ps);
+
+            XenRef<SR> sr = lab.Sr("fc1");
+            Assert.Equal("lvmohba", SR.get_type(lab.Session, sr));
+            lab.Manager.UpdateLuns(svm);
+            Assert.Equal(svm.Luns["/vol/fc1/fc1"].SerialNumber, PBD.get_device_config(lab.Session, SR.get_PBDs(lab.Session, sr)[0])["serial"]);
+        }
+
+        [Fact]
+        public void NewRepositoryRefusesBadArguments()
+        {
+            Lab lab = new Lab();
+            ElsatraDataVServer svm = lab.Svm1();
+            List<ErrorRecord> errors;
+
+            PowerShell growing = NewNfs(lab, svm, "nogrow", "aggr1", 1.0 * (1L << 30));
+            growing.AddParameter("AutoGrow", true);
+            Run(growing, out errors);
+            Assert.Contains("IncrementSize and MaximumSize", Assert.Single(errors).Exception.Message);
+
+            ElsatraAdminVServer cluster = (ElsatraAdminVServer)lab.Manager.GetControllers().Single(c => c is ElsatraAdminVServer);
+            Run(NewNfs(lab, cluster, "novserver", "aggr1", 1.0 * (1L << 30)), out errors);
+            Assert.Contains("vserver parameter", Assert.Single(errors).Exception.Message);
+
+            Run(NewBlock(lab, svm, "nowwpn", "aggr1", SrProtocols.FCP, true), out errors);
+            Assert.Contains("world wide port names", Assert.Single(errors).Exception.Message);
+
+            Assert.Empty(SR.get_by_name_label(lab.Session, "nogrow").Concat(SR.get_by_name_label(lab.Session, "novserver")).Concat(SR.get_by_name_label(lab.Session, "nowwpn")));
+        }
+    }
+}
