@@ -7,6 +7,7 @@ using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using AlbeZo;
+using Newtonsoft.Json.Linq;
 using AlbeZo.data;
 using Quatero.Cmdlets;
 using XenAPI;
@@ -25,13 +26,14 @@ namespace Tests
         /// <summary>A temp lab, the start command's session, the controller manager and the VSCX runspace.</summary>
         private sealed class Lab
         {
+            public readonly string Folder;
             public readonly Session Session;
             public readonly ControllerManager Manager;
             public readonly Runspace Runspace;
 
             public Lab()
             {
-                TestLab.Create();
+                Folder = TestLab.Create();
                 Session = new Session("https://127.0.0.11/", SeedSessionRef);
                 Manager = new OfftapFactory(new OfftapPreferences(), null).ControllerManager;
                 InitialSessionState iss = InitialSessionState.CreateDefault();
@@ -240,6 +242,85 @@ namespace Tests
             Assert.Contains("world wide port names", Assert.Single(errors).Exception.Message);
 
             Assert.Empty(SR.get_by_name_label(lab.Session, "nogrow").Concat(SR.get_by_name_label(lab.Session, "novserver")).Concat(SR.get_by_name_label(lab.Session, "nowwpn")));
+        }
+
+        private const string LabNfsFolder = "volumes/filer7/labnfs/9b94dbdc-39d3-46c3-9efa-06dab080983c/";
+
+        /// <summary>Invoke-VscxStorageRepositoryDedupe as the dedupe wizard passes it; gives the volume as read after.</summary>
+        private static ElsatraVolume Dedupe(Lab lab, ElsatraDataController controller, string srName, DedupeActions action, string volumeName)
+        {
+            PowerShell ps = lab.Command("Invoke-VscxStorageRepositoryDedupe", controller);
+            ps.AddParameter("Name", srName);
+            ps.AddParameter("DedupeAction", action);
+            Assert.Equal(lab.Sr(srName).opaque_ref, ((XenRef<SR>)RunClean(ps).Single().BaseObject).opaque_ref);
+            lab.Manager.UpdateVolume(controller, volumeName, true);
+            return controller.Volumes[volumeName];
+        }
+
+        /// <summary>Puts a dedupe run in progress on a volume of the lab (runs in the lab end at once).</summary>
+        private static void SetSisRunning(Lab lab, string controller, string volume)
+        {
+            string file = Path.Combine(lab.Folder, "storage.json");
+            JObject storage = JObject.Parse(File.ReadAllText(file));
+            storage["controllers"].Single(c => (string)c["name"] == controller)["volumes"].Single(v => (string)v["name"] == volume)["sis"]["status"] = "active";
+            File.WriteAllText(file, storage.ToString());
+        }
+
+        [Fact]
+        public void DedupeOfTheNfsRepositoryVolume()
+        {
+            Lab lab = new Lab();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            // The guest has written the same data twice before dedupe is turned on.
+            File.Copy(Path.Combine(lab.Folder, LabNfsFolder + "e28f5879-1546-4896-8400-6efab2356d3d.vhd"), Path.Combine(lab.Folder, "volumes/filer7/labnfs/copy.img"));
+
+            Assert.True(Dedupe(lab, filer, "labnfs", DedupeActions.ENABLE, "labnfs").IsSisEnabled);
+            ElsatraVolume started = Dedupe(lab, filer, "labnfs", DedupeActions.START, "labnfs");
+            Assert.True(started.LastSisEndDate > DateTime.Now.AddDays(-1));
+            Assert.Equal(0, started.SisSavedSize);
+            Assert.Equal(4096, Dedupe(lab, filer, "labnfs", DedupeActions.SCAN, "labnfs").SisSavedSize);
+
+            SetSisRunning(lab, "filer7", "labnfs");
+            Assert.Equal(ElsatraVolume.SisStatuses.IDLE, Dedupe(lab, filer, "labnfs", DedupeActions.STOP, "labnfs").SisStatus);
+            SetSisRunning(lab, "filer7", "labnfs");
+            ElsatraVolume disabled = Dedupe(lab, filer, "labnfs", DedupeActions.DISABLE, "labnfs");
+            Assert.False(disabled.IsSisEnabled);
+            Assert.Equal(ElsatraVolume.SisStatuses.IDLE, disabled.SisStatus);
+        }
+
+        [Fact]
+        public void DedupeOfALunsVolume()
+        {
+            Lab lab = new Lab();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            RunClean(NewBlock(lab, filer, "iscsi1", "lunvol", SrProtocols.ISCSI, false));
+
+            ElsatraVolume started = Dedupe(lab, filer, "iscsi1", DedupeActions.START, "lunvol");
+            Assert.True(started.IsSisEnabled);
+            Assert.True(started.LastSisEndDate > DateTime.Now.AddDays(-1));
+            Assert.False(Dedupe(lab, filer, "iscsi1", DedupeActions.DISABLE, "lunvol").IsSisEnabled);
+        }
+
+        [Fact]
+        public void DedupeOnTheClusterWithoutTheSisLicence()
+        {
+            Lab lab = new Lab();
+            ElsatraDataVServer svm = lab.Svm1();
+            ElsatraAdminVServer cluster = (ElsatraAdminVServer)lab.Manager.GetControllers().Single(c => c is ElsatraAdminVServer);
+            RunClean(NewNfs(lab, svm, "cmnfs2", "aggr1", 1.0 * (1L << 30)));
+            Assert.DoesNotContain("a_sis", cluster.Licenses);
+
+            Assert.False(Dedupe(lab, svm, "cmnfs2", DedupeActions.DISABLE, "cmnfs2").IsSisEnabled);
+            ElsatraVolume started = Dedupe(lab, svm, "cmnfs2", DedupeActions.START, "cmnfs2");
+            Assert.True(started.IsSisEnabled);
+            Assert.True(started.LastSisEndDate > DateTime.Now.AddDays(-1));
+
+            List<ErrorRecord> errors;
+            PowerShell ps = lab.Command("Invoke-VscxStorageRepositoryDedupe", cluster);
+            ps.AddParameter("Name", "cmnfs2");
+            ps.AddParameter("DedupeAction", DedupeActions.START);
+            Run(ps, out errors);
+            Assert.Contains("vserver parameter", Assert.Single(errors).Exception.Message);
         }
     }
 }

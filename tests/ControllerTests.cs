@@ -146,7 +146,7 @@ namespace Tests
 
             passthrough.SisClone(controller, disks + "e28f5879-1546-4896-8400-6efab2356d3d.vhd", disks + "copy.vhd", true);
             passthrough.EnableSis(controller, "labnfs");
-            passthrough.StartSis(controller, "labnfs");
+            passthrough.StartSis(controller, "labnfs", true);
             manager.UpdateVolume(filer, "labnfs", true);
 
             ElsatraVolume volume = filer.Volumes["labnfs"];

@@ -553,11 +553,11 @@ namespace AlbeZo
 			ElsatraDataController elsatraController = GetElsatraController(controller);
 			if (elsatraController is ElsatraFiler)
 			{
-				controllerUtil.StartSis((ElsatraFiler) elsatraController, volumeName);
+				controllerUtil.StartSis((ElsatraFiler) elsatraController, volumeName, scan);
 			}
 			else
 			{
-				controllerUtil.StartSis((ElsatraDataVServer) elsatraController, volumeName);
+				controllerUtil.StartSis((ElsatraDataVServer) elsatraController, volumeName, scan);
 			}
 
 		}

@@ -375,6 +375,11 @@ namespace DataONTAP.PowerShell.SDK
             {
                 throw Failed("A-SIS is not licensed", 13008);
             }
+            if (volume.sis.state != "enabled")
+            {
+                // Data already in the volume is not in the change log; only a run with -Scan goes over it.
+                volume.sis.unlogged = Files.List(s.Ctl.VolumeFolder(volume));
+            }
             volume.sis.state = "enabled";
         }
     }
@@ -407,7 +412,10 @@ namespace DataONTAP.PowerShell.SDK
     {
     }
 
-    /// <summary>A dedupe run (of the whole volume; -Scan makes no difference here): identical files share their blocks.</summary>
+    /// <summary>
+    /// A dedupe run: identical files share their blocks. Without -Scan it goes over the change log (the files
+    /// written since dedupe was enabled); with -Scan over all the volume's data.
+    /// </summary>
     public abstract class StartSis : SisCmdlet
     {
         [Parameter]
@@ -420,7 +428,11 @@ namespace DataONTAP.PowerShell.SDK
                 throw Failed("SIS is not enabled on volume " + volume.name, 13001);
             }
             volume.sis.lastBegin = Files.Now;
-            volume.sis.saved = Files.Duplicates(s.LocalPath("/", volume));
+            if (Scan)
+            {
+                volume.sis.unlogged.Clear();
+            }
+            volume.sis.saved = Files.Duplicates(s.Ctl.VolumeFolder(volume), volume.sis.unlogged);
             volume.sis.lastEnd = Files.Now;
             volume.sis.status = "idle";
         }

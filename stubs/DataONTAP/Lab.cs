@@ -281,6 +281,7 @@ namespace DataONTAP.Lab
         public long saved;
         public long lastBegin;
         public long lastEnd;
+        public List<string> unlogged = new List<string>();
     }
 
     /// <summary>A snapshot: the volume's files and their sizes when it was taken.</summary>
@@ -388,8 +389,15 @@ namespace DataONTAP.Lab
 
     internal static class Files
     {
-        /// <summary>The bytes that identical files share: for each group of equal files, all but one copy.</summary>
-        internal static long Duplicates(string folder)
+        /// <summary>The files of a folder, by their paths relative to it.</summary>
+        internal static List<string> List(string folder)
+        {
+            return !Directory.Exists(folder) ? new List<string>()
+                : Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)).ToList();
+        }
+
+        /// <summary>The bytes that identical files share: for each group of equal files, all but one copy (leaving out the files named).</summary>
+        internal static long Duplicates(string folder, List<string> leaveOut)
         {
             if (!Directory.Exists(folder))
             {
@@ -398,6 +406,7 @@ namespace DataONTAP.Lab
             using (SHA1 sha = SHA1.Create())
             {
                 return new DirectoryInfo(folder).EnumerateFiles("*", SearchOption.AllDirectories)
+                    .Where(f => !leaveOut.Contains(f.FullName.Substring(folder.Length + 1)))
                     .GroupBy(f => f.Length + ":" + Convert.ToBase64String(sha.ComputeHash(File.ReadAllBytes(f.FullName))))
                     .Sum(g => (g.Count() - 1) * g.First().Length);
             }
