@@ -322,5 +322,89 @@ namespace Tests
             Run(ps, out errors);
             Assert.Contains("vserver parameter", Assert.Single(errors).Exception.Message);
         }
+
+        /// <summary>Set-VscxStorageRepositorySize as the resize wizard passes it.</summary>
+        private static PowerShell Resize(Lab lab, ElsatraDataController controller, string srName, long newSize)
+        {
+            PowerShell ps = lab.Command("Set-VscxStorageRepositorySize", controller);
+            ps.AddParameter("Name", srName);
+            ps.AddParameter("NewSize", newSize);
+            return ps;
+        }
+
+        [Fact]
+        public void NfsRepositoryIsResizedAndBlockRepositoryRefused()
+        {
+            Lab lab = new Lab();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+
+            Assert.Equal(lab.Sr("labnfs").opaque_ref, ((XenRef<SR>)RunClean(Resize(lab, filer, "labnfs", 20L << 30)).Single().BaseObject).opaque_ref);
+            Assert.Equal(20L << 30, SR.get_record(lab.Session, lab.Sr("labnfs")).physical_size);
+            lab.Manager.UpdateVolume(filer, "labnfs");
+            Assert.Equal(20L << 30, filer.Volumes["labnfs"].TotalSize);
+
+            RunClean(NewBlock(lab, filer, "iscsi1", "lunvol", SrProtocols.ISCSI, false));
+            List<ErrorRecord> errors;
+            Assert.Empty(Run(Resize(lab, filer, "iscsi1", 2L << 30), out errors));
+            Assert.Equal("lvmoiscsi SR resize is currently not supported.", Assert.Single(errors).Exception.Message);
+            lab.Manager.UpdateLuns(filer);
+            Assert.Equal(1L << 30, filer.Luns["/vol/lunvol/iscsi1"].TotalSize);
+        }
+
+        /// <summary>Remove-VscxStorageRepository as the destroy wizard passes it.</summary>
+        private static PowerShell Remove(Lab lab, ElsatraDataController controller, string srName, Hashtable preferences)
+        {
+            PowerShell ps = lab.Command("Remove-VscxStorageRepository", controller);
+            ps.AddParameter("Name", srName);
+            ps.AddParameter("Preferences", preferences);
+            ps.AddParameter("Confirm", false);
+            return ps;
+        }
+
+        [Fact]
+        public void NfsRepositoryIsRemovedWithItsVmAndVolume()
+        {
+            Lab lab = new Lab();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            XenRef<VM> vm = VM.get_by_uuid(lab.Session, "1a5974bb-e827-4f2f-9924-d3439791b0d2");
+            XenRef<Task> start = VM.async_start(lab.Session, vm, false, true);
+            Assert.Equal(task_status_type.success, Task.get_status(lab.Session, start));
+            List<XenRef<PBD>> pbds = SR.get_PBDs(lab.Session, lab.Sr("labnfs"));
+
+            Assert.Empty(RunClean(Remove(lab, filer, "labnfs", Preferences())));
+
+            Assert.Empty(VM.get_by_name_label(lab.Session, "labvm"));
+            Assert.Empty(SR.get_by_name_label(lab.Session, "labnfs"));
+            Assert.Throws<Failure>(() => PBD.get_currently_attached(lab.Session, pbds[0]));
+            lab.Manager.UpdateVolumes(filer);
+            Assert.DoesNotContain("labnfs", filer.Volumes.Keys);
+
+            List<ErrorRecord> errors;
+            Run(Remove(lab, filer, "labnfs", Preferences()), out errors);
+            Assert.Equal("No storage repository with name label labnfs exists", Assert.Single(errors).Exception.Message);
+        }
+
+        [Fact]
+        public void BlockRepositoriesAreRemovedAndTheirLunsOfflinedOrDestroyed()
+        {
+            Lab lab = new Lab();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            RunClean(NewBlock(lab, filer, "iscsi1", "lunvol", SrProtocols.ISCSI, false));
+            RunClean(NewBlock(lab, filer, "iscsi2", "aggr1", SrProtocols.ISCSI, true));
+            Hashtable offline = Preferences();
+            offline["only_offline"] = true;
+            Hashtable lastLun = Preferences();
+            lastLun["destroy_volume_if_last_lun"] = true;
+
+            RunClean(Remove(lab, filer, "iscsi1", offline));
+            RunClean(Remove(lab, filer, "iscsi2", lastLun));
+
+            Assert.Empty(SR.get_by_name_label(lab.Session, "iscsi1").Concat(SR.get_by_name_label(lab.Session, "iscsi2")));
+            lab.Manager.UpdateController(filer);
+            Assert.False(filer.Luns["/vol/lunvol/iscsi1"].Online);
+            Assert.DoesNotContain("/vol/iscsi2/iscsi2", filer.Luns.Keys);
+            Assert.DoesNotContain("iscsi2", filer.Volumes.Keys);
+            Assert.Contains("lunvol", filer.Volumes.Keys);
+        }
     }
 }
