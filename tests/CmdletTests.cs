@@ -10,6 +10,7 @@ using AlbeZo;
 using Newtonsoft.Json.Linq;
 using AlbeZo.data;
 using Quatero.Cmdlets;
+using Quatero.Cmdlets.spec;
 using XenAPI;
 using Xunit;
 
@@ -405,6 +406,117 @@ namespace Tests
             Assert.DoesNotContain("/vol/iscsi2/iscsi2", filer.Luns.Keys);
             Assert.DoesNotContain("iscsi2", filer.Volumes.Keys);
             Assert.Contains("lunvol", filer.Volumes.Keys);
+        }
+
+        /// <summary>A spec cmdlet in the VSCX runspace with its parameters given as name, value, ...</summary>
+        private static PowerShell SpecCommand(Lab lab, string name, object[] parameters)
+        {
+            PowerShell ps = PowerShell.Create();
+            ps.Runspace = lab.Runspace;
+            ps.AddCommand(name);
+            for (int i = 0; i < parameters.Length; i += 2)
+            {
+                ps.AddParameter((string)parameters[i], parameters[i + 1]);
+            }
+            return ps;
+        }
+
+        private static List<T> Spec<T>(Lab lab, string name, params object[] parameters)
+        {
+            return RunClean(SpecCommand(lab, name, parameters)).Select(o => (T)o.BaseObject).ToList();
+        }
+
+        /// <summary>The one error a spec cmdlet writes, with no output.</summary>
+        private static string SpecError(Lab lab, string name, params object[] parameters)
+        {
+            List<ErrorRecord> errors;
+            Assert.Empty(Run(SpecCommand(lab, name, parameters), out errors));
+            return Assert.Single(errors).Exception.Message;
+        }
+
+        /// <summary>
+        /// Clones of the seed's halted VM made with New-VscxVirtualMachineClone as the clone wizard passes it, from
+        /// specs made by the spec cmdlets; gives the SR each clone's disks are on, by clone name.
+        /// </summary>
+        private static Dictionary<string, string> Clone(Lab lab, int count, StorageRepositorySpec destination)
+        {
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            VmSpec[] vms = Spec<VmSpec>(lab, "New-VscxVmSpec", "Count", count, "Prefix", "clone").ToArray();
+            CloneSpec spec = Spec<CloneSpec>(lab, "New-VscxCloneSpec", "Name", "labvm", "XenSession", lab.Session,
+                "VmSpec", vms, "DestinationStorageRepositorySpec", destination).Single();
+            PowerShell ps = lab.Command("New-VscxVirtualMachineClone", filer);
+            ps.AddParameter("CloneSpec", spec);
+            ps.AddParameter("Preferences", Preferences());
+            ps.AddParameter("PreferredIPAddress", filer.Interfaces.Keys.ToArray());
+
+            Assert.Equal(vms.Select(v => v.Name), RunClean(ps).Select(o => (string)o.BaseObject));
+            Assert.Contains("Cloning virtual hard disks", ps.Streams.Progress.Select(p => p.StatusDescription));
+
+            Dictionary<string, string> srs = new Dictionary<string, string>();
+            foreach (VmSpec vm in vms)
+            {
+                XenRef<VM> clone = VM.get_by_name_label(lab.Session, vm.Name).Single();
+                List<XenRef<VDI>> disks = VM.get_VBDs(lab.Session, clone).Where(b => VBD.get_type(lab.Session, b) == vbd_type.Disk)
+                    .Select(b => VBD.get_VDI(lab.Session, b)).ToList();
+                Assert.Equal(new[] { vm.Name + " 0", vm.Name + " 1" }, disks.Select(d => VDI.get_name_label(lab.Session, d)));
+                srs[vm.Name] = SR.get_name_label(lab.Session, disks.Select(d => VDI.get_SR(lab.Session, d).opaque_ref).Distinct().Single());
+                Assert.Single(VM.get_VIFs(lab.Session, clone));
+            }
+            return srs;
+        }
+
+        [Fact]
+        public void VmIsClonedOntoTheExistingRepository()
+        {
+            Lab lab = new Lab();
+            StorageRepositorySpec destination = Spec<StorageRepositorySpec>(lab, "New-VscxStorageRepositorySpec", "Name", "labnfs", "XenSession", lab.Session).Single();
+
+            Assert.Equal(new[] { "labnfs", "labnfs" }, Clone(lab, 2, destination).Values);
+            Assert.Equal(6, SR.get_VDIs(lab.Session, lab.Sr("labnfs")).Count);
+        }
+
+        [Fact]
+        public void VmIsClonedOntoOneNewRepository()
+        {
+            Lab lab = new Lab();
+            StorageRepositorySpec destination = Spec<StorageRepositorySpec>(lab, "New-VscxStorageRepositorySpec",
+                "Name", "clonesr", "Container", "aggr1", "Size", "2g").Single();
+
+            Assert.Equal(new[] { "clonesr", "clonesr" }, Clone(lab, 2, destination).Values);
+            Assert.Equal(2L << 30, SR.get_record(lab.Session, lab.Sr("clonesr")).physical_size);
+        }
+
+        [Fact]
+        public void VmIsClonedOntoNewRepositoriesFromAGoldVolume()
+        {
+            Lab lab = new Lab();
+            StorageRepositorySpec destination = Spec<StorageRepositorySpec>(lab, "New-VscxStorageRepositorySpec",
+                "GoldVolumeName", "gold", "StorageRepositoryCloneName", new[] { "srA", "srB" }, "Container", "aggr1", "Size", "2g").Single();
+
+            Assert.Equal(new[] { "srA", "srB", "srB" }, Clone(lab, 3, destination).Values);
+            Assert.Empty(SR.get_by_name_label(lab.Session, "gold"));
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            Assert.Equal("gold", filer.Volumes["srA"].ParentVolumeName);
+        }
+
+        [Fact]
+        public void SpecsAndClonesRefuseBadArguments()
+        {
+            Lab lab = new Lab();
+            Assert.Equal("Number must be a positive number", SpecError(lab, "New-VscxVmSpec", "Count", 0));
+            Assert.Equal("No VM with name label novm exists", SpecError(lab, "New-VscxCloneSpec", "Name", "novm", "XenSession", lab.Session,
+                "VmSpec", new[] { new VmSpec("clone1", false) }, "DestinationStorageRepositorySpec", new StorageRepositorySpec(lab.Sr("labnfs"))));
+            Assert.Contains("IncrementSize and MaximumSize", SpecError(lab, "New-VscxStorageRepositorySpec", "Name", "clonesr", "Container", "aggr1", "Size", "2g", "AutoGrow", true));
+
+            XenRef<VM> vm = VM.get_by_uuid(lab.Session, "1a5974bb-e827-4f2f-9924-d3439791b0d2");
+            Task.get_status(lab.Session, VM.async_start(lab.Session, vm, false, true));
+            PowerShell ps = lab.Command("New-VscxVirtualMachineClone", lab.Filer7());
+            ps.AddParameter("CloneSpec", new CloneSpec(vm, new Dictionary<string, VmSpec> { { "clone1", new VmSpec("clone1", false) } }, new StorageRepositorySpec(lab.Sr("labnfs"))));
+            ps.AddParameter("Preferences", Preferences());
+            List<ErrorRecord> errors;
+            Run(ps, out errors);
+            Assert.Equal("Cannot clone a powered on VM.", Assert.Single(errors).Exception.Message);
+            Assert.Empty(VM.get_by_name_label(lab.Session, "clone1"));
         }
     }
 }

@@ -134,7 +134,7 @@ namespace Quatero.Cmdlets.data {
                 // Integer division; when totalClones is smaller than the number of names the
                 // stride is 0, so every call moves on to the next name.
                 var stride = totalClones / srSpec.Names.Count;
-                if (FileCounter >= stride) {
+                if (FileCounter >= stride && SrNameIndex < srSpec.Names.Count - 1) {
                     FileCounter = 0;
                     ++SrNameIndex;
                 }

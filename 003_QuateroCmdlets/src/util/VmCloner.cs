@@ -571,7 +571,7 @@ namespace Quatero.Cmdlets.util
                             // When clones are spread over several new SRs, each gets an equal
                             // share by integer division. For example, 10 clones over 3 names gives
                             // 3 per volume.
-                            numClonesPerVolume = cloneSpec.Clones.Count/srSpec.Names.Count;
+                            numClonesPerVolume = cloneSpec.Clones.Count/srSpec.Names.Count + cloneSpec.Clones.Count%srSpec.Names.Count;
                         }
 
                         int counter = 0;
@@ -931,7 +931,7 @@ namespace Quatero.Cmdlets.util
                         foreach (string newSrName in newSRs.Keys)
                         {
                             string newSrPath = String.Format("/vol/{0}/{1}", newSrName, repositoryName);
-                            this.invoker.DeleteDirectory(this.controller, newSrPath);
+                            this.invoker.DeleteDirectory(this.controller, newSrPath, true);
                         }
                     }
                     else
