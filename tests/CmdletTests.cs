@@ -108,7 +108,7 @@ namespace Tests
             ps.AddParameter("Aggregate", container);
             if (controller is ElsatraPhysicalFiler)
             {
-                ps.AddParameter("PreferredIPAddress", ((ElsatraPhysicalFiler)controller).Interfaces.Keys.ToArray());
+                ps.AddParameter("PreferredIPAddress", ((ElsatraPhysicalFiler)controller).UsableInterfaces.Keys.ToArray());
             }
             ps.AddParameter("Size", size);
             ps.AddParameter("Preferences", Preferences());
@@ -137,6 +137,7 @@ namespace Tests
             ElsatraVolume volume = filer.Volumes["nfs7"];
             Assert.True(volume.IsSisEnabled);
             Assert.Equal(0, volume.SnapshotReservePercentage);
+            Assert.Equal(0, volume.FractionalReservePercentage);
             Assert.True(volume.IsAutoSizeEnabled);
             Assert.Equal(4L << 30, volume.AutoSizeMaximum);
             Assert.Equal("/vol/nfs7", filer.Exports["/vol/nfs7"]);
@@ -193,6 +194,8 @@ namespace Tests
                 Assert.Equal("lvmoiscsi", SR.get_type(lab.Session, sr));
                 Dictionary<string, string> config = PBD.get_device_config(lab.Session, SR.get_PBDs(lab.Session, sr)[0]);
                 Assert.Equal(lun.SerialNumber, config["serial"]);
+                Assert.False(string.IsNullOrEmpty(config["SCSIid"]));
+                Assert.Equal(2, SR.get_PBDs(lab.Session, sr).Count(pbd => PBD.get_currently_attached(lab.Session, pbd)));
                 Assert.Equal("iqn.1992-08.com.netapp:sn.0151745001", config["targetIQN"]);
                 Assert.Equal(1L << 30, SR.get_record(lab.Session, sr).physical_size);
             }
@@ -447,7 +450,7 @@ namespace Tests
             PowerShell ps = lab.Command("New-VscxVirtualMachineClone", filer);
             ps.AddParameter("CloneSpec", spec);
             ps.AddParameter("Preferences", Preferences());
-            ps.AddParameter("PreferredIPAddress", filer.Interfaces.Keys.ToArray());
+            ps.AddParameter("PreferredIPAddress", filer.UsableInterfaces.Keys.ToArray());
 
             Assert.Equal(vms.Select(v => v.Name), RunClean(ps).Select(o => (string)o.BaseObject));
             Assert.Contains("Cloning virtual hard disks", ps.Streams.Progress.Select(p => p.StatusDescription));
