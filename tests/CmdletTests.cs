@@ -7,8 +7,8 @@ using System.Linq;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
 using AlbeZo;
-using Newtonsoft.Json.Linq;
 using AlbeZo.data;
+using Newtonsoft.Json.Linq;
 using Quatero.Cmdlets;
 using Quatero.Cmdlets.spec;
 using XenAPI;
@@ -23,6 +23,7 @@ namespace Tests
     public class CmdletTests
     {
         private const string SeedSessionRef = "OpaqueRef:3913767b-690b-49d1-9d5b-3e178f9def9c";
+        private const string LabVmUuid = "1a5974bb-e827-4f2f-9924-d3439791b0d2";
 
         /// <summary>A temp lab, the start command's session, the controller manager and the VSCX runspace.</summary>
         private sealed class Lab
@@ -84,6 +85,12 @@ namespace Tests
             };
         }
 
+        /// <summary>The volume options the create wizard passes (fractional reserve 0 on these ONTAPI versions).</summary>
+        private static Hashtable VolumeOptions()
+        {
+            return new Hashtable { { "fractional_reserve", "0" }, { "minra", "off" }, { "no_atime_update", "on" }, { "nosnap", "on" } };
+        }
+
         /// <summary>Runs the command; the errors it wrote are returned with the output.</summary>
         private static Collection<PSObject> Run(PowerShell ps, out List<ErrorRecord> errors)
         {
@@ -112,7 +119,7 @@ namespace Tests
             }
             ps.AddParameter("Size", size);
             ps.AddParameter("Preferences", Preferences());
-            ps.AddParameter("VolumeOptions", new Hashtable { { "fractional_reserve", "0" }, { "minra", "off" }, { "no_atime_update", "on" }, { "nosnap", "on" } });
+            ps.AddParameter("VolumeOptions", VolumeOptions());
             ps.AddParameter("Reserve", "none");
             return ps;
         }
@@ -166,7 +173,7 @@ namespace Tests
             ps.AddParameter("Name", name);
             ps.AddParameter("Container", container);
             ps.AddParameter("Preferences", Preferences());
-            ps.AddParameter("VolumeOptions", new Hashtable { { "fractional_reserve", "0" }, { "minra", "off" }, { "no_atime_update", "on" }, { "nosnap", "on" } });
+            ps.AddParameter("VolumeOptions", VolumeOptions());
             ps.AddParameter("Size", 1.0 * (1L << 30));
             ps.AddParameter("Protocol", protocol);
             ps.AddParameter("Reserve", "none");
@@ -370,7 +377,7 @@ namespace Tests
         {
             Lab lab = new Lab();
             ElsatraPhysicalFiler filer = lab.Filer7();
-            XenRef<VM> vm = VM.get_by_uuid(lab.Session, "1a5974bb-e827-4f2f-9924-d3439791b0d2");
+            XenRef<VM> vm = VM.get_by_uuid(lab.Session, LabVmUuid);
             XenRef<Task> start = VM.async_start(lab.Session, vm, false, true);
             Assert.Equal(task_status_type.success, Task.get_status(lab.Session, start));
             List<XenRef<PBD>> pbds = SR.get_PBDs(lab.Session, lab.Sr("labnfs"));
@@ -511,7 +518,7 @@ namespace Tests
                 "VmSpec", new[] { new VmSpec("clone1", false) }, "DestinationStorageRepositorySpec", new StorageRepositorySpec(lab.Sr("labnfs"))));
             Assert.Contains("IncrementSize and MaximumSize", SpecError(lab, "New-VscxStorageRepositorySpec", "Name", "clonesr", "Container", "aggr1", "Size", "2g", "AutoGrow", true));
 
-            XenRef<VM> vm = VM.get_by_uuid(lab.Session, "1a5974bb-e827-4f2f-9924-d3439791b0d2");
+            XenRef<VM> vm = VM.get_by_uuid(lab.Session, LabVmUuid);
             Task.get_status(lab.Session, VM.async_start(lab.Session, vm, false, true));
             PowerShell ps = lab.Command("New-VscxVirtualMachineClone", lab.Filer7());
             ps.AddParameter("CloneSpec", new CloneSpec(vm, new Dictionary<string, VmSpec> { { "clone1", new VmSpec("clone1", false) } }, new StorageRepositorySpec(lab.Sr("labnfs"))));
