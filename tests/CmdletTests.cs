@@ -194,6 +194,11 @@ namespace Tests
             RunClean(NewBlock(lab, filer, "iscsi2", "aggr1", SrProtocols.ISCSI, true));
 
             lab.Manager.UpdateController(filer);
+            PowerShell nodeName = PowerShell.Create();
+            nodeName.Runspace = lab.Runspace;
+            nodeName.AddCommand("Get-NaIscsiNodeName");
+            nodeName.AddParameter("Controller", filer.ConnectionInfo.PSObject);
+            string iqn = (string)nodeName.Invoke().Single().BaseObject;
             foreach (string path in new[] { "/vol/lunvol/iscsi1", "/vol/iscsi2/iscsi2" })
             {
                 ElsatraLun lun = filer.Luns[path];
@@ -203,7 +208,7 @@ namespace Tests
                 Assert.Equal(lun.SerialNumber, config["serial"]);
                 Assert.False(string.IsNullOrEmpty(config["SCSIid"]));
                 Assert.Equal(2, SR.get_PBDs(lab.Session, sr).Count(pbd => PBD.get_currently_attached(lab.Session, pbd)));
-                Assert.Equal("iqn.1992-08.com.netapp:sn.0151745001", config["targetIQN"]);
+                Assert.Equal(iqn, config["targetIQN"]);
                 Assert.Equal(1L << 30, SR.get_record(lab.Session, sr).physical_size);
             }
             Assert.Equal((1L << 30) + (5L << 30), filer.Volumes["iscsi2"].TotalSize);
