@@ -544,10 +544,6 @@ namespace AlbeZo
 			StartSis(controller, volumeName, false);
 		}
 
-		/// <summary>
-		/// The scan flag is never passed to ControllerUtil, so both overloads start the same
-		/// operation.
-		/// </summary>
 		public void StartSis(object controller, string volumeName, bool scan)
 		{
 			ElsatraDataController elsatraController = GetElsatraController(controller);

@@ -568,9 +568,9 @@ namespace Quatero.Cmdlets.util
                         int numClonesPerVolume = cloneSpec.Clones.Count;
                         if (srSpec.Names.Count > 1)
                         {
-                            // When clones are spread over several new SRs, each gets an equal
-                            // share by integer division. For example, 10 clones over 3 names gives
-                            // 3 per volume.
+                            // When clones are spread over several new SRs, the last one also gets
+                            // the remainder, so the gold volume holds that many copies. For example,
+                            // 10 clones over 3 names gives 4.
                             numClonesPerVolume = cloneSpec.Clones.Count/srSpec.Names.Count + cloneSpec.Clones.Count%srSpec.Names.Count;
                         }
 
