@@ -1,0 +1,2 @@
+// The program's log configuration, read when the first logger is made (see VSC.log4net beside VSC.exe).
+[assembly: log4net.Config.XmlConfigurator(ConfigFile = "VSC.log4net")]
