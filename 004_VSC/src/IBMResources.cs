@@ -161,6 +161,15 @@ namespace VSC {
     }
 }
 
+namespace VSC {
+    
+    /// <summary>
+    ///   The storage vendor's images (the role panel's status marks): the same placeholders.
+    /// </summary>
+    internal class GaldaLorResources : IBMResources {
+    }
+}
+
 namespace IBM.NAS.Utils {
     
     internal class IBMResources : VSC.IBMResources {

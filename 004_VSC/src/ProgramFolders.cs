@@ -28,7 +28,7 @@ namespace VSC
         /// </summary>
         internal sealed class LogsConverter : PatternConverter
         {
-            protected override void Convert(TextWriter writer, object state)
+            public override void Convert(TextWriter writer, object state)
             {
                 writer.Write(Logs);
             }

@@ -6,6 +6,7 @@ using System.Management.Automation;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using VSC.Wizard.Common;
+using VSC.Wizard.Controller;
 using log4net;
 using AlbeZo.data;
 
@@ -289,7 +290,7 @@ namespace VSC.RBAC
             ElsatraPhysicalFiler controller;
             if (filer is ElsatraVFiler)
             {
-                controller = ((ElsatraVFiler)filer).PhysicalFiler;
+                controller = (ElsatraPhysicalFiler)((ElsatraVFiler)filer).PhysicalFiler;
             }
             else
             {
@@ -348,7 +349,7 @@ namespace VSC.RBAC
             ElsatraPhysicalFiler controller;
             if (filer is ElsatraVFiler)
             {
-                controller = ((ElsatraVFiler)filer).PhysicalFiler;
+                controller = (ElsatraPhysicalFiler)((ElsatraVFiler)filer).PhysicalFiler;
             }
             else
             {
@@ -403,7 +404,7 @@ namespace VSC.RBAC
             ElsatraPhysicalFiler controller;
             if (filer is ElsatraVFiler)
             {
-                controller = ((ElsatraVFiler)filer).PhysicalFiler;
+                controller = (ElsatraPhysicalFiler)((ElsatraVFiler)filer).PhysicalFiler;
             }
             else
             {
@@ -454,7 +455,7 @@ namespace VSC.RBAC
             ElsatraPhysicalFiler controller;
             if (filer is ElsatraVFiler)
             {
-                controller = ((ElsatraVFiler)filer).PhysicalFiler;
+                controller = (ElsatraPhysicalFiler)((ElsatraVFiler)filer).PhysicalFiler;
             }
             else
             {

@@ -8,6 +8,7 @@ namespace VSC.View
     using System.Collections.Generic;
     using System.ComponentModel;
     using System.Drawing;
+    using Size = System.Drawing.Size;
     using System.Text;
     using System.Windows.Forms;
     using VSC.Properties;

@@ -8,7 +8,6 @@ using VSC.Wizard.Common;
 using VSC.Properties;
 using AlbeZo;
 using AlbeZo.data;
-using VSC.Export;
 using IBM.NAS.Utils;
 
 namespace VSC.View
@@ -16,7 +15,7 @@ namespace VSC.View
     public partial class Preferences : Form
     {
 
-        private static log4net.ILog log = VSC.Diagnostics.LogManager.GetLogger(typeof(Preferences));
+        private static log4net.ILog log = log4net.LogManager.GetLogger(typeof(Preferences));
 
         /// <summary>
         /// Keys are settings names and values are the raw cell text. A non-empty list means there
@@ -466,7 +465,7 @@ namespace VSC.View
                 // The old value is converted to milliseconds only so the log line below shows both
                 // values in the same unit.
                 this.cmdletTimeout = this.cmdletTimeout * 1000; //convert to ms
-                ControllerManager controllerManager = AlbeZo.Program.CONTROLLER_MANAGER;
+                ControllerManager controllerManager = VSC.Program.CONTROLLER_MANAGER;
                 ICollection<ElsatraController> controllers = controllerManager.GetControllers();
                 int newValue = Settings.Default.ps_ontapi_timeout * 1000; //convert to ms
 

@@ -442,9 +442,9 @@ namespace VSC.View {
                 // Any status other than running or stopped is shown as unknown.
                 foreach (ElsatraVFiler vFiler in filer.VFilers.Values) {
                     String status;
-                    if (vFiler.Status.Equals(ElsatraVFiler.StatusType.Running)) {
+                    if (vFiler.Status.Equals(ElsatraVFiler.StatusType.RUNNING)) {
                         status = Resources.Running;
-                    } else if (vFiler.Status.Equals(ElsatraVFiler.StatusType.Stopped)) {
+                    } else if (vFiler.Status.Equals(ElsatraVFiler.StatusType.STOPPED)) {
                         status = Resources.Stopped;
                     } else {
                         status = Resources.Unknown;
@@ -462,13 +462,13 @@ namespace VSC.View {
                 }
                 foreach (ElsatraDataVServer vFiler in cluster.DataVServers.Values) {
                     String status;
-                    if (vFiler.State.Equals(ElsatraDataVServer.States.Running)) {
+                    if (vFiler.State.Equals(ElsatraDataVServer.States.RUNNING)) {
                         status = Resources.Running;
-                    } else if (vFiler.State.Equals(ElsatraDataVServer.States.Stopped)) {
+                    } else if (vFiler.State.Equals(ElsatraDataVServer.States.STOPPED)) {
                         status = Resources.Stopped;
-                    } else if (vFiler.State.Equals(ElsatraDataVServer.States.Starting)) {
+                    } else if (vFiler.State.Equals(ElsatraDataVServer.States.STARTING)) {
                         status = Resources.Starting;
-                    } else if (vFiler.State.Equals(ElsatraDataVServer.States.Stopping)) {
+                    } else if (vFiler.State.Equals(ElsatraDataVServer.States.STOPPING)) {
                         status = Resources.Stopped;
                     } else {
                         status = Resources.Unknown;
@@ -534,7 +534,7 @@ namespace VSC.View {
 
                         IDictionary<String, XenAPI.SR> storageRepositories =
                             SRControllerFinder.GetStorageRepositories(session, dataController,
-                                SrProtocols.iSCSI | SrProtocols.FC | SrProtocols.FCoE,
+                                SrProtocols.ALL,
                                 this.useCachedHosts
                             );
 
@@ -550,7 +550,7 @@ namespace VSC.View {
                         foreach (var vserver in cluster.DataVServers.Values) {
                             IDictionary<string, XenAPI.SR> storageRepositories =
                                 SRControllerFinder.GetStorageRepositories(session, vserver,
-                                    SrProtocols.iSCSI | SrProtocols.FC | SrProtocols.FCoE,
+                                    SrProtocols.ALL,
                                     this.useCachedHosts
                                 );
 
@@ -567,7 +567,7 @@ namespace VSC.View {
                         foreach (var vfiler in filer.VFilers.Values) {
                             IDictionary<String, XenAPI.SR> storageRepositories =
                                 SRControllerFinder.GetStorageRepositories(session, vfiler,
-                                    SrProtocols.iSCSI | SrProtocols.FC | SrProtocols.FCoE,
+                                    SrProtocols.ALL,
                                     this.useCachedHosts
                                 );
 
@@ -916,13 +916,13 @@ namespace VSC.View {
             this.volumeNameLabel.Refresh();
 
             switch (volume.State) {
-                case ElsatraVolume.States.Online:
+                case ElsatraVolume.States.ONLINE:
                     this.volumeStatusLabel.Text = Resources.Online;
                     break;
-                case ElsatraVolume.States.Offline:
+                case ElsatraVolume.States.OFFLINE:
                     this.volumeStatusLabel.Text = Resources.Offline;
                     break;
-                case ElsatraVolume.States.Restricted:
+                case ElsatraVolume.States.RESTRICTED:
                     this.volumeStatusLabel.Text = Resources.Restricted;
                     break;
                 default:
@@ -932,10 +932,10 @@ namespace VSC.View {
             this.volumeStatusLabel.Refresh();
 
             switch (volume.Type) {
-                case ElsatraVolume.Types.FlexibleVolume:
+                case ElsatraVolume.Types.FLEX:
                     this.volumeTypeLabel.Text = Resources.FlexibleVolume;
                     break;
-                case ElsatraVolume.Types.TraditionalVolume:
+                case ElsatraVolume.Types.TRAD:
                     this.volumeTypeLabel.Text = Resources.TraditionalVolume;
                     break;
                 default:
@@ -945,16 +945,16 @@ namespace VSC.View {
             this.volumeTypeLabel.Refresh();
 
             switch (volume.SpaceGuarantee) {
-                case ElsatraVolume.SpaceGuarantees.File:
+                case ElsatraVolume.SpaceGuarantees.FILE:
                     this.spaceGuaranteeLabel.Text = Resources.SpaceGuaranteeFile;
                     break;
-                case ElsatraVolume.SpaceGuarantees.Volume:
+                case ElsatraVolume.SpaceGuarantees.VOLUME:
                     this.spaceGuaranteeLabel.Text = Resources.SpaceGuaranteeVolume;
                     break;
-                case ElsatraVolume.SpaceGuarantees.Partial:
+                case ElsatraVolume.SpaceGuarantees.PARTIAL:
                     this.spaceGuaranteeLabel.Text = Resources.SpaceGuaranteePartial;
                     break;
-                case ElsatraVolume.SpaceGuarantees.None:
+                case ElsatraVolume.SpaceGuarantees.NONE:
                     this.spaceGuaranteeLabel.Text = Resources.SpaceGuaranteeNone;
                     break;
                 default:
@@ -1020,17 +1020,17 @@ namespace VSC.View {
         /// GB".
         /// </summary>
         private string getAdjustedValue(double value) {
-            double adjusted = Sizes.Convert(value, AlbeZo.Size.Byte, AlbeZo.Size.MB);
-            if (adjusted < Sizes.Convert(1, AlbeZo.Size.GB, AlbeZo.Size.MB)) {
+            double adjusted = Sizes.Convert(value, AlbeZo.Size.BYTE, AlbeZo.Size.MEGABYTE);
+            if (adjusted < Sizes.Convert(1, AlbeZo.Size.GIGABYTE, AlbeZo.Size.MEGABYTE)) {
                 return adjusted.ToString("F2") + " " + Resources.MB;
             }
 
-            adjusted = Sizes.Convert(value, AlbeZo.Size.Byte, AlbeZo.Size.GB);
-            if (adjusted < Sizes.Convert(1, AlbeZo.Size.TB, AlbeZo.Size.GB)) {
+            adjusted = Sizes.Convert(value, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE);
+            if (adjusted < Sizes.Convert(1, AlbeZo.Size.TERABYTE, AlbeZo.Size.GIGABYTE)) {
                 return adjusted.ToString("F2") + " " + Resources.GB;
             }
 
-            adjusted = Sizes.Convert(value, AlbeZo.Size.Byte, AlbeZo.Size.TB);
+            adjusted = Sizes.Convert(value, AlbeZo.Size.BYTE, AlbeZo.Size.TERABYTE);
             return adjusted.ToString("F2") + " " + Resources.TB;
         }
 
@@ -1066,7 +1066,7 @@ namespace VSC.View {
                     authenticated ? this.CheckImage : this.CrossImage,
                     authenticated,
                     host.CpuCount,
-                    Math.Ceiling(Sizes.Convert(host.Memory, AlbeZo.Size.Byte, AlbeZo.Size.GB)).ToString("F2"),
+                    Math.Ceiling(Sizes.Convert(host.Memory, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE)).ToString("F2"),
                     host.Version,
                     (authenticated && IsXenHostMultipathConfigured(host)) ? CheckImage : CrossImage,
                     (authenticated && IsXenHostIscsiConfigured(host)) ? CheckImage : CrossImage,

@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using VSC.Wizard;
 using VSC.Wizard.Common;
 using VSC.Wizard.Provision;
-using VSC.View.Component.Grid;
 using log4net;
 using VSC.Wizard.Progress;
 using System.Threading;
@@ -94,7 +93,7 @@ namespace VSC.Wizard.Clone
                 grid.Rows.Add(new object[] { Properties.Resources.Clone_Names, names });
             }
             // memory is held in bytes and shown converted to GB.
-            grid.Rows.Add(new object[] { Properties.Resources.Memory, AlbeZo.Sizes.Convert(wizardModel.memory, AlbeZo.Size.BYTES, AlbeZo.Size.GB) + " " + Properties.Resources.GB });
+            grid.Rows.Add(new object[] { Properties.Resources.Memory, AlbeZo.Sizes.Convert(wizardModel.memory, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE) + " " + Properties.Resources.GB });
             grid.Rows.Add(new object[] { Properties.Resources.CPUs, wizardModel.vCPUs });
             grid.Rows.Add(new object[] { Properties.Resources.Power_On, wizardModel.powerOn });
         }

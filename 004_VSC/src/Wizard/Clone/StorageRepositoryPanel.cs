@@ -16,7 +16,7 @@ namespace VSC.Wizard.Clone {
     /// Wizard step that lists the controller's storage repositories plus at most one new repository
     /// defined through Add, and flags any row without room for the requested clones.
     /// </summary>
-    public class StorageRepositoryPanel : VSC.Wizard.Common.WizardPanel {
+    public class StorageRepositoryPanel : VSC.Wizard.WizardPanel {
 
         private CloneWizardModel wizardModel;
         private Session session;
@@ -115,7 +115,7 @@ namespace VSC.Wizard.Clone {
             double numberOfClones = wizardModel.cloneNames.Count() / numberOfStorageRepositories;
             double numberOfSnapshots = Math.Ceiling(numberOfClones / sharedBlocksLimit);
 
-            double overhead = Sizes.Convert(1, AlbeZo.Size.GB, AlbeZo.Size.B); // GB of overhead
+            double overhead = Sizes.Convert(1, AlbeZo.Size.GIGABYTE, AlbeZo.Size.BYTE); // GB of overhead
             double clonesRequired = clonesSize + clonesSize * numberOfSnapshots + overhead;
 
             return clonesRequired;
@@ -134,7 +134,7 @@ namespace VSC.Wizard.Clone {
             }
 
             log.DebugFormat("SR {0} has {1} bytes ({2} GB) of free space. It needs {3} ({4}).", srName, srSize,
-                Sizes.Convert(srSize, AlbeZo.Size.B, AlbeZo.Size.GB).ToString("F2"), totalVmSize, Sizes.Convert(totalVmSize, AlbeZo.Size.B, AlbeZo.Size.GB).ToString("F2"));
+                Sizes.Convert(srSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE).ToString("F2"), totalVmSize, Sizes.Convert(totalVmSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE).ToString("F2"));
 
             // Strictly greater, so free space exactly equal to the need fails.
             return srSize > totalVmSize;
@@ -175,20 +175,20 @@ namespace VSC.Wizard.Clone {
 
             // Thresholds in MB: 1 TB or more is shown in TB, 1 GB or more in GB, anything smaller
             // in MB.
-            double szGB = AlbeZo.Sizes.Convert(1, AlbeZo.Size.GB, AlbeZo.Size.MB);
-            double szTB = AlbeZo.Sizes.Convert(1, AlbeZo.Size.TB, AlbeZo.Size.MB);
+            double szGB = AlbeZo.Sizes.Convert(1, AlbeZo.Size.GIGABYTE, AlbeZo.Size.MEGABYTE);
+            double szTB = AlbeZo.Sizes.Convert(1, AlbeZo.Size.TERABYTE, AlbeZo.Size.MEGABYTE);
 
             foreach (String srName in wizardModel.controllerStorageRepositories.Keys) {
                 sr = wizardModel.controllerStorageRepositories[srName];
-                size = AlbeZo.Sizes.Convert(sr.physical_size, AlbeZo.Size.B, AlbeZo.Size.MB);
+                size = AlbeZo.Sizes.Convert(sr.physical_size, AlbeZo.Size.BYTE, AlbeZo.Size.MEGABYTE);
                 // Reset for each row so one row's unit does not carry over to the next.
                 units = Properties.Resources.MB;
 
                 if (size >= szTB) {
-                    size = AlbeZo.Sizes.Convert(size, AlbeZo.Size.MB, AlbeZo.Size.TB);
+                    size = AlbeZo.Sizes.Convert(size, AlbeZo.Size.MEGABYTE, AlbeZo.Size.TERABYTE);
                     units = Properties.Resources.TB;
                 } else if (size >= szGB) {
-                    size = AlbeZo.Sizes.Convert(size, AlbeZo.Size.MB, AlbeZo.Size.GB);
+                    size = AlbeZo.Sizes.Convert(size, AlbeZo.Size.MEGABYTE, AlbeZo.Size.GIGABYTE);
                     units = Properties.Resources.GB;
                 }
 
@@ -202,7 +202,7 @@ namespace VSC.Wizard.Clone {
             if (wizardModel.srModel != null && !Validators.IsNullOrEmpty(wizardModel.srModel.name)) {
                 addButton.Text = Properties.Resources.Edit_Text + "...";
 
-                size = Sizes.Convert(wizardModel.srModel.size, AlbeZo.Size.B, wizardModel.srModel.sizeDisplayType);
+                size = Sizes.Convert(wizardModel.srModel.size, AlbeZo.Size.BYTE, wizardModel.srModel.sizeDisplayType);
                 units = StorageRepositoryDetailsPanel.GetSizeString(wizardModel.srModel.sizeDisplayType);
 
                 // One new model can stand for several repositories, shown as "[xN]", and the
@@ -225,15 +225,15 @@ namespace VSC.Wizard.Clone {
                 // sized for all clones on one repository.
                 if (srName.Equals(this.wizardModel.srModel?.name)) {
                     totalVmSize = getTotalVmSize(numberOfStorageRepositories);
-                    log.DebugFormat("Size required for new clones is {0} ({1} GB) for {2} storage repositories", totalVmSize, Sizes.Convert(totalVmSize, AlbeZo.Size.B, AlbeZo.Size.GB), numberOfStorageRepositories);
+                    log.DebugFormat("Size required for new clones is {0} ({1} GB) for {2} storage repositories", totalVmSize, Sizes.Convert(totalVmSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE), numberOfStorageRepositories);
                 } else {
                     totalVmSize = getTotalVmSize();
-                    log.DebugFormat("Size required for new clones is {0} ({1} GB) for 1 storage repository", totalVmSize, Sizes.Convert(totalVmSize, AlbeZo.Size.B, AlbeZo.Size.GB));
+                    log.DebugFormat("Size required for new clones is {0} ({1} GB) for 1 storage repository", totalVmSize, Sizes.Convert(totalVmSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
                 }
 
                 // Only the message uses the display unit; the comparison stays in bytes.
                 Size sizeDisplayType = this.wizardModel.sizeDisplayType;
-                double displayTotalVmSize = AlbeZo.Sizes.Convert(totalVmSize, AlbeZo.Size.B, sizeDisplayType);
+                double displayTotalVmSize = AlbeZo.Sizes.Convert(totalVmSize, AlbeZo.Size.BYTE, sizeDisplayType);
 
                 if (!isSpaceAvailable(srName, totalVmSize)) {
                     storageRepositoriesGrid.Rows[i].Cells["StorageRepositorySize"].ErrorText = string.Format(Properties.Resources.Validation_Not_Enough_Space_For_Clones, displayTotalVmSize.ToString("F2") + " " + StorageRepositoryDetailsPanel.GetSizeString(sizeDisplayType));

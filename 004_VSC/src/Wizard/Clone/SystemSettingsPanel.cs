@@ -66,7 +66,7 @@ namespace VSC.Wizard.Clone
                 vCPUsUpAndDown.Value = GetCurrentVCPUs();
                 // The text is shown in MB, matching the combo's starting index 0, and the cast
                 // drops any fraction.
-                memoryTextBox.Text = ((long)Sizes.Convert(GetCurrentMemory(), AlbeZo.Size.Byte, AlbeZo.Size.Megabyte)).ToString();
+                memoryTextBox.Text = ((long)Sizes.Convert(GetCurrentMemory(), AlbeZo.Size.BYTE, AlbeZo.Size.MEGABYTE)).ToString();
 
                 base.render();
             }
@@ -83,10 +83,10 @@ namespace VSC.Wizard.Clone
             switch (sizeComboBox.SelectedIndex)
             {
                 case 0:
-                    wizardModel.memory = (long)Sizes.Convert(memoryTextBoxValue, AlbeZo.Size.Megabyte, AlbeZo.Size.Byte);
+                    wizardModel.memory = (long)Sizes.Convert(memoryTextBoxValue, AlbeZo.Size.MEGABYTE, AlbeZo.Size.BYTE);
                     break;
                 case 1:
-                    wizardModel.memory = (long)Sizes.Convert(memoryTextBoxValue, AlbeZo.Size.Gigabyte, AlbeZo.Size.Byte);
+                    wizardModel.memory = (long)Sizes.Convert(memoryTextBoxValue, AlbeZo.Size.GIGABYTE, AlbeZo.Size.BYTE);
                     break;
             }
 
@@ -186,13 +186,13 @@ namespace VSC.Wizard.Clone
             // The bounds follow the unit: 128 MB up to the smallest host's memory in MB, or 1 GB
             // up to it in GB.
             int min = 128;
-            int max = (int)Sizes.Convert(getMaxMemory(), AlbeZo.Size.Byte, AlbeZo.Size.Megabyte);
+            int max = (int)Sizes.Convert(getMaxMemory(), AlbeZo.Size.BYTE, AlbeZo.Size.MEGABYTE);
             int sizeSelected = sizeComboBox.SelectedIndex;
 
             if(sizeSelected == 1)
             {
                 min = 1;
-                max = (int)Sizes.Convert(getMaxMemory(), AlbeZo.Size.Byte, AlbeZo.Size.Gigabyte);
+                max = (int)Sizes.Convert(getMaxMemory(), AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE);
             }
 
             isValid = Validators.IsIntInRange(memoryTextBoxValue, min, max);

@@ -19,7 +19,7 @@ namespace VSC.Wizard.Common
 
         public TargetControllerWizardModel()
         {
-            this.sizeDisplayType = Size.GB;
+            this.sizeDisplayType = Size.GIGABYTE;
         }
 
         /// <summary>

@@ -104,5 +104,35 @@ namespace VSC.Wizard.Common
             }
         }
         public WizardPowerShellInvoker() { }
+
+        /// <summary>
+        /// Runs the pipeline (on the runspace the caller set) and gathers its output and errors. Each
+        /// error record the cmdlets wrote keeps its exception, with the exception's Data["code"]. An
+        /// exception thrown by the pipeline, such as a RuntimeException, becomes an error too, and the
+        /// output is then empty.
+        /// </summary>
+        public static WizardPowerShellResult Invoke(PowerShell ps)
+        {
+            WizardPowerShellResult result = new WizardPowerShellResult();
+            try
+            {
+                result.Output = ps.Invoke();
+            }
+            catch (Exception e)
+            {
+                result.Output = new Collection<PSObject>();
+                result.Errors.Add(new WizardPowerShellError { Message = e.Message, Exception = e, InnerException = e.InnerException });
+            }
+            foreach (ErrorRecord record in ps.Streams.Error)
+            {
+                result.Errors.Add(new WizardPowerShellError
+                {
+                    Message = record.Exception.Message,
+                    Exception = record.Exception,
+                    InnerException = record.Exception.InnerException
+                });
+            }
+            return result;
+        }
     }
 }

@@ -6,15 +6,13 @@ using System.Windows.Forms;
 using VSC.Wizard.Common;
 using AlbeZo.data;
 using System.Management.Automation;
-using VSC.Wizard.Cluster;
-using VSC.Core.Wizard;
 
 namespace VSC.Wizard.Controller
 {
     public partial class ControllerDetailsPanel : WizardPanel
     {
         private ControllerWizardModel wizardModel;
-        private static readonly log4net.ILog log = LogManager.GetLogger(typeof(ControllerDetailsPanel));
+        private static readonly log4net.ILog log = log4net.LogManager.GetLogger(typeof(ControllerDetailsPanel));
         private AlbeZo.ControllerManager controllerManager = Program.CONTROLLER_MANAGER;
 
         public ControllerDetailsPanel()
@@ -366,6 +364,34 @@ namespace VSC.Wizard.Controller
             }
             // Reached only for a Discovery value outside the three handled modes.
             throw new Exception("GUI bug");
+        }
+
+        /// <summary>
+        /// Finds the storage controllers in the address range (or the subnet, for a mask) and adds
+        /// them with the user name, password, port and protocol entered. The adds run in the
+        /// background and report through the controller manager's AddEvent. When no controller is
+        /// found to add, the user is told and the wizard stays open.
+        /// </summary>
+        private bool discoverControllers(string start, string end, bool isMask)
+        {
+            Cursor.Current = Cursors.WaitCursor;
+            List<ElsatraConnectionInfo> found = this.controllerManager.DiscoverControllers(start, end, isMask,
+                Properties.Settings.Default.controller_discovery_timeout);
+            int adding = 0;
+            if (found != null)
+            {
+                ElsatraConnectionInfo entered = this.GetConnectionInfo();
+                adding = this.controllerManager.AddConnections(found.Select(x => new ElsatraConnectionInfo(x.ConnectIpAddress,
+                    entered.ConnectUserName, entered.ConnectPassword, entered.ConnectPort, entered.IsConnectSSL,
+                    entered.ConnectTimeoutMSec)).ToList(), false);
+            }
+            Cursor.Current = Cursors.Default;
+            if (adding == 0)
+            {
+                MessageBox.Show(Properties.Resources.Error_Discovering_Controllers, Properties.Resources.Error,
+                    MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
+            return adding > 0;
         }
 
 

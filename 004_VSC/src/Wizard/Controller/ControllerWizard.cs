@@ -8,7 +8,6 @@ using Quatero.Cmdlets;
 using AlbeZo.data;
 using log4net;
 using VSC.Properties;
-using VSC.Wizard.Virtual;
 using AlbeZo;
 
 namespace VSC.Wizard.Controller
@@ -58,7 +57,7 @@ namespace VSC.Wizard.Controller
             {
                 // ADD_ONE wins over edit mode. Otherwise discovery is raised, so each finish
                 // raises at most one event.
-                if (model.Discovery == DiscoveryIntent.ADD_ONE)
+                if (model.Discovery == ControllerWizardModel.DiscoveryType.Single)
                 {
                     // Subscribers are optional, and with none the finish does nothing further.
                     if (AddOneController != null)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AlbeZo.util;
 using AlbeZo.data;
 
 namespace VSC.Wizard.Controller

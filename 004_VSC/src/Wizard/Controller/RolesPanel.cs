@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using Size = System.Drawing.Size;
 using System.Data;
 using System.Text;
 using System.Windows.Forms;
 using VSC.RBAC;
 using System.Security.Principal;
 using AlbeZo;
-using AlbeZo.util;
 using AlbeZo.data;
 using VSC.Properties;
 

@@ -157,7 +157,7 @@ namespace VSC.Wizard.Controller
             foreach (string aggregateName in controller.Aggregates.Keys)
             {
                 // Striped aggregates and aggregates in the needs_check state are never offered.
-                if (!controller.Aggregates[aggregateName].IsStriped && controller.Aggregates[aggregateName].State != ElsatraAggregate.States.needs_check)
+                if (!controller.Aggregates[aggregateName].IsStriped && controller.Aggregates[aggregateName].State != ElsatraAggregate.States.INCONSISTENT)
                 {
                     usableAggregatesGrid.Rows.Add(aggregateName);
                 }
@@ -190,7 +190,7 @@ namespace VSC.Wizard.Controller
             {
                 // Only online volumes are offered. Volumes listed as virtual filer volumes and the
                 // volume named "vol0" are left out.
-                if (controller.Volumes[volumeName].State == ElsatraVolume.States.online && !controller.VfilerVolumes.Contains(volumeName) &&
+                if (controller.Volumes[volumeName].State == ElsatraVolume.States.ONLINE && !controller.VfilerVolumes.Contains(volumeName) &&
                     !volumeName.Equals("vol0"))
                 {
                     usableVolumesGrid.Rows.Add(volumeName);

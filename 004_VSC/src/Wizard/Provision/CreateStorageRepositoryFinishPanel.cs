@@ -56,7 +56,7 @@ namespace VSC.Wizard.Provision
             // Sizes are stored in bytes and converted to the chosen display unit with two
             // decimals. For example, 1073741824 bytes shown in GB prints as "1.00" followed by the
             // unit label.
-            pg.Rows.Add(new object[] { Properties.Resources.Size, (Sizes.Convert(wizardModel.size, Size.Bytes, wizardModel.sizeDisplayType)).ToString("F2") + " " + displayType });
+            pg.Rows.Add(new object[] { Properties.Resources.Size, (Sizes.Convert(wizardModel.size, AlbeZo.Size.BYTE, wizardModel.sizeDisplayType)).ToString("F2") + " " + displayType });
             pg.Rows.Add(new object[] { Properties.Resources.Name, wizardModel.name });
             pg.Rows.Add(new object[] { Properties.Resources.Thin_Provision, wizardModel.thinProvision.ToString() });
             pg.Rows.Add(new object[] { Properties.Resources.Protocol, wizardModel.srProtocol.ToString() });
@@ -66,8 +66,8 @@ namespace VSC.Wizard.Provision
                 pg.Rows.Add(new object[] { Properties.Resources.Auto_Grow, wizardModel.autoGrow });
                 if (wizardModel.autoGrow)
                 {
-                    pg.Rows.Add(new object[] { Properties.Resources.Grow_Increment, (Sizes.Convert(wizardModel.growIncrement, Size.Bytes, wizardModel.sizeDisplayType)).ToString("F2") + " " + displayType });
-                    pg.Rows.Add(new object[] { Properties.Resources.Max_Storage_Repository_Size, (Sizes.Convert(wizardModel.maxSize, Size.Bytes, wizardModel.sizeDisplayType)).ToString("F2") + " " + displayType });
+                    pg.Rows.Add(new object[] { Properties.Resources.Grow_Increment, (Sizes.Convert(wizardModel.growIncrement, AlbeZo.Size.BYTE, wizardModel.sizeDisplayType)).ToString("F2") + " " + displayType });
+                    pg.Rows.Add(new object[] { Properties.Resources.Max_Storage_Repository_Size, (Sizes.Convert(wizardModel.maxSize, AlbeZo.Size.BYTE, wizardModel.sizeDisplayType)).ToString("F2") + " " + displayType });
                 }
             }
             else
@@ -112,8 +112,8 @@ namespace VSC.Wizard.Provision
                 case SrProtocols.NFS:
                     ProvisionNFSStorageRepository(controller);
                     break;
-                case SrProtocols.iSCSI:
-                case SrProtocols.FC:
+                case SrProtocols.ISCSI:
+                case SrProtocols.FCP:
                     ProvisionBlockBasedStorageRepository(controller);
                     break;
                 // Protocols other than NFS, iSCSI and FC are only logged, with no message to the
@@ -215,7 +215,7 @@ namespace VSC.Wizard.Provision
                     return;
                 }
 
-                DataController manager = null;
+                ElsatraDataController manager = null;
                 ControllerManager controllerManager = Program.CONTROLLER_MANAGER;
 
                 // update the cache
@@ -262,7 +262,7 @@ namespace VSC.Wizard.Provision
                 }
                 log.Debug("Create volume wrapper: " + wizardModel.createVolumeWrapper);
 
-                if (wizardModel.srProtocol.Equals(SrProtocols.FC))
+                if (wizardModel.srProtocol.Equals(SrProtocols.FCP))
                 {
                     // The world wide port names are passed only for FC, and iSCSI never receives
                     // them.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using VSC.Resource;
 using VSC.Wizard.Common;
 using XenAPI;
 

@@ -3,13 +3,10 @@ using AlbeZo;
 using AlbeZo.data;
 using Quatero.Cmdlets;
 using VSC.Wizard.Common;
-using VSC.main;
 using VSC.RBAC;
 using VSC.Wizard;
-using VSC.Resource;
 using XenAPI;
 using log4net;
-using AlbeZo.transport.dto;
 
 namespace VSC.Wizard.Provision
 {

@@ -100,7 +100,7 @@ namespace VSC.Wizard.Provision
 
 				// volume name
 				bool isActiveActive;
-				string volumeName = controllerManager.GetVolumeName(dataController, session, sr.uuid,
+				string volumeName = SRControllerFinder.GetVolumeName(controllerManager, dataController, session, sr.uuid,
 					out isActiveActive);
 
 				// update volume
@@ -111,7 +111,7 @@ namespace VSC.Wizard.Provision
 				volume = dataController.Volumes[volume.Name];
 
 				// display values
-				setValues(dataController, AlbeZo.Size.GiB, Resources.GB);
+				setValues(dataController, AlbeZo.Size.GIGABYTE, Resources.GB);
 			}
 			catch (Exception e)
 			{
@@ -156,7 +156,7 @@ namespace VSC.Wizard.Provision
 
 			// The value is converted from bytes to GiB, for example 5368709120 bytes gives "5.00
 			// GB".
-			double spaceSaved = Sizes.Convert(volume.SisSavedSize, AlbeZo.Size.Byte, AlbeZo.Size.GiB);
+			double spaceSaved = Sizes.Convert(volume.SisSavedSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE);
 			spaceSavedLabel.Text = string.Format("{0:F2} GB", spaceSaved);
 			percentSavedLabel.Text = volume.SisSavedPercentage + "%";
 
@@ -271,12 +271,12 @@ namespace VSC.Wizard.Provision
 			{
 				if (enableDedupeCheckBox.Checked)
 				{
-					action = DedupeActions.Enable;
+					action = DedupeActions.ENABLE;
 					startDedupeCheckBox.Enabled = false;
 				}
 				else
 				{
-					action = DedupeActions.Disable;
+					action = DedupeActions.DISABLE;
 					startDedupeCheckBox.Enabled = true;
 				}
 			}
@@ -284,12 +284,12 @@ namespace VSC.Wizard.Provision
 			{
 				if (enableDedupeCheckBox.Checked)
 				{
-					action = DedupeActions.Disable;
+					action = DedupeActions.DISABLE;
 					startDedupeCheckBox.Enabled = true;
 				}
 				else
 				{
-					action = DedupeActions.Enable;
+					action = DedupeActions.ENABLE;
 					startDedupeCheckBox.Enabled = false;
 				}
 			}
@@ -300,16 +300,16 @@ namespace VSC.Wizard.Provision
 		{
 			// The scan box is usable only while the action is Start. The enable box stays locked
 			// while the start box is checked.
-			if (volume.SisStatus.Equals(ElsatraVolume.SisStatuses.Idle))
+			if (volume.SisStatus.Equals(ElsatraVolume.SisStatuses.IDLE))
 			{
 				if (startDedupeCheckBox.Checked)
 				{
-					action = DedupeActions.Start;
+					action = DedupeActions.START;
 					scanCheckBox.Enabled = true;
 				}
 				else
 				{
-					action = DedupeActions.Stop;
+					action = DedupeActions.STOP;
 					scanCheckBox.Enabled = false;
 				}
 			}
@@ -317,12 +317,12 @@ namespace VSC.Wizard.Provision
 			{
 				if (startDedupeCheckBox.Checked)
 				{
-					action = DedupeActions.Stop;
+					action = DedupeActions.STOP;
 					scanCheckBox.Enabled = false;
 				}
 				else
 				{
-					action = DedupeActions.Start;
+					action = DedupeActions.START;
 					scanCheckBox.Enabled = true;
 				}
 			}
@@ -334,7 +334,7 @@ namespace VSC.Wizard.Provision
 		{
 			if (scanCheckBox.Checked)
 			{
-				action = DedupeActions.Scan;
+				action = DedupeActions.SCAN;
 			}
 
 			startDedupeCheckBox.Enabled = !scanCheckBox.Checked;
@@ -361,7 +361,7 @@ namespace VSC.Wizard.Provision
 
 			switch (action)
 			{
-				case ElsatraVolume.SisStatuses.Idle:
+				case ElsatraVolume.SisStatuses.IDLE:
 					dedupeSettingsStatusLabel.Text = Resources.Start_Deduplication;
 					dedupeSettingsStatusLabel.Location = new System.Drawing.Point(34, 63);
 					break;

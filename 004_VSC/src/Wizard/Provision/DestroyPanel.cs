@@ -8,7 +8,6 @@ using XenAPI;
 
 using log4net;
 
-using VSC.BackgroundJobs;
 using VSC.Wizard.Common;
 
 namespace VSC.Wizard.Provision

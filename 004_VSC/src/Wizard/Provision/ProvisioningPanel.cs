@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using XenAPI;
 using AlbeZo;
 using AlbeZo.data;
-using AlbeZo.operation;
 using log4net;
 
 namespace VSC.Wizard.Provision {
@@ -13,7 +12,7 @@ namespace VSC.Wizard.Provision {
     /// Base panel for wizard steps that resolve and check the storage controller behind a
     /// repository.
     /// </summary>
-    public class ProvisioningPanel : Common.WizardPanel {
+    public class ProvisioningPanel : WizardPanel {
 
         protected ControllerManager controllerManager = Program.CONTROLLER_MANAGER;
         private static readonly ILog log = LogManager.GetLogger(typeof(ProvisioningPanel));
@@ -100,13 +99,13 @@ namespace VSC.Wizard.Provision {
             }
             // States other than offline and restricted throw the plain NA text with no code
             // prefix.
-            if (volume.State != ElsatraVolume.States.online) {
+            if (volume.State != ElsatraVolume.States.ONLINE) {
                 String msg2 = VSC.Properties.Resources.NA;
                 switch (volume.State) {
-                    case ElsatraVolume.States.offline:
+                    case ElsatraVolume.States.OFFLINE:
                         msg2 = "1118|" + String.Format(Properties.Resources.ERR1118, volume.Name, VSC.Properties.Resources.Offline.ToLower());
                         break;
-                    case ElsatraVolume.States.restricted:
+                    case ElsatraVolume.States.RESTRICTED:
                         msg2 = "1118|" + String.Format(Properties.Resources.ERR1118, volume.Name, VSC.Properties.Resources.Restricted.ToLower());
                         break;
                 }

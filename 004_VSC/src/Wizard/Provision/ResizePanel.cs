@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using VSC.MGMT;
 using AlbeZo.data;
 using Chronophasia;
 using log4net;
@@ -156,7 +155,7 @@ namespace VSC.Wizard.Provision
                 }
 
                 // GB matches the combo's default index.
-                setValues(dataController, AlbeZo.Size.gb, VSC.Properties.Resources.GB, true);
+                setValues(dataController, AlbeZo.Size.GIGABYTE, VSC.Properties.Resources.GB, true);
             }
             catch (Exception e)
             {
@@ -183,10 +182,10 @@ namespace VSC.Wizard.Provision
             int sigDigs = 0;
             switch (size)
             {
-                case AlbeZo.Size.gb:
+                case AlbeZo.Size.GIGABYTE:
                     sigDigs = 2;
                     break;
-                case AlbeZo.Size.tb:
+                case AlbeZo.Size.TERABYTE:
                     sigDigs = 4;
                     break;
                 default:
@@ -194,7 +193,7 @@ namespace VSC.Wizard.Provision
             }
 
             // 100 MB of headroom expressed in the display unit, added to every minimum.
-            double extraSpace = AlbeZo.Sizes.Convert(100, AlbeZo.Size.mb, size);
+            double extraSpace = AlbeZo.Sizes.Convert(100, AlbeZo.Size.MEGABYTE, size);
 
             if ("nfs".Equals(sr.type))
             {
@@ -202,12 +201,12 @@ namespace VSC.Wizard.Provision
                 namePath.Text = VSC.Properties.Resources.Volume_Name + ":";
                 namePath.Location = new Point(33,37);
                 namePathLabel.Text = volume.Name;
-                totalSizeLabel.Text = (AlbeZo.Sizes.Convert(volume.TotalSize, AlbeZo.Size.bytes, size)).ToString("F" + sigDigs) + " " + denomination;
-                usedSizeLabel.Text = (AlbeZo.Sizes.Convert(volume.UsedSize, AlbeZo.Size.bytes, size)).ToString("F" + sigDigs) + " " + denomination;
+                totalSizeLabel.Text = (AlbeZo.Sizes.Convert(volume.TotalSize, AlbeZo.Size.BYTE, size)).ToString("F" + sigDigs) + " " + denomination;
+                usedSizeLabel.Text = (AlbeZo.Sizes.Convert(volume.UsedSize, AlbeZo.Size.BYTE, size)).ToString("F" + sigDigs) + " " + denomination;
                 snapshotReserveLabel.Text = volume.SnapshotReservePercentage + "%";
                 snapshotReserve.Visible = true;
                 snapshotReserveLabel.Visible = true;
-                thinProvisionedLabel.Text = volume.SpaceGuarantee.Equals(ElsatraVolume.SpaceGuarantees.None) ? VSC.Properties.Resources.Yes : VSC.Properties.Resources.No;
+                thinProvisionedLabel.Text = volume.SpaceGuarantee.Equals(ElsatraVolume.SpaceGuarantees.NONE) ? VSC.Properties.Resources.Yes : VSC.Properties.Resources.No;
 
                 // NFS minimum: used plus snapshot space with 10% headroom, scaled down by the
                 // snapshot reserve share, plus 100 MB. Example: 40 GB used, 10 GB snapshots and
@@ -216,14 +215,14 @@ namespace VSC.Wizard.Provision
                 double minSizeBeforeAdjusting = (volume.UsedSize + volume.TotalSnapshotSize) * 1.10;
                 long min = (long)(minSizeBeforeAdjusting * factor);
 
-                minSize = AlbeZo.Sizes.Convert(min, AlbeZo.Size.bytes, size) + extraSpace;
+                minSize = AlbeZo.Sizes.Convert(min, AlbeZo.Size.BYTE, size) + extraSpace;
                 // The minimum is rounded to the digits shown, so the label and the check in
                 // isValid compare the same number.
                 minSize = Math.Round(minSize, sigDigs);
 
                 storageRepositoryMinSizeLabel.Text = minSize.ToString("F" + sigDigs) + " " + denomination;
 
-                maxSize = AlbeZo.Sizes.Convert(getMaxSize(dataController, volume), AlbeZo.Size.bytes, size);
+                maxSize = AlbeZo.Sizes.Convert(getMaxSize(dataController, volume), AlbeZo.Size.BYTE, size);
                 // Truncation, not rounding, keeps the shown maximum from rising above the computed
                 // one. Example: 12.347 becomes 12.34. It cuts to two decimals whatever the unit.
                 maxSize = Math.Truncate(maxSize * 100) / 100; // truncate to two decimal places
@@ -235,29 +234,29 @@ namespace VSC.Wizard.Provision
                 namePath.Text = VSC.Properties.Resources.LUN_Path + ":";
                 namePath.Location = new Point(55, 37);
                 namePathLabel.Text = lun.Path;
-                totalSizeLabel.Text = (AlbeZo.Sizes.Convert(lun.TotalSize, AlbeZo.Size.bytes, size)).ToString("F" + sigDigs) + " " + denomination;
-                usedSizeLabel.Text = (AlbeZo.Sizes.Convert(lun.UsedSize, AlbeZo.Size.bytes, size)).ToString("F" + sigDigs) + " " + denomination;
+                totalSizeLabel.Text = (AlbeZo.Sizes.Convert(lun.TotalSize, AlbeZo.Size.BYTE, size)).ToString("F" + sigDigs) + " " + denomination;
+                usedSizeLabel.Text = (AlbeZo.Sizes.Convert(lun.UsedSize, AlbeZo.Size.BYTE, size)).ToString("F" + sigDigs) + " " + denomination;
                 thinProvisionedLabel.Text = lun.IsSpaceReserved ? VSC.Properties.Resources.No : VSC.Properties.Resources.Yes;
 
                 // The new LUN size must exceed both the LUN and the SR's physical size, so the
                 // larger one plus 100 MB is the floor.
                 double minSizeBeforeAdjusting = Math.Max(lun.TotalSize, sr.physical_size);
-                minSize = AlbeZo.Sizes.Convert(minSizeBeforeAdjusting, AlbeZo.Size.bytes, size) + extraSpace;
+                minSize = AlbeZo.Sizes.Convert(minSizeBeforeAdjusting, AlbeZo.Size.BYTE, size) + extraSpace;
                 minSize = Math.Round(minSize, sigDigs);
 
                 this.storageRepositoryMinSizeLabel.Text = minSize.ToString("F" + sigDigs) + " " + denomination;
 
-                this.maxSize = AlbeZo.Sizes.Convert(getMaxSize(dataController, volume, lun), AlbeZo.Size.bytes, size);
+                this.maxSize = AlbeZo.Sizes.Convert(getMaxSize(dataController, volume, lun), AlbeZo.Size.BYTE, size);
                 this.maxSize = Math.Truncate(this.maxSize * 100) / 100; // truncate to two decimal places
                 this.storageRepositoryMaxSizeLabel.Text = this.maxSize.ToString("F" + sigDigs) + " " + denomination;
-                this.storageRepositoryCurrentSizeLabel.Text = (AlbeZo.Sizes.Convert(sr.physical_size, AlbeZo.Size.bytes, size)).ToString("F" + sigDigs) + " " + denomination;
+                this.storageRepositoryCurrentSizeLabel.Text = (AlbeZo.Sizes.Convert(sr.physical_size, AlbeZo.Size.BYTE, size)).ToString("F" + sigDigs) + " " + denomination;
             }
 
             storageRepositoryNameLabel.Text = sr.name_label;
 
             // The suggested size is 5% above the current physical size, clamped to the maximum.
             // Example: 200 GB suggests 210.00 GB; with a maximum of 205.5 it suggests 205.5.
-            newSize = AlbeZo.Sizes.Convert(sr.physical_size, AlbeZo.Size.bytes, size) * 1.05;
+            newSize = AlbeZo.Sizes.Convert(sr.physical_size, AlbeZo.Size.BYTE, size) * 1.05;
             newSize = Math.Truncate(newSize * 100) / 100; // truncate to two decimal places
             if (newSize > maxSize)
             {
@@ -270,7 +269,7 @@ namespace VSC.Wizard.Provision
                 storageRepositoryNewSizeTextBox.Text = newSize.ToString("F" + sigDigs);
             }
 
-            storageRepositoryCurrentSizeLabel.Text = (AlbeZo.Sizes.Convert(sr.physical_size, AlbeZo.Size.bytes, size)).ToString("F" + sigDigs) + " " + denomination;
+            storageRepositoryCurrentSizeLabel.Text = (AlbeZo.Sizes.Convert(sr.physical_size, AlbeZo.Size.BYTE, size)).ToString("F" + sigDigs) + " " + denomination;
         }
 
         /// <summary>
@@ -286,12 +285,12 @@ namespace VSC.Wizard.Provision
             double maxSize = 0;
             double smallestMaxSize = 0;
             double maxSrSize = VSC.Properties.Settings.Default.max_lvm_storage_repository_size; // in bytes
-            double vol_wrap = AlbeZo.Sizes.Convert(VSC.Properties.Settings.Default.volume_wrapper_buffer, AlbeZo.Size.gb, AlbeZo.Size.bytes); // in bytes
+            double vol_wrap = AlbeZo.Sizes.Convert(VSC.Properties.Settings.Default.volume_wrapper_buffer, AlbeZo.Size.GIGABYTE, AlbeZo.Size.BYTE); // in bytes
             double srSize = sr.physical_size; // in bytes
 
-            log.Debug("Max LVM SR size: " + Sizes.Convert(maxSrSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
-            log.Debug("Vol. Wrapper: " + Sizes.Convert(vol_wrap, AlbeZo.Size.bytes, AlbeZo.Size.gb));
-            log.Debug("Current LUN size: " + Sizes.Convert(srSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
+            log.Debug("Max LVM SR size: " + Sizes.Convert(maxSrSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
+            log.Debug("Vol. Wrapper: " + Sizes.Convert(vol_wrap, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
+            log.Debug("Current LUN size: " + Sizes.Convert(srSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
 
             // reserved or not
             if (lun.IsSpaceReserved)
@@ -307,8 +306,8 @@ namespace VSC.Wizard.Provision
                     smallestMaxSize = srSize + aggrAvailSize - vol_wrap; // bytes
 
                     log.Debug("Space reserved LUN with volume wrapper");
-                    log.Debug("Aggr. free space: " + Sizes.Convert(aggrAvailSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
-                    log.Debug("Max LUN size: " + Sizes.Convert(smallestMaxSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
+                    log.Debug("Aggr. free space: " + Sizes.Convert(aggrAvailSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
+                    log.Debug("Max LUN size: " + Sizes.Convert(smallestMaxSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
 
                 } //no resize container
                 else
@@ -318,8 +317,8 @@ namespace VSC.Wizard.Provision
                     // current lun size + vol free space (no vw)
                     smallestMaxSize = srSize + volume.TotalSize - volume.UsedSize;
                     
-                    log.Debug("Vol. free space: " + Sizes.Convert(volume.TotalSize - volume.UsedSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
-                    log.Debug("Max LUN size: " + Sizes.Convert(smallestMaxSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
+                    log.Debug("Vol. free space: " + Sizes.Convert(volume.TotalSize - volume.UsedSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
+                    log.Debug("Max LUN size: " + Sizes.Convert(smallestMaxSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
 
                 }
             }
@@ -335,8 +334,8 @@ namespace VSC.Wizard.Provision
 
                     smallestMaxSize = maxVolSize - vol_wrap;
 
-                    log.Debug("Max vol. size: " + Sizes.Convert(maxVolSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
-                    log.Debug("Max LUN size: " + Sizes.Convert(smallestMaxSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
+                    log.Debug("Max vol. size: " + Sizes.Convert(maxVolSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
+                    log.Debug("Max LUN size: " + Sizes.Convert(smallestMaxSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
                 }
                 else
                 {
@@ -344,8 +343,8 @@ namespace VSC.Wizard.Provision
 
                     smallestMaxSize = maxVolSize;
 
-                    log.Debug("Max vol. size: " + Sizes.Convert(maxVolSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
-                    log.Debug("Max LUN size: " + Sizes.Convert(smallestMaxSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
+                    log.Debug("Max vol. size: " + Sizes.Convert(maxVolSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
+                    log.Debug("Max LUN size: " + Sizes.Convert(smallestMaxSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
                 }
             }
 
@@ -359,7 +358,7 @@ namespace VSC.Wizard.Provision
                 maxSize = 0;
             }
 
-            log.Debug("Max SR size: " + Sizes.Convert(maxSize, AlbeZo.Size.bytes, AlbeZo.Size.gb));
+            log.Debug("Max SR size: " + Sizes.Convert(maxSize, AlbeZo.Size.BYTE, AlbeZo.Size.GIGABYTE));
 
             return maxSize;
         }
@@ -375,7 +374,7 @@ namespace VSC.Wizard.Provision
             double maxVolSize = VolumeMaximums.GetMaxDenseVolSize(controller, controller.Aggregates[volume.ContainingAggregateName]);
             
             double max;
-            if (volume.SpaceGuarantee.Equals(ElsatraVolume.SpaceGuarantees.None))
+            if (volume.SpaceGuarantee.Equals(ElsatraVolume.SpaceGuarantees.NONE))
             {
                 max = maxVolSize;
             }
@@ -451,18 +450,18 @@ namespace VSC.Wizard.Provision
             {
                 case ControllerUtil.Sizes.MB:
                     {
-                        setValues(dataController, AlbeZo.Size.mb, VSC.Properties.Resources.MB, resetNewSize);
+                        setValues(dataController, AlbeZo.Size.MEGABYTE, VSC.Properties.Resources.MB, resetNewSize);
                         break;
                     }
                 case ControllerUtil.Sizes.TB:
                     {
-                        setValues(dataController, AlbeZo.Size.tb, VSC.Properties.Resources.TB, resetNewSize);
+                        setValues(dataController, AlbeZo.Size.TERABYTE, VSC.Properties.Resources.TB, resetNewSize);
                         break;
                     }
                 case ControllerUtil.Sizes.GB:
                 default:
                     {
-                        setValues(dataController, AlbeZo.Size.gb, VSC.Properties.Resources.GB, resetNewSize);
+                        setValues(dataController, AlbeZo.Size.GIGABYTE, VSC.Properties.Resources.GB, resetNewSize);
                         break;
                     }
             }
@@ -531,16 +530,16 @@ namespace VSC.Wizard.Provision
             switch (newSizeType)
             {
                 case ControllerUtil.Sizes.MB:
-                    resizedValue = (long)(AlbeZo.Sizes.Convert(newSize, AlbeZo.Size.mb, AlbeZo.Size.bytes));
+                    resizedValue = (long)(AlbeZo.Sizes.Convert(newSize, AlbeZo.Size.MEGABYTE, AlbeZo.Size.BYTE));
                     denomination = "MB";
                     break;
                 case ControllerUtil.Sizes.TB:
-                    resizedValue = (long)(AlbeZo.Sizes.Convert(newSize, AlbeZo.Size.tb, AlbeZo.Size.bytes));
+                    resizedValue = (long)(AlbeZo.Sizes.Convert(newSize, AlbeZo.Size.TERABYTE, AlbeZo.Size.BYTE));
                     denomination = "TB";
                     break;
                 case ControllerUtil.Sizes.GB:
                 default:
-                    resizedValue = (long)(AlbeZo.Sizes.Convert(newSize, AlbeZo.Size.gb, AlbeZo.Size.bytes));
+                    resizedValue = (long)(AlbeZo.Sizes.Convert(newSize, AlbeZo.Size.GIGABYTE, AlbeZo.Size.BYTE));
                     denomination = "GB";
                     break;
             }
@@ -596,7 +595,7 @@ namespace VSC.Wizard.Provision
 
                     if (resizeBufferCheckbox.Checked)
                     {
-                        log.Debug("VolumeWrapperBuffer: " + Sizes.Convert(VSC.Properties.Settings.Default.volume_wrapper_buffer, AlbeZo.Size.gb, AlbeZo.Size.bytes));
+                        log.Debug("VolumeWrapperBuffer: " + Sizes.Convert(VSC.Properties.Settings.Default.volume_wrapper_buffer, AlbeZo.Size.GIGABYTE, AlbeZo.Size.BYTE));
                     }
 
                     log.Debug("MasterHostAddress: " + masterHost.Address);

@@ -11,7 +11,6 @@ namespace VSC.Wizard.Provision
     using Properties;
     using VSC.Wizard.Clone;
     using VSC.Wizard.Common;
-    using VSC.Wizard.Common.CustomControls;
     using log4net;
     using Chronophasia;
     using Chronophasia.data;
@@ -160,15 +159,15 @@ namespace VSC.Wizard.Provision
             Size size = GetWizardModel().sizeDisplayType;
             switch (size)
             {
-                case AlbeZo.Size.MB:
+                case AlbeZo.Size.MEGABYTE:
                     // These indexes must match the MB, GB, TB order of the sizeComboBox items and
                     // of GetSizeFromIndex.
                     sizeComboBox.SelectedIndex = 0;
                     break;
-                case AlbeZo.Size.TB:
+                case AlbeZo.Size.TERABYTE:
                     sizeComboBox.SelectedIndex = 2;
                     break;
-                case AlbeZo.Size.GB:
+                case AlbeZo.Size.GIGABYTE:
                 default:
                     sizeComboBox.SelectedIndex = 1;
                     break;
@@ -346,7 +345,7 @@ namespace VSC.Wizard.Provision
                 if (!aggregates[name].IsStriped && 
                     aggregates[name].State != ElsatraAggregate.States.OFFLINE)
                 {
-                    availableSize = Sizes.Convert(aggregates[name].AvailableSize, AlbeZo.Size.BYTES, convertTo);
+                    availableSize = Sizes.Convert(aggregates[name].AvailableSize, AlbeZo.Size.BYTE, convertTo);
                     aggVolComboBox.Items.Add(name + " - " + availableSize.ToString("F2") + " " + displaySize + " " + Resources.Free);
 
                     // Keep the previously chosen container selected.
@@ -456,7 +455,7 @@ namespace VSC.Wizard.Provision
                     continue;
                 }
 
-                availableSize = Sizes.Convert(volumes[name].AvailableSize, AlbeZo.Size.BYTES, convertTo);
+                availableSize = Sizes.Convert(volumes[name].AvailableSize, AlbeZo.Size.BYTE, convertTo);
                 aggVolComboBox.Items.Add(name + " - " + availableSize.ToString("F2") + " " + displaySize + " " + Resources.Free);
 
                 // Keep the previously chosen container selected.
@@ -529,7 +528,7 @@ namespace VSC.Wizard.Provision
                 Cursor.Current = Cursors.WaitCursor;
                 CreateStorageRepositoryWizardModel model = cloneWizardModel.srModel;
 
-                storageRepositorySizeTextBox.Text = Sizes.Convert(model.size, AlbeZo.Size.BYTES, model.sizeDisplayType).ToString("F2");
+                storageRepositorySizeTextBox.Text = Sizes.Convert(model.size, AlbeZo.Size.BYTE, model.sizeDisplayType).ToString("F2");
                 storageRepositoryNameTextBox.Text = model.name;
                 
                 // Selecting the item updates wizardModel.containerName through the change handler.
@@ -547,8 +546,8 @@ namespace VSC.Wizard.Provision
                 autoGrowVolWrapperCheckBox.Checked = model.autoGrow;
                 if (model.autoGrow)
                 {
-                    growIncrementTextBox.Text = Sizes.Convert(model.growIncrement, AlbeZo.Size.BYTES, model.sizeDisplayType).ToString("F2");
-                    maxStorageRepositoryTextBox.Text = Sizes.Convert(model.maxSize, AlbeZo.Size.BYTES, model.sizeDisplayType).ToString("F2");
+                    growIncrementTextBox.Text = Sizes.Convert(model.growIncrement, AlbeZo.Size.BYTE, model.sizeDisplayType).ToString("F2");
+                    maxStorageRepositoryTextBox.Text = Sizes.Convert(model.maxSize, AlbeZo.Size.BYTE, model.sizeDisplayType).ToString("F2");
                 }
 
                 // Unchecking this hides the grid; checking it moves the main panel and shows the
@@ -592,13 +591,13 @@ namespace VSC.Wizard.Provision
             switch (idx)
             {
                 case 0:
-                    return AlbeZo.Size.MB;
+                    return AlbeZo.Size.MEGABYTE;
                 case 1:
-                    return AlbeZo.Size.GB;
+                    return AlbeZo.Size.GIGABYTE;
                 case 2:
-                    return AlbeZo.Size.TB;
+                    return AlbeZo.Size.TERABYTE;
                 default:
-                    return AlbeZo.Size.BYTES;
+                    return AlbeZo.Size.BYTE;
             }
         }
 
@@ -611,11 +610,11 @@ namespace VSC.Wizard.Provision
         {
             switch (size)
             {
-                case AlbeZo.Size.MB:
+                case AlbeZo.Size.MEGABYTE:
                     return Resources.MB;
-                case AlbeZo.Size.GB:
+                case AlbeZo.Size.GIGABYTE:
                     return Resources.GB;
-                case AlbeZo.Size.TB:
+                case AlbeZo.Size.TERABYTE:
                     return Resources.TB;
                 default:
                     return "";
@@ -650,7 +649,7 @@ namespace VSC.Wizard.Provision
         /// <returns>size in bytes</returns>
         private double getSizeInBytes(double size)
         {
-            return Sizes.Convert(size, GetSizeFromIndex(sizeComboBox.SelectedIndex), AlbeZo.Size.BYTES);
+            return Sizes.Convert(size, GetSizeFromIndex(sizeComboBox.SelectedIndex), AlbeZo.Size.BYTE);
         }
 
         private void sizeComboBox_SelectedIndexChanged(object sender, EventArgs e)
@@ -692,7 +691,7 @@ namespace VSC.Wizard.Provision
                 // For iSCSI and HBA, wrapper mode creates a volume named after the SR; otherwise a
                 // LUN is created at /vol/<container>/<name>. Each case checks the matching
                 // collection.
-                if (wizardModel.srProtocol.Equals(SrProtocols.iSCSI) || wizardModel.srProtocol.Equals(SrProtocols.HBA))
+                if (wizardModel.srProtocol.Equals(SrProtocols.ISCSI) || wizardModel.srProtocol.Equals(SrProtocols.FCP))
                 {
                     // If the checkbox is checked, we are creating a volume wrapper and we're making a vol called 'srName'.
                     if (wizardModel.createVolumeWrapper)
@@ -855,7 +854,7 @@ namespace VSC.Wizard.Provision
             double size = getDoubleValue(storageRepositorySizeTextBox.Text.Trim());
             double sizeInBytes = getSizeInBytes(size);
             // 100 MB is the minimum for both the SR size and the grow increment.
-            double minSizeInBytes = Sizes.Convert(100, AlbeZo.Size.MB, AlbeZo.Size.BYTES);
+            double minSizeInBytes = Sizes.Convert(100, AlbeZo.Size.MEGABYTE, AlbeZo.Size.BYTE);
 
             double requiredAggregateSpace = 0;
 
@@ -873,7 +872,7 @@ namespace VSC.Wizard.Provision
                 // division is exact; for example 12 clones over 3 SRs gives 4 clones per SR.
                 double numberOfMasterClonesNeeded = cloneWizardModel.cloneNames.Count / int.Parse(numberOfStorageRepositoriesComboBox.SelectedItem.ToString());
                 double numberOfMasterClones = Math.Ceiling(numberOfMasterClonesNeeded / masterLimit);
-                long oneGB = (long)Sizes.Convert(1, AlbeZo.Size.GB, AlbeZo.Size.BYTES);
+                long oneGB = (long)Sizes.Convert(1, AlbeZo.Size.GIGABYTE, AlbeZo.Size.BYTE);
                 // Worked example: 20 GB of clones, 4 clones per SR and a shared-blocks limit of 2
                 // gives Ceiling(4 / 2) = 2 master copies, so 20 + 20 * 2 + 1 = 61 GB is required.
                 // If the size is below the 100 MB minimum, this is never computed and stays 0,
@@ -884,7 +883,7 @@ namespace VSC.Wizard.Provision
                 {
                     Size dt = GetWizardModel().sizeDisplayType;
                     String displayType = GetSizeString(dt);
-                    requiredAggregateSpace = Sizes.Convert(requiredAggregateSpace, AlbeZo.Size.BYTES, dt);
+                    requiredAggregateSpace = Sizes.Convert(requiredAggregateSpace, AlbeZo.Size.BYTE, dt);
                     errorProvider.SetError(sizeComboBox, String.Format(Resources.Validation_Not_Enough_Space_For_Clones, requiredAggregateSpace.ToString("F2") + " " + displayType));
                     error = true;
                 }
@@ -903,7 +902,7 @@ namespace VSC.Wizard.Provision
                     error = true;
                 }
             }
-            else if (wizardModel.srProtocol.Equals(SrProtocols.iSCSI) || wizardModel.srProtocol.Equals(SrProtocols.HBA))
+            else if (wizardModel.srProtocol.Equals(SrProtocols.ISCSI) || wizardModel.srProtocol.Equals(SrProtocols.FCP))
             {
                 if (!isValidLvmSrSize(size, sizeInBytes))
                 {
@@ -953,7 +952,7 @@ namespace VSC.Wizard.Provision
                 double maxVolSize = VolumeMaximums.GetMaxDenseVolSize(elsatraController, elsatraController.Aggregates[aggName[0].Trim()]);
                 if (getSizeInBytes(maxSize) > maxVolSize)
                 {
-                    String maxDisplaySize = Sizes.Convert(maxVolSize, AlbeZo.Size.BYTES, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString();
+                    String maxDisplaySize = Sizes.Convert(maxVolSize, AlbeZo.Size.BYTE, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString();
                     String displayType = GetSizeStringFromIndex(sizeComboBox.SelectedIndex);
                     errorProvider.SetError(maxStorageRepositorySizeTypeLabel, String.Format(Resources.Validation_Max_Size_Too_Large, maxDisplaySize, displayType));
                     error = true;
@@ -970,10 +969,10 @@ namespace VSC.Wizard.Provision
             int numDecimals = 0;
             switch (GetSizeFromIndex(sizeComboBox.SelectedIndex))
             {
-                case AlbeZo.Size.GB:
+                case AlbeZo.Size.GIGABYTE:
                     numDecimals = 2;
                     break;
-                case AlbeZo.Size.TB:
+                case AlbeZo.Size.TERABYTE:
                     numDecimals = 4;
                     break;
                 default:
@@ -993,7 +992,7 @@ namespace VSC.Wizard.Provision
 
                 if (cloning && requiredAggregateSpace > aggr.AvailableSize)
                 {
-                    double overallocation = Sizes.Convert(requiredAggregateSpace, AlbeZo.Size.BYTES, convertTo);
+                    double overallocation = Sizes.Convert(requiredAggregateSpace, AlbeZo.Size.BYTE, convertTo);
                     String size = overallocation.ToString("F" + numDecimals);
 
                     msg = String.Format(Resources.Validation_Aggregate_Needs_Space_For_Clones, size, displayType);
@@ -1004,7 +1003,7 @@ namespace VSC.Wizard.Provision
 
                 if (srSizeInBytes > volSizeLimit)
                 {
-                    String maxDisplaySize = Sizes.Convert(volSizeLimit, AlbeZo.Size.BYTES, convertTo).ToString("F" + numDecimals);
+                    String maxDisplaySize = Sizes.Convert(volSizeLimit, AlbeZo.Size.BYTE, convertTo).ToString("F" + numDecimals);
 
                     msg = String.Format(Resources.Validation_Size_Must_Be_Maximum, maxDisplaySize, displayType);
                     errorProvider.SetError(sizeComboBox, msg);
@@ -1047,10 +1046,10 @@ namespace VSC.Wizard.Provision
 			int numDecimals = 0;
             switch (GetSizeFromIndex(sizeComboBox.SelectedIndex))
             {
-                case AlbeZo.Size.GB:
+                case AlbeZo.Size.GIGABYTE:
                     numDecimals = 2;
                     break;
-                case AlbeZo.Size.TB:
+                case AlbeZo.Size.TERABYTE:
                     numDecimals = 4;
                     break;
                 default:
@@ -1074,14 +1073,14 @@ namespace VSC.Wizard.Provision
                 {
                     // Data ONTAP will never thin-provision a volume wrapper greater than the available size of the aggregate.
                     double thinAggrSize = Properties.Settings.Default.space_reserve_volume_wrapper ? Math.Min(maxDenseVolSize, aggr.AvailableSize) : maxDenseVolSize;
-                    double buffer = Sizes.Convert(Properties.Settings.Default.volume_wrapper_buffer, AlbeZo.Size.GB, AlbeZo.Size.BYTES);
+                    double buffer = Sizes.Convert(Properties.Settings.Default.volume_wrapper_buffer, AlbeZo.Size.GIGABYTE, AlbeZo.Size.BYTE);
                     double availableSpace = thinAggrSize - buffer;
                     maxWrapperSize = Math.Min(availableSpace, managementMax);
                 }
                 else
                 {
                     double availableAggrSize = aggr.AvailableSize;
-                    double buffer = Sizes.Convert(Properties.Settings.Default.volume_wrapper_buffer, AlbeZo.Size.GB, AlbeZo.Size.BYTES);
+                    double buffer = Sizes.Convert(Properties.Settings.Default.volume_wrapper_buffer, AlbeZo.Size.GIGABYTE, AlbeZo.Size.BYTE);
                     double availableSpace = availableAggrSize - buffer;
                     maxWrapperSize = Math.Min(Math.Min(maxDenseVolSize, availableSpace), managementMax);
                 }
@@ -1093,7 +1092,7 @@ namespace VSC.Wizard.Provision
                 }
                 if (srSizeInBytes > maxWrapperSize)
                 {
-                    String displaySize = Sizes.Convert(maxWrapperSize, AlbeZo.Size.BYTES, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString("F" + numDecimals);
+                    String displaySize = Sizes.Convert(maxWrapperSize, AlbeZo.Size.BYTE, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString("F" + numDecimals);
                     String displayType = GetSizeStringFromIndex(sizeComboBox.SelectedIndex);
                     errorProvider.SetError(sizeComboBox, String.Format(Resources.Validation_Size_Must_Be_Maximum, displaySize, displayType));
                     return false;
@@ -1103,7 +1102,7 @@ namespace VSC.Wizard.Provision
             {
                 if (srSizeInBytes > managementMax)
                 {
-                    String displaySize = Sizes.Convert(managementMax, AlbeZo.Size.BYTES, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString("F" + numDecimals);
+                    String displaySize = Sizes.Convert(managementMax, AlbeZo.Size.BYTE, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString("F" + numDecimals);
                     String displayType = GetSizeStringFromIndex(sizeComboBox.SelectedIndex);
                     errorProvider.SetError(sizeComboBox, String.Format(Resources.Validation_Size_Must_Be_Maximum, displaySize, displayType));
                     return false;
@@ -1117,7 +1116,7 @@ namespace VSC.Wizard.Provision
                 double availableVolSize = Math.Min((double)volume.AvailableSize, managementMax);
                 if (srSizeInBytes > availableVolSize)
                 {
-                    String displaySize = Sizes.Convert(availableVolSize, AlbeZo.Size.BYTES, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString("F" + numDecimals);
+                    String displaySize = Sizes.Convert(availableVolSize, AlbeZo.Size.BYTE, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString("F" + numDecimals);
                     String displayType = GetSizeStringFromIndex(sizeComboBox.SelectedIndex);
                     errorProvider.SetError(sizeComboBox, String.Format(Resources.Validation_Size_Must_Be_Maximum, displaySize, displayType));
                     return false;

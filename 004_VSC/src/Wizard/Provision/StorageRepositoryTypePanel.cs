@@ -12,7 +12,6 @@ using Chronophasia.data;
 using Quatero.Cmdlets;
 
 using log4net;
-using VSC.BackgroundJobs;
 
 namespace VSC.Wizard.Provision
 {
@@ -105,7 +104,7 @@ namespace VSC.Wizard.Provision
                 this.nfsRadioButton.Checked = false;
                 if (wizardModel.srProtocol.Equals(SrProtocols.NFS))
                 {
-                    wizardModel.srProtocol = SrProtocols.NONE;
+                    wizardModel.srProtocol = SrProtocols.UNKNOWN;
                 }
             }
             if (!iscsiAllowed)
@@ -121,16 +120,16 @@ namespace VSC.Wizard.Provision
                 this.iscsiRadioButton.Checked = false;
                 if (wizardModel.srProtocol.Equals(SrProtocols.ISCSI))
                 {
-                    wizardModel.srProtocol = SrProtocols.NONE;
+                    wizardModel.srProtocol = SrProtocols.UNKNOWN;
                 }
             }
             if (!fcAllowed)
             {
                 warningProvider.SetError(this.fibreChannelRadioButton, VSC.Properties.Resources.ERR1133);
                 this.fibreChannelRadioButton.Checked = false;
-                if (wizardModel.srProtocol.Equals(SrProtocols.FIBRECHANNEL))
+                if (wizardModel.srProtocol.Equals(SrProtocols.FCP))
                 {
-                    wizardModel.srProtocol = SrProtocols.NONE;
+                    wizardModel.srProtocol = SrProtocols.UNKNOWN;
                 }
             }
             else
@@ -253,7 +252,7 @@ namespace VSC.Wizard.Provision
             {
                 return;
             }
-            wizardModel.srProtocol = SrProtocols.FIBRECHANNEL;
+            wizardModel.srProtocol = SrProtocols.FCP;
             this.validate();
         }
 
@@ -264,7 +263,7 @@ namespace VSC.Wizard.Provision
         {
             return wizardModel.srProtocol.Equals(SrProtocols.NFS) ||
                 wizardModel.srProtocol.Equals(SrProtocols.ISCSI) ||
-                (wizardModel.srProtocol.Equals(SrProtocols.FIBRECHANNEL) && wizardModel.wwpn != null && wizardModel.wwpn.Length > 0);
+                (wizardModel.srProtocol.Equals(SrProtocols.FCP) && wizardModel.wwpn != null && wizardModel.wwpn.Length > 0);
         }
 
         private void loadWwpn()

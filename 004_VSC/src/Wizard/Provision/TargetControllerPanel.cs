@@ -8,13 +8,10 @@ using AlbeZo;
 using AlbeZo.data;
 using Quatero.Cmdlets;
 using VSC.Wizard.Common;
-using VSC.main;
 using VSC.RBAC;
 using VSC.Wizard;
-using VSC.Resource;
 using XenAPI;
 using log4net;
-using AlbeZo.transport.dto;
 
 namespace VSC.Wizard.Provision
 {
@@ -90,7 +87,7 @@ namespace VSC.Wizard.Provision
                 if (ctrl.isDirectConnectController())
                 {
                     if (!(ctrl is ElsatraDataVServer) 
-                    || ((ElsatraDataVServer)ctrl).State.Equals(ElsatraObject.States.Online))
+                    || ((ElsatraDataVServer)ctrl).State.Equals(ElsatraDataVServer.States.RUNNING))
                     {
                         controllerComboBox.Items.Add(ctrl);
                     }
@@ -141,7 +138,7 @@ namespace VSC.Wizard.Provision
 
                 foreach (ElsatraDataVServer ctrl in admin.DataVServers.Values.OrderBy(vs => vs.Name))
                 {
-                    if (ctrl.State.Equals(ElsatraObject.States.Online))
+                    if (ctrl.State.Equals(ElsatraDataVServer.States.RUNNING))
                     {
                         passThroughComboBox.Items.Add(ctrl.Name);
                     }
@@ -173,7 +170,7 @@ namespace VSC.Wizard.Provision
 
                     // One stale vFiler is enough to refresh and save all of the filer's children.
                     // The break keeps it to a single refresh per selection.
-                    if ( vf.Status.Equals(ElsatraVFiler.StatusType.NEED_TO_REFRESH_VFILERS_INFO) )
+                    if ( vf.Status.Equals(ElsatraVFiler.StatusType.UNKNOWN) )
                     {
                         controllerManager.UpdateChildren(physFiler);
                         controllerManager.Save();
