@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Chronophasia;
@@ -20,15 +19,14 @@ namespace VSC
         private static readonly ILog log = LogManager.GetLogger(typeof(LogZipper));
 
         /// <summary>
-        /// Writes SystemDetails.txt in the logs folder: the program version, the pool and each host
-        /// with its address and version. A failure is only logged, since the details only help support.
+        /// Writes SystemDetails.txt in the logs folder: the pool and each host with its address and
+        /// version. A failure is only logged, since the details only help support.
         /// </summary>
         public static void SaveSystemDetails(Session session)
         {
             try
             {
                 StringBuilder details = new StringBuilder();
-                details.AppendLine("Program version: " + Assembly.GetExecutingAssembly().GetName().Version);
                 foreach (XenRef<Pool> pool in Pool.get_all(session))
                 {
                     details.AppendLine("Pool: " + Pool.get_record(session, pool).name_label + " (" + session.Url + ")");

@@ -135,16 +135,17 @@ namespace VSC.Wizard
             titleLabel.Text = panel.PanelTitle;
             headerLabel.Text = panel.PanelHeader;
             stepLabels[index].Font = new Font(Font, FontStyle.Bold);
-            panel.Dock = DockStyle.Fill;
-            contentPanel.Controls.Add(panel);
-
             previousButton.Enabled = index > 0;
             nextButton.Enabled = index < panels.Count - 1;
             finishButton.Enabled = index == panels.Count - 1;
 
+            // Rendered before it is shown: a grid filled while shown raises its selection events
+            // (under Mono) before the new rows hold their values.
             panel.render();
             if (Showable && !IsDisposed)
             {
+                panel.Dock = DockStyle.Fill;
+                contentPanel.Controls.Add(panel);
                 panel.validate();
             }
         }
@@ -216,38 +217,39 @@ namespace VSC.Wizard
             // wizardHeaderPanel
             // 
             this.wizardHeaderPanel.BackColor = SystemColors.Window;
+            // Sized to the window first, so that its right-anchored icon keeps its place.
+            this.wizardHeaderPanel.Size = new Size(876, 64);
             this.wizardHeaderPanel.Dock = DockStyle.Top;
-            this.wizardHeaderPanel.Height = 64;
             this.wizardHeaderPanel.Controls.Add(this.headerLabel);
             this.wizardHeaderPanel.Controls.Add(this.titleLabel);
             this.wizardHeaderPanel.Controls.Add(this.wizardIcon);
             this.titleLabel.Font = new Font(this.Font, FontStyle.Bold);
             this.titleLabel.Location = new Point(16, 12);
-            this.titleLabel.Size = new Size(760, 18);
+            this.titleLabel.Size = new Size(780, 18);
             this.headerLabel.Location = new Point(32, 34);
-            this.headerLabel.Size = new Size(744, 18);
+            this.headerLabel.Size = new Size(764, 18);
             this.wizardIcon.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            this.wizardIcon.Location = new Point(800, 8);
+            this.wizardIcon.Location = new Point(820, 8);
             this.wizardIcon.Size = new Size(48, 48);
             this.wizardIcon.SizeMode = PictureBoxSizeMode.CenterImage;
             // 
             // wizardStepsPanel
             // 
             this.wizardStepsPanel.Dock = DockStyle.Left;
-            this.wizardStepsPanel.Width = 180;
+            this.wizardStepsPanel.Width = 200;
             this.wizardStepsPanel.Padding = new Padding(0, 12, 0, 0);
             // 
             // buttons
             // 
+            buttonPanel.Size = new Size(876, 48);
             buttonPanel.Dock = DockStyle.Bottom;
-            buttonPanel.Height = 48;
             Button[] buttons = { this.previousButton, this.nextButton, this.finishButton, this.cancelButton };
             string[] texts = { "< Previous", "Next >", "Finish", "Cancel" };
             for (int i = 0; i < buttons.Length; i++)
             {
                 buttons[i].Text = texts[i];
                 buttons[i].Size = new Size(88, 26);
-                buttons[i].Location = new Point(476 + i * 94, 11);
+                buttons[i].Location = new Point(496 + i * 94, 11);
                 buttons[i].Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
                 buttonPanel.Controls.Add(buttons[i]);
             }
@@ -262,7 +264,7 @@ namespace VSC.Wizard
             // 
             // WizardWindow
             // 
-            this.ClientSize = new Size(856, 557);
+            this.ClientSize = new Size(876, 557);
             this.Controls.Add(this.contentPanel);
             this.Controls.Add(this.wizardStepsPanel);
             this.Controls.Add(buttonPanel);
