@@ -3,7 +3,6 @@ using System.Management.Automation;
 using System.Collections.Generic;
 
 using log4net;
-using Quatero.Logging;
 
 using NetApp.Ontapi;
 using NetApp.Ontapi.Filer.C;
@@ -189,7 +188,7 @@ namespace Quatero.Cmdlets {
                             WriteVerbose("Starting Sis");
                             util.Invoker.StartSis(Controller, volumename);
                         }
-                        else if (vol.SisStatus != AlbeZo.data.ElsatraVolume.SisStatuses.SIS_STATE_ENABLED) {
+                        else if (vol.SisStatus != AlbeZo.data.ElsatraVolume.SisStatuses.ACTIVE) {
                             // in case dedupe is STATE_ENABLED, don't do anything
                             logger.Info("Starting Sis");
                             WriteVerbose("Starting Sis");
@@ -199,7 +198,7 @@ namespace Quatero.Cmdlets {
                     else if (DedupeAction == DedupeActions.STOP) {
                         // STOP is only sent in SIS_STATE_ENABLED. In any other state it does
                         // nothing.
-                        if (vol.SisStatus == AlbeZo.data.ElsatraVolume.SisStatuses.SIS_STATE_ENABLED) {
+                        if (vol.SisStatus == AlbeZo.data.ElsatraVolume.SisStatuses.ACTIVE) {
                             logger.Info("Stopping Sis");
                             WriteVerbose("Stopping Sis");
                             util.Invoker.StopSis(Controller, volumename);
@@ -214,7 +213,7 @@ namespace Quatero.Cmdlets {
                     }
                     else if (DedupeAction == DedupeActions.DISABLE) {
                         // Stop must come before disable for a volume in SIS_STATE_ENABLED.
-                        if (vol.SisStatus == AlbeZo.data.ElsatraVolume.SisStatuses.SIS_STATE_ENABLED) {
+                        if (vol.SisStatus == AlbeZo.data.ElsatraVolume.SisStatuses.ACTIVE) {
                             // if SiS status is SIS_STATE_ENABLED, you have to stop SIS first
                             logger.Info("Stopping and disabling Sis");
                             WriteVerbose("Stopping Sis");

@@ -6,7 +6,6 @@ using NetApp.Ontapi;
 using NetApp.Ontapi.Filer.C;
 using XenAPI;
 using log4net;
-using Quatero.Logging;
 
 using Quatero.Cmdlets.util;
 using Quatero.Cmdlets.spec;

@@ -10,7 +10,6 @@ using XenAPI;
 using NetApp.Ontapi;
 using NetApp.Ontapi.Filer.C;
 using log4net;
-using Quatero.Logging;
 
 using Quatero.Cmdlets.util;
 

@@ -104,10 +104,10 @@ namespace Quatero.Cmdlets.data {
             var size = preferences["volume_wrapper_buffer"] != null ? System.Convert.ToInt64(preferences["volume_wrapper_buffer"]) : 5L;
             // The buffer is given in GiB; the default of 5 GiB becomes 5 * 1024^3 = 5368709120
             // bytes.
-            VolumeWrapperBuffer = (long) AlbeZo.Sizes.Convert(size, Size.GiB, Size.Byte);
+            VolumeWrapperBuffer = (long) AlbeZo.Sizes.Convert(size, Size.GIGABYTE, Size.BYTE);
             // The minimum is fixed at 5 GiB and is not read from the table; it is not applied to
             // VolumeWrapperBuffer here.
-            MinimumVolumeWrapperBuffer = (long) AlbeZo.Sizes.Convert(5, Size.GiB, Size.Byte);
+            MinimumVolumeWrapperBuffer = (long) AlbeZo.Sizes.Convert(5, Size.GIGABYTE, Size.BYTE);
             
             SpaceReserveVolumeWrapper = (bool?) preferences["space_reserve_volume_wrapper"] ?? false;
             VolumeWrapperAutoGrowIncrementPercentage = (int?) preferences["volume_wrapper_autogrow_increment"] ?? 5;

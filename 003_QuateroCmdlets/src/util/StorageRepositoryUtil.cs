@@ -19,9 +19,6 @@ using AlbeZo.data;
 using NetApp.Ontapi;
 using NetApp.Ontapi.Filer;
 using NetApp.Ontapi.Filer.C;
-using NetApp.Ontapi.File;
-using NetApp.Ontapi.File.C;
-using NetApp.Ontapi.Security;
 using Quatero.Cmdlets.data;
 using Quatero.Cmdlets.spec;
 
@@ -241,9 +238,9 @@ namespace Quatero.Cmdlets.util {
 					if (lunSize <= 0) {
 						lunSize = NaControllerCmdletUtils.ParseDataSize(srSpec.Size) + preferences.MinimumVolumeWrapperBuffer;
 					}
-					string volSpaceGuarentee = ElsatraVolume.SpaceGuarantees.volume.ToString().ToLower();
+					string volSpaceGuarentee = ElsatraVolume.SpaceGuarantees.VOLUME.ToString().ToLower();
 					if (!preferences.SpaceReserveVolumeWrapper) {
-						volSpaceGuarentee = ElsatraVolume.SpaceGuarantees.none.ToString().ToLower();
+						volSpaceGuarentee = ElsatraVolume.SpaceGuarantees.NONE.ToString().ToLower();
 					}
 					Invoker.CreateVolume(controller, containingObjectName, srSpec.Container, lunSize.ToString(), volSpaceGuarentee);
 					Invoker.SetVolumeOptions(controller, containingObjectName, srSpec.VolOptions.ToHashtable());
@@ -1045,7 +1042,7 @@ namespace Quatero.Cmdlets.util {
 				NcController ncController = (NcController)controller;
 				// MG35702, 36067 - Check for existing export rule
 				Boolean foundRule = false;
-				List<ElsatraExportRule> exportRules = Invoker.GetExportRules(controller);
+				HashSet<ElsatraExportRule> exportRules = Invoker.GetExportRules(controller);
 				foreach (ElsatraExportRule rule in exportRules) {
 					if ("default".Equals(rule.PolicyName)) {
 						foundRule = true;
@@ -1095,7 +1092,7 @@ namespace Quatero.Cmdlets.util {
 			foreach (ElsatraIGroup group in iGroups.Values) {
 				// The initiator set must match exactly and the OS type must be xen. A superset or
 				// a subset does not match.
-				if ((group.OperatingSystem == ElsatraIGroup.OperatingSystems.xen) && (group.Initiators.Count == initiators.Count) && group.Initiators.All(x => initiators.Contains(x)) && initiators.All(x => group.Initiators.Contains(x))) {
+				if ((group.OperatingSystem == ElsatraIGroup.OperatingSystems.XEN) && (group.Initiators.Count == initiators.Count) && group.Initiators.All(x => initiators.Contains(x)) && initiators.All(x => group.Initiators.Contains(x))) {
 					igroupName = group.Name;
 					break;
 				}
@@ -1107,7 +1104,7 @@ namespace Quatero.Cmdlets.util {
 			String igroupName = null;
 			IDictionary<String, ElsatraIGroup> iGroups = Invoker.GetIGroups(controller);
 			foreach (ElsatraIGroup group in iGroups.Values) {
-				if ((group.OperatingSystem == ElsatraIGroup.OperatingSystems.xen) && (group.Initiators.Count == initiators.Count) && (group.IsAluaEnabled == isAlua) && group.Initiators.All(x => initiators.Contains(x)) && initiators.All(x => group.Initiators.Contains(x))) {
+				if ((group.OperatingSystem == ElsatraIGroup.OperatingSystems.XEN) && (group.Initiators.Count == initiators.Count) && (group.IsAluaEnabled == isAlua) && group.Initiators.All(x => initiators.Contains(x)) && initiators.All(x => group.Initiators.Contains(x))) {
 					igroupName = group.Name;
 					break;
 				}
