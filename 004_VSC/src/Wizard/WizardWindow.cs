@@ -218,7 +218,7 @@ namespace VSC.Wizard
             // 
             this.wizardHeaderPanel.BackColor = SystemColors.Window;
             // Sized to the window first, so that its right-anchored icon keeps its place.
-            this.wizardHeaderPanel.Size = new Size(876, 64);
+            this.wizardHeaderPanel.Size = new Size(903, 64);
             this.wizardHeaderPanel.Dock = DockStyle.Top;
             this.wizardHeaderPanel.Controls.Add(this.headerLabel);
             this.wizardHeaderPanel.Controls.Add(this.titleLabel);
@@ -229,7 +229,7 @@ namespace VSC.Wizard
             this.headerLabel.Location = new Point(32, 34);
             this.headerLabel.Size = new Size(764, 18);
             this.wizardIcon.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            this.wizardIcon.Location = new Point(820, 8);
+            this.wizardIcon.Location = new Point(847, 8);
             this.wizardIcon.Size = new Size(48, 48);
             this.wizardIcon.SizeMode = PictureBoxSizeMode.CenterImage;
             // 
@@ -241,7 +241,7 @@ namespace VSC.Wizard
             // 
             // buttons
             // 
-            buttonPanel.Size = new Size(876, 48);
+            buttonPanel.Size = new Size(903, 48);
             buttonPanel.Dock = DockStyle.Bottom;
             Button[] buttons = { this.previousButton, this.nextButton, this.finishButton, this.cancelButton };
             string[] texts = { "< Previous", "Next >", "Finish", "Cancel" };
@@ -249,7 +249,7 @@ namespace VSC.Wizard
             {
                 buttons[i].Text = texts[i];
                 buttons[i].Size = new Size(88, 26);
-                buttons[i].Location = new Point(496 + i * 94, 11);
+                buttons[i].Location = new Point(523 + i * 94, 11);
                 buttons[i].Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
                 buttonPanel.Controls.Add(buttons[i]);
             }
@@ -262,9 +262,9 @@ namespace VSC.Wizard
             // 
             this.contentPanel.Dock = DockStyle.Fill;
             // 
-            // WizardWindow
+            // WizardWindow: the steps beside the largest panel (703 x 462)
             // 
-            this.ClientSize = new Size(876, 557);
+            this.ClientSize = new Size(903, 574);
             this.Controls.Add(this.contentPanel);
             this.Controls.Add(this.wizardStepsPanel);
             this.Controls.Add(buttonPanel);
