@@ -95,10 +95,10 @@ namespace VSC
                 ElsatraVolume volume = controller.GetVolume(path);
                 found = volume != null;
                 // "/vol/<name>" on a filer, "/<name>" (the junction path) on a vserver.
-                return found ? volume.Name : path.TrimEnd('/').Substring(path.TrimEnd('/').LastIndexOf('/') + 1);
+                string mountName = path.TrimEnd('/');
+                return found ? volume.Name : mountName.Substring(mountName.LastIndexOf('/') + 1);
             }
-            bool lunFound;
-            ElsatraLun lun = FindLun(controllerManager, controller, deviceConfig, out lunFound);
+            ElsatraLun lun = FindLun(controllerManager, controller, deviceConfig, out found);
             found = lun != null && controller.Volumes.ContainsKey(lun.VolumeName);
             return lun != null ? lun.VolumeName : null;
         }
