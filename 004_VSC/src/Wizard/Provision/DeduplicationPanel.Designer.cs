@@ -77,7 +77,7 @@ namespace VSC.Wizard.Provision
 			this.tableLayoutPanel1.ColumnCount = 2;
 			this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 70F));
 			this.tableLayoutPanel1.ColumnStyles.Add(new System.Windows.Forms.ColumnStyle(System.Windows.Forms.SizeType.Percent, 30F));
-			this.tableLayoutPanel1.Controls.Add(this.deduplicationSettings, 0, 0);
+			this.tableLayoutPanel1.Controls.Add(this.deduplicationSettings, 1, 0);
 			this.tableLayoutPanel1.Controls.Add(this.deduplicationStatus, 0, 0);
 			this.tableLayoutPanel1.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.tableLayoutPanel1.Location = new System.Drawing.Point(23, 98);

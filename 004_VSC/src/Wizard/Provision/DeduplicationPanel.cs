@@ -271,12 +271,12 @@ namespace VSC.Wizard.Provision
 			{
 				if (enableDedupeCheckBox.Checked)
 				{
-					action = DedupeActions.ENABLE;
+					action = DedupeActions.DISABLE;
 					startDedupeCheckBox.Enabled = false;
 				}
 				else
 				{
-					action = DedupeActions.DISABLE;
+					action = DedupeActions.ENABLE;
 					startDedupeCheckBox.Enabled = true;
 				}
 			}
@@ -284,12 +284,12 @@ namespace VSC.Wizard.Provision
 			{
 				if (enableDedupeCheckBox.Checked)
 				{
-					action = DedupeActions.DISABLE;
+					action = DedupeActions.ENABLE;
 					startDedupeCheckBox.Enabled = true;
 				}
 				else
 				{
-					action = DedupeActions.ENABLE;
+					action = DedupeActions.DISABLE;
 					startDedupeCheckBox.Enabled = false;
 				}
 			}
@@ -385,9 +385,9 @@ namespace VSC.Wizard.Provision
 				ElsatraPhysicalFiler filer = (ElsatraPhysicalFiler) controller;
 				result = filer.IsLicensed("a_sis");
 			}
-			else if (controller is ElsatraAdminVServer)
+			else if (controller is ElsatraDataVServer && ((ElsatraDataVServer) controller).AdminVServer != null)
 			{
-				ElsatraAdminVServer filer = (ElsatraAdminVServer) controller;
+				ElsatraAdminVServer filer = ((ElsatraDataVServer) controller).AdminVServer;
 				result = filer.IsLicensed("a_sis");
 			}
 
