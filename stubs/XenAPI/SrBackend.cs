@@ -74,7 +74,8 @@ namespace XenAPI
         /// <summary>
         /// A block probe without SCSIid fails with SR_BACKEND_FAILURE_107 and XML of the LUNs the host
         /// sees: those mapped to igroups holding its IQN (on the target's controller) or its FC port
-        /// names. iSCSI lists serial before SCSIid, FC lists SCSIid before serial.
+        /// names. iSCSI lists serial before SCSIid, FC lists SCSIid before serial; one element a line,
+        /// as the hypervisor prints it.
         /// </summary>
         internal static string Probe(Lab lab, string hostRef, Dictionary<string, string> deviceConfig, string type)
         {
@@ -82,11 +83,11 @@ namespace XenAPI
             StringBuilder xml = new StringBuilder(iscsi ? "<iscsi-target>" : "<Devlist>");
             foreach (Storage.Lun lun in HostLuns(lab, hostRef, deviceConfig, type))
             {
-                xml.AppendFormat(iscsi ? "<LUN><serial>{0}</serial><size>{1}</size><SCSIid>{2}</SCSIid></LUN>"
-                    : "<BlockDevice><SCSIid>{2}</SCSIid><serial>{0}</serial><size>{1}</size></BlockDevice>",
+                xml.AppendFormat(iscsi ? "\n\t<LUN>\n\t\t<serial>{0}</serial>\n\t\t<size>{1}</size>\n\t\t<SCSIid>{2}</SCSIid>\n\t</LUN>"
+                    : "\n\t<BlockDevice>\n\t\t<SCSIid>{2}</SCSIid>\n\t\t<serial>{0}</serial>\n\t\t<size>{1}</size>\n\t</BlockDevice>",
                     lun.Serial, lun.Size, lun.ScsiId);
             }
-            xml.Append(iscsi ? "</iscsi-target>" : "</Devlist>");
+            xml.Append(iscsi ? "\n</iscsi-target>" : "\n</Devlist>");
             throw new Failure("SR_BACKEND_FAILURE_107", "", "The SCSIid parameter is missing or incorrect", xml.ToString());
         }
 
