@@ -1,0 +1,271 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Management.Automation;
+using System.Reflection;
+using System.Windows.Forms;
+using AlbeZo.data;
+using Chronophasia;
+using Chronophasia.data;
+using VSC.Properties;
+using VSC.Wizard;
+using VSC.Wizard.Provision;
+using XenAPI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The CreateStorageRepository command: the wizard the program builds (target controller, repository
+    /// type, details, summary), shown and filled through its fields and buttons as a user fills it, on a
+    /// temp lab and HOME. It needs a display (DISPLAY, e.g. Xvfb).
+    /// </summary>
+    public class CreateStorageRepositoryTests
+    {
+        /// <summary>The wizard window of CreateStorageRepositoryWizard, shown (not modal) so that its buttons work.</summary>
+        private sealed class Wizard : System.IDisposable
+        {
+            public readonly WizardWindow Window;
+
+            public Wizard(GuiLab lab)
+            {
+                CreateStorageRepositoryWizard wizard = new CreateStorageRepositoryWizard(lab.Session, GuiLab.PoolUuid);
+                Window = (WizardWindow)typeof(CreateStorageRepositoryWizard).GetField("wizard", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(wizard);
+                Window.Show();
+            }
+
+            public void Dispose()
+            {
+                Window.Dispose();
+            }
+
+            /// <summary>A control of the current panel (or of the window) by its name.</summary>
+            public T Field<T>(string name) where T : Control
+            {
+                return (T)Window.Controls.Find(name, true).Single();
+            }
+
+            /// <summary>Clicks a button of the window; returns the captions of the windows it opened (closed).</summary>
+            public List<string> Click(string text)
+            {
+                Button button = All(Window).OfType<Button>().Single(b => b.Text == text);
+                return GuiLab.Answering(() => button.PerformClick());
+            }
+
+            public bool Enabled(string text)
+            {
+                return All(Window).OfType<Button>().Single(b => b.Text == text).Enabled;
+            }
+
+            /// <summary>The message the current panel's error provider shows beside the control, or "".</summary>
+            public string Error(string name)
+            {
+                WizardPanel panel = All(Window).OfType<WizardPanel>().Single();
+                ErrorProvider errors = (ErrorProvider)typeof(WizardPanel).GetField("errorProvider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+                return errors.GetError(Field<Control>(name));
+            }
+
+            /// <summary>The first two steps: the controller (and its vserver or vfiler, as the panel picks it), then the protocol.</summary>
+            public void Target(string controller, string protocolButton)
+            {
+                ComboBox controllers = Field<ComboBox>("controllerComboBox");
+                controllers.SelectedItem = controllers.Items.Cast<ElsatraController>().Single(c => c.Name == controller);
+                Assert.Empty(Click("Next >"));
+                Field<RadioButton>(protocolButton).Checked = true;
+                Assert.Empty(Click("Next >"));
+            }
+
+            /// <summary>The details step: name, size in GB and the container (aggregate or volume).</summary>
+            public void Details(string name, string sizeGb, string container)
+            {
+                Field<TextBox>("storageRepositoryNameTextBox").Text = name;
+                Field<TextBox>("storageRepositorySizeTextBox").Text = sizeGb;
+                ComboBox containers = Field<ComboBox>("aggVolComboBox");
+                containers.SelectedItem = containers.Items.Cast<string>().Single(c => c.StartsWith(container + " "));
+            }
+
+            private static IEnumerable<Control> All(Control parent)
+            {
+                return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+            }
+        }
+
+        /// <summary>Whether srcontrollers.dat holds the SR with its controller.</summary>
+        private static bool Persisted(GuiLab lab, string srName, ElsatraController controller)
+        {
+            string uuid = SR.get_uuid(lab.Session, SR.get_by_name_label(lab.Session, srName).Single());
+            return File.ReadAllLines(Path.Combine(VSC.ProgramFolders.Data, "srcontrollers.dat")).Contains(uuid + "=" + controller.Id);
+        }
+
+        [Fact]
+        public void NfsRepositoryIsCreatedOnTheClusterVserverWithAutogrow()
+        {
+            GuiLab lab = new GuiLab();
+            ElsatraDataVServer svm = lab.Cluster1().DataVServers["svm1"];
+            using (Wizard wizard = new Wizard(lab))
+            {
+                wizard.Target("cluster1", "nfsRadioButton");
+                wizard.Details("nfscm", "2", "aggr1");
+                wizard.Field<CheckBox>("autoGrowVolWrapperCheckBox").Checked = true;
+                wizard.Field<TextBox>("growIncrementTextBox").Text = "1";
+                wizard.Field<TextBox>("maxStorageRepositoryTextBox").Text = "4";
+                Assert.Empty(wizard.Click("Next >"));
+
+                Assert.Empty(wizard.Click("Finish"));
+
+                XenRef<SR> sr = SR.get_by_name_label(lab.Session, "nfscm").Single();
+                Assert.Equal("nfs", SR.get_type(lab.Session, sr));
+                Assert.Equal(2L << 30, SR.get_record(lab.Session, sr).physical_size);
+                svm = (ElsatraDataVServer)GuiLab.Manager.GetController(svm.Id);
+                Assert.True(svm.Volumes["nfscm"].IsAutoSizeEnabled);
+                Assert.Equal(4L << 30, svm.Volumes["nfscm"].AutoSizeMaximum);
+                Assert.True(Persisted(lab, "nfscm", svm));
+            }
+        }
+
+        [Fact]
+        public void IscsiRepositoryIsCreatedInAnExistingVolume()
+        {
+            GuiLab lab = new GuiLab();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            using (Wizard wizard = new Wizard(lab))
+            {
+                wizard.Target("filer7", "iscsiRadioButton");
+                wizard.Details("iscsi7", "1", "lunvol");
+                Assert.Empty(wizard.Click("Next >"));
+
+                Assert.Empty(wizard.Click("Finish"));
+
+                XenRef<SR> sr = SR.get_by_name_label(lab.Session, "iscsi7").Single();
+                Assert.Equal("lvmoiscsi", SR.get_type(lab.Session, sr));
+                Assert.Equal(1L << 30, SR.get_record(lab.Session, sr).physical_size);
+                filer = (ElsatraPhysicalFiler)GuiLab.Manager.GetController(filer.Id);
+                Assert.True(filer.Luns.ContainsKey("/vol/lunvol/iscsi7"));
+                Assert.True(Persisted(lab, "iscsi7", filer));
+            }
+        }
+
+        [Fact]
+        public void FcRepositoryIsCreatedInItsOwnVolumeWithTheHostsPortNames()
+        {
+            GuiLab lab = new GuiLab();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            // The hosts' logins, as the Controllers window's host tab saves them: the port names are read over SSH.
+            foreach (XenHost host in HostUtil.GetXenHosts(lab.Session).Values)
+            {
+                host.Username = "root";
+                host.Password = "xenpass";
+                HostUtil.UpdateHost(host);
+            }
+            using (Wizard wizard = new Wizard(lab))
+            {
+                wizard.Target("filer7", "fibreChannelRadioButton");
+                wizard.Field<CheckBox>("autoGrowVolWrapperCheckBox").Checked = true;
+                wizard.Details("fc7", "1", "aggr1");
+                Assert.Empty(wizard.Click("Next >"));
+
+                Assert.Empty(wizard.Click("Finish"));
+
+                // The SR is on the new LUN (1 GB), not on another LUN the hosts see.
+                XenRef<SR> sr = SR.get_by_name_label(lab.Session, "fc7").Single();
+                Assert.Equal("lvmohba", SR.get_type(lab.Session, sr));
+                Assert.Equal(1L << 30, SR.get_record(lab.Session, sr).physical_size);
+                filer = (ElsatraPhysicalFiler)GuiLab.Manager.GetController(filer.Id);
+                Assert.True(filer.Luns.ContainsKey("/vol/fc7/fc7"));
+                Assert.True(filer.UsableVolumes.ContainsKey("fc7"));
+                Assert.True(Persisted(lab, "fc7", filer));
+            }
+        }
+    
+        [Fact]
+        public void TargetRefusesAUserWithoutTheRightToCreateStorage()
+        {
+            GuiLab lab = new GuiLab();
+            GuiLab.Manager.AddConnection(new ElsatraConnectionInfo("127.0.0.21", "vscuser", "vscpass", 0, false, 30000));
+            GuiLab.Manager.Save();
+            using (Wizard wizard = new Wizard(lab))
+            {
+
+                Assert.Equal(new[] { "Error 1129" }, wizard.Click("Next >"));
+                Assert.NotNull(wizard.Field<ComboBox>("controllerComboBox"));
+            }
+        }
+
+        [Fact]
+        public void DetailsRefuseBadNamesAndSizes()
+        {
+            GuiLab lab = new GuiLab();
+            lab.Filer7();
+            using (Wizard wizard = new Wizard(lab))
+            {
+                wizard.Target("filer7", "nfsRadioButton");
+                wizard.Details("", "2", "aggr0");
+                Assert.Equal(Resources.Validation_Invalid_SR_Name, wizard.Error("storageRepositoryNameTextBox"));
+                Assert.False(wizard.Enabled("Next >"));
+                wizard.Field<TextBox>("storageRepositoryNameTextBox").Text = "labnfs";
+                Assert.Equal(Resources.Validation_Duplicate_SR_Name, wizard.Error("storageRepositoryNameTextBox"));
+
+                wizard.Field<TextBox>("storageRepositoryNameTextBox").Text = "nfs8";
+                wizard.Field<TextBox>("storageRepositorySizeTextBox").Text = "0.05";
+                Assert.Equal(Resources.Validation_100_MB_Minimum, wizard.Error("sizeComboBox"));
+                wizard.Field<TextBox>("storageRepositorySizeTextBox").Text = "300";
+                Assert.Equal(Resources.Validation_Not_Enough_Space_For_SR, wizard.Error("aggVolComboBox"));
+                // Thin provisioned, the limit is the largest volume volumemaximums.xml gives filer7's model and release.
+                wizard.Field<CheckBox>("thinProvisionCheckBox").Checked = true;
+                wizard.Field<TextBox>("storageRepositorySizeTextBox").Text = "80000";
+                Assert.Equal(string.Format(Resources.Validation_Size_Must_Be_Maximum, "71680.00", Resources.GB), wizard.Error("sizeComboBox"));
+                Assert.False(wizard.Enabled("Next >"));
+
+                // A volume of that name (no SR) is found on Next.
+                wizard.Field<TextBox>("storageRepositorySizeTextBox").Text = "2";
+                wizard.Field<TextBox>("storageRepositoryNameTextBox").Text = "lunvol";
+                Assert.True(wizard.Enabled("Next >"));
+                Assert.Equal(new[] { "Error 1138" }, wizard.Click("Next >"));
+                Assert.NotNull(wizard.Field<TextBox>("storageRepositoryNameTextBox"));
+            }
+        }
+
+        [Fact]
+        public void LunDetailsRefuseALunInUseAndMoreThanTheVolumeHolds()
+        {
+            GuiLab lab = new GuiLab();
+            lab.Filer7();
+            using (Wizard wizard = new Wizard(lab))
+            {
+                wizard.Target("filer7", "iscsiRadioButton");
+                wizard.Details("iscsi8", "40", "lunvol");
+                Assert.Equal(string.Format(Resources.Validation_Size_Must_Be_Maximum, "30.00", Resources.GB), wizard.Error("sizeComboBox"));
+
+                wizard.Details("lun0", "1", "lunvol");
+                Assert.Equal(new[] { "Error 1139" }, wizard.Click("Next >"));
+            }
+        }
+
+        [Fact]
+        public void CmdletErrorIsShownWithItsCode()
+        {
+            GuiLab lab = new GuiLab();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            using (Wizard wizard = new Wizard(lab))
+            {
+                wizard.Target("filer7", "nfsRadioButton");
+                wizard.Details("nfsrace", "1", "aggr1");
+                Assert.Empty(wizard.Click("Next >"));
+                // Meanwhile the name is taken on the controller.
+                using (PowerShell ps = PowerShell.Create())
+                {
+                    ps.Runspace = VSC.Program.RUN_SPACE;
+                    ps.AddCommand("New-NaVol").AddParameter("Name", "nfsrace").AddParameter("Aggregate", "aggr1").AddParameter("Size", "1g")
+                        .AddParameter("Controller", filer.ConnectionInfo.PSObject);
+                    ps.Invoke();
+                }
+
+                Assert.Equal(new[] { "Error 1004" }, wizard.Click("Finish"));
+
+                Assert.Empty(SR.get_by_name_label(lab.Session, "nfsrace"));
+                GuiLab.Manager.UpdateVolumes(filer, false);
+                Assert.True(filer.Volumes.ContainsKey("nfsrace"));
+            }
+        }
+    }
+}
