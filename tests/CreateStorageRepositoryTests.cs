@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -7,6 +8,7 @@ using System.Windows.Forms;
 using AlbeZo.data;
 using Chronophasia;
 using Chronophasia.data;
+using Newtonsoft.Json.Linq;
 using VSC.Properties;
 using VSC.Wizard;
 using VSC.Wizard.Provision;
@@ -23,7 +25,7 @@ namespace Tests
     public class CreateStorageRepositoryTests
     {
         /// <summary>The wizard window of CreateStorageRepositoryWizard, shown (not modal) so that its buttons work.</summary>
-        private sealed class Wizard : System.IDisposable
+        private sealed class Wizard : IDisposable
         {
             public readonly WizardWindow Window;
 
@@ -57,20 +59,26 @@ namespace Tests
                 return All(Window).OfType<Button>().Single(b => b.Text == text).Enabled;
             }
 
-            /// <summary>The message the current panel's error provider shows beside the control, or "".</summary>
-            public string Error(string name)
+            /// <summary>The message the current panel's error (or warning) provider shows beside the control, or "".</summary>
+            public string Error(string name, string provider = "errorProvider")
             {
                 WizardPanel panel = All(Window).OfType<WizardPanel>().Single();
-                ErrorProvider errors = (ErrorProvider)typeof(WizardPanel).GetField("errorProvider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+                ErrorProvider errors = (ErrorProvider)typeof(WizardPanel).GetField(provider, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
                 return errors.GetError(Field<Control>(name));
             }
 
-            /// <summary>The first two steps: the controller (and its vserver or vfiler, as the panel picks it), then the protocol.</summary>
-            public void Target(string controller, string protocolButton)
+            /// <summary>The first step: the controller (its vserver or vfiler as the panel picks it).</summary>
+            public void Target(string controller)
             {
                 ComboBox controllers = Field<ComboBox>("controllerComboBox");
                 controllers.SelectedItem = controllers.Items.Cast<ElsatraController>().Single(c => c.Name == controller);
                 Assert.Empty(Click("Next >"));
+            }
+
+            /// <summary>The first two steps: the controller, then the protocol.</summary>
+            public void Target(string controller, string protocolButton)
+            {
+                Target(controller);
                 Field<RadioButton>(protocolButton).Checked = true;
                 Assert.Empty(Click("Next >"));
             }
@@ -188,6 +196,28 @@ namespace Tests
 
                 Assert.Equal(new[] { "Error 1129" }, wizard.Click("Next >"));
                 Assert.NotNull(wizard.Field<ComboBox>("controllerComboBox"));
+            }
+        }
+
+        [Fact]
+        public void TypeRefusesIscsiOnAFilerWhileAHostUsesMultipathing()
+        {
+            GuiLab lab = new GuiLab();
+            lab.Filer7();
+            lab.Cluster1();
+            string pool = Path.Combine(lab.Folder, "pool.json");
+            JObject state = JObject.Parse(File.ReadAllText(pool));
+            state["hosts"].Values<JProperty>().Last().Value["other_config"]["multipathing"] = "true";
+            File.WriteAllText(pool, state.ToString());
+            using (Wizard wizard = new Wizard(lab))
+            {
+                wizard.Target("filer7");
+                Assert.False(wizard.Field<RadioButton>("iscsiRadioButton").Enabled);
+                Assert.Equal(Resources.ERR1137, wizard.Error("iscsiRadioButton", "warningProvider"));
+
+                Assert.Empty(wizard.Click("< Previous"));
+                wizard.Target("cluster1");
+                Assert.True(wizard.Field<RadioButton>("iscsiRadioButton").Enabled);
             }
         }
 
