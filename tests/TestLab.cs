@@ -19,6 +19,8 @@ namespace Tests
             Environment.SetEnvironmentVariable("VSC_LAB", lab);
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
+            // Mono keeps the program's settings (user.config) under the local application data folder.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, ".local", "share"));
             return lab;
         }
 

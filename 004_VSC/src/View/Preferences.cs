@@ -39,6 +39,9 @@ namespace VSC.View
         public Preferences()
         {
             InitializeComponent();
+            // Mono gives the grid its BindingContext at the first edit of a combo cell and commits the still
+            // empty editor into that cell; given here, the True/False and on/off cells keep their values.
+            preferencesGrid.BindingContext = BindingContext;
             Icon = IBM.NAS.Utils.IBMResources.Icon;
 
             banner.Image = IBM.NAS.Utils.IBMResources.NarrowBanner;
@@ -445,9 +448,9 @@ namespace VSC.View
         {
             // With FullRowSelect, a click selects the whole row. Focus then moves to the value
             // cell whichever column was clicked, and BeginEdit(true) selects its text.
-            if (preferencesGrid.SelectedRows.Count > 0)
+            if (e.RowIndex >= 0)
             {
-                DataGridViewCell NextCell = preferencesGrid.SelectedRows[0].Cells[propValue];
+                DataGridViewCell NextCell = preferencesGrid.Rows[e.RowIndex].Cells[propValue];
                 preferencesGrid.CurrentCell = NextCell;
                 preferencesGrid.BeginEdit(true);
             }
