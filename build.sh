@@ -6,5 +6,9 @@ dotnet build VSC.slnx -nologo -v q -clp:ErrorsOnly
 if [ "${1:-}" = "test" ]; then
   packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
   cd out
-  MONO_IOMAP=all mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" Tests.dll -noshadow -parallel none "${@:2}"
+  # The tests run with a temp HOME: the program fixes its logs and settings folders once per process, which can be
+  # before a test points HOME at its own temp folder.
+  home=$(mktemp -d)
+  HOME=$home XDG_CONFIG_HOME=$home/.config XDG_DATA_HOME=$home/.local/share MONO_IOMAP=all \
+    mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" Tests.dll -noshadow -parallel none "${@:2}"
 fi

@@ -4,9 +4,15 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Management.Automation;
+using System.Reflection;
 using System.Windows.Forms;
 using AlbeZo.data;
+using Ionic.Zip;
+using log4net;
+using log4net.Config;
+using log4net.Repository;
 using Newtonsoft.Json.Linq;
+using Quatero.Cmdlets;
 using VSC.Properties;
 using Xunit;
 
@@ -191,6 +197,101 @@ namespace Tests
             Assert.False(volume.IsSisEnabled);
             JObject storage = JObject.Parse(File.ReadAllText(Path.Combine(lab.Folder, "storage.json")));
             Assert.Equal("off", (string)storage.SelectToken("controllers[?(@.name == 'filer7')].volumes[?(@.name == 'nfsprefs')].options.nosnap"));
+        }
+
+        /// <summary>
+        /// The program's logging as its start configures it (VSC.log4net). The program fixes its logs folder once
+        /// (ProgramFolders) and Audit finds it again from %APPDATA%, so %APPDATA% is pointed where it was fixed.
+        /// </summary>
+        private static void ProgramLogging()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME",
+                Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(VSC.ProgramFolders.Logs))));
+            ILoggerRepository repository = LogManager.GetRepository(typeof(VSC.Program).Assembly);
+            repository.ResetConfiguration();
+            XmlConfigurator.Configure(repository, new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VSC.log4net")));
+        }
+
+        /// <summary>Invoke-VscxStorageRepositoryDedupe on the seed's NFS SR as the dedupe wizard runs it.</summary>
+        private static void Dedupe(GuiLab lab, ElsatraPhysicalFiler filer, DedupeActions action)
+        {
+            PowerShell ps = PowerShell.Create();
+            ps.Runspace = VSC.Program.RUN_SPACE;
+            ps.AddCommand("Invoke-VscxStorageRepositoryDedupe");
+            ps.AddParameter("Name", "labnfs");
+            ps.AddParameter("DedupeAction", action);
+            ps.AddParameter("Controller", filer.ConnectionInfo.PSObject);
+            ps.AddParameter("XenSession", lab.Session);
+            ps.Invoke();
+            Assert.Empty(ps.Streams.Error);
+        }
+
+        /// <summary>Handles the windows' messages until done or the time is up; says whether done.</summary>
+        private static bool Pump(int milliseconds, Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return done();
+        }
+
+        private static int Runs(TextBox text)
+        {
+            return text.Lines.Count(line => line.EndsWith("INFO  Invoke-VscxStorageRepositoryDedupe"));
+        }
+
+        /// <summary>The support zip written since start, beside the logs folder.</summary>
+        private static ZipFile SupportZip(DateTime start)
+        {
+            return ZipFile.Read(Directory.GetFiles(Path.GetDirectoryName(VSC.ProgramFolders.Logs), "SupportLogs-*.zip")
+                .Single(zip => File.GetLastWriteTimeUtc(zip) >= start));
+        }
+
+        [Fact]
+        public void AuditShowsTheAuditLogAsItGrowsAndExportsTheSupportLogs()
+        {
+            GuiLab lab = new GuiLab();
+            ProgramLogging();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            Dedupe(lab, filer, DedupeActions.ENABLE);
+            Form audit = new VSC.View.Audit();
+            audit.Show();
+            TextBox text = Find<TextBox>(audit);
+            int runs = Runs(text);
+            Assert.NotEqual(0, runs);
+            Assert.DoesNotContain(" DEBUG ", text.Text);
+
+            Dedupe(lab, filer, DedupeActions.START);
+            Assert.True(Pump(10000, () => Runs(text) == runs + 1));
+            // The reloads still under way end before the window closes.
+            Pump(500, () => false);
+
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
+            Assert.Equal(new List<string> { "Export Support Logs" }, GuiLab.Answering(Button(audit, "toolExportSupportLogs").PerformClick));
+            audit.Close();
+            using (ZipFile zip = SupportZip(start))
+            {
+                Assert.Contains("Logs/Quatero_Audit.log", zip.EntryFileNames);
+            }
+        }
+
+        [Fact]
+        public void ZiplogsZipsTheLogsWithTheSystemDetailsOfThePool()
+        {
+            new GuiLab();
+            DateTime start = DateTime.UtcNow.AddSeconds(-1);
+            Assert.Equal(new List<string> { "Export Support Logs" }, GuiLab.Answering(() => typeof(VSC.Program)
+                .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { new[] { "Ziplogs", "https://127.0.0.11/", GuiLab.SessionRef, "pool", GuiLab.PoolUuid } })));
+            using (ZipFile zip = SupportZip(start))
+            using (StreamReader details = new StreamReader(zip["Logs/SystemDetails.txt"].OpenReader()))
+            {
+                Assert.Equal(new[] { "Host: xenhost1 (127.0.0.11), version 8.2.1, master", "Host: xenhost2 (127.0.0.12), version 8.2.1",
+                    "Pool: lab-pool (https://127.0.0.11/)" }, details.ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(line => line));
+            }
         }
     }
 }

@@ -238,6 +238,11 @@ namespace VSC.View
             {
                 this.components.Dispose();
             }
+            // A closed window stops watching the log; a reload into it would fail and say so.
+            if (disposing && this.fileWatcher != null)
+            {
+                this.fileWatcher.Dispose();
+            }
             base.Dispose(disposing);
         }
 
