@@ -6,8 +6,9 @@ using XenAPI;
 namespace VSC.Wizard.Clone
 {
     /// <summary>
-    /// The clone wizard for a halted virtual machine: the target controller, the clones' CPUs and
-    /// memory, their storage repository, then the summary that runs the clone. The model starts with
+    /// The clone wizard for a halted virtual machine: the target controller, the number and names of
+    /// the clones, their CPUs and memory, their storage repository, then the summary that runs the
+    /// clone. The model starts with
     /// the virtual machine and one clone named after it.
     /// </summary>
     class CloneWizard
@@ -23,6 +24,7 @@ namespace VSC.Wizard.Clone
             model.cloneNames = new List<string> { vmName + "_clone" };
 
             panels.Add(new TargetControllerPanel(session, Program.Control.Clone));
+            panels.Add(new CloneDetailsPanel());
             panels.Add(new SystemSettingsPanel(session));
             panels.Add(new StorageRepositoryPanel(session));
             panels.Add(new CloneWizardFinishPanel(session));

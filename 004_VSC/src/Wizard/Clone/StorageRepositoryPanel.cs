@@ -166,7 +166,10 @@ namespace VSC.Wizard.Clone {
 
         private void populateGrid() {
             // Clearing also drops ErrorText from earlier passes. Controller repositories are added
-            // first and the new one last, which the lastRow lookup below relies on.
+            // first and the new one last, which the lastRow lookup below relies on. Mono raises
+            // SelectionChanged while a row is added, before its cells hold values, so the handler
+            // is off until the grid is filled (validate and enableButtons run at the end).
+            storageRepositoriesGrid.SelectionChanged -= storageRepositoriesGrid_SelectionChanged;
             storageRepositoriesGrid.Rows.Clear();
 
             SR sr;
@@ -241,6 +244,7 @@ namespace VSC.Wizard.Clone {
             }
 
             // Runs after the error texts are set so validation sees them.
+            storageRepositoriesGrid.SelectionChanged += storageRepositoriesGrid_SelectionChanged;
             validate();
             enableButtons();
         }
@@ -369,7 +373,9 @@ namespace VSC.Wizard.Clone {
             // StorageRepositoryPanel
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 16F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            // Not scaled by font: scaled to Mono's wider stand-in for Trebuchet MS, the Add and
+            // Delete buttons fell outside the wizard's content area.
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.AutoSize = true;
             this.Controls.Add(this.deleteButton);
             this.Controls.Add(this.addButton);

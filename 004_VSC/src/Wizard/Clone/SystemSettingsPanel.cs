@@ -116,9 +116,9 @@ namespace VSC.Wizard.Clone
             // Volumes are refreshed before the repository lookup, so the lookup sees current
             // volumes.
             controllerManager.UpdateVolumes(controller.Id);
-            // Only iSCSI repositories are fetched, and the cast throws unless the chosen
-            // controller is a ElsatraDataController.
-            wizardModel.controllerStorageRepositories = SRControllerFinder.GetStorageRepositories(session, (ElsatraDataController)controller, SrProtocols.ISCSI, true);
+            // Only NFS repositories are fetched (the clone cmdlet clones onto NFS only), and the
+            // cast throws unless the chosen controller is a ElsatraDataController.
+            wizardModel.controllerStorageRepositories = SRControllerFinder.GetStorageRepositories(session, (ElsatraDataController)controller, SrProtocols.NFS, true);
     }
 
         private long GetCurrentVCPUs()
