@@ -457,81 +457,62 @@ namespace DataONTAP.PowerShell.SDK
         }
     }
 
-    public class NaIscsiSession
+    /// <summary>An iSCSI session; the 7-mode toolkit gives its numbers as long?, the cluster one as int?.</summary>
+    public class IscsiSession<T>
     {
         public string InitiatorNodename { get; set; }
         public string InitiatorAliasname { get; set; }
-        public long? TargetSessionId { get; set; }
+        public T TargetSessionId { get; set; }
         public object[] IscsiSessionConnectionListEntries { get; set; }
     }
 
-    public class NaIscsiConnection
+    public class IscsiConnection<T>
     {
         public string LocalIpAddress { get; set; }
-        public long? LocalIpPort { get; set; }
+        public T LocalIpPort { get; set; }
         public string RemoteIpAddress { get; set; }
-        public long? RemoteIpPort { get; set; }
+        public T RemoteIpPort { get; set; }
         public string InterfaceName { get; set; }
     }
 
-    [Cmdlet("Get", "NaIscsiSession")]
-    public class GetNaIscsiSession : LabCmdlet
+    public abstract class GetIscsiSession<T> : LabCmdlet
     {
+        protected abstract T Number(int value);
+
         protected override void Run()
         {
-            Write(Read(s => s.Ctl.iscsiSessions.Where(i => i.owner == s.Owner).Select(i => new NaIscsiSession
+            Write(Read(s => s.Ctl.iscsiSessions.Where(i => i.owner == s.Owner).Select(i => new IscsiSession<T>
             {
                 InitiatorNodename = i.initiator,
                 InitiatorAliasname = i.alias,
-                TargetSessionId = i.tsih,
-                IscsiSessionConnectionListEntries = i.connections.Select(c => (object)new NaIscsiConnection
+                TargetSessionId = Number(i.tsih),
+                IscsiSessionConnectionListEntries = i.connections.Select(c => (object)new IscsiConnection<T>
                 {
                     LocalIpAddress = c.localAddress,
-                    LocalIpPort = c.localPort,
+                    LocalIpPort = Number(c.localPort),
                     RemoteIpAddress = c.remoteAddress,
-                    RemoteIpPort = c.remotePort,
+                    RemoteIpPort = Number(c.remotePort),
                     InterfaceName = c.interfaceName
                 }).ToArray()
             }).ToList()));
         }
     }
 
-    public class NcIscsiSession
+    [Cmdlet("Get", "NaIscsiSession")]
+    public class GetNaIscsiSession : GetIscsiSession<long?>
     {
-        public string InitiatorNodename { get; set; }
-        public string InitiatorAliasname { get; set; }
-        public int? TargetSessionId { get; set; }
-        public object[] IscsiSessionConnectionListEntries { get; set; }
-    }
-
-    public class NcIscsiConnection
-    {
-        public string LocalIpAddress { get; set; }
-        public int? LocalIpPort { get; set; }
-        public string RemoteIpAddress { get; set; }
-        public int? RemoteIpPort { get; set; }
-        public string InterfaceName { get; set; }
+        protected override long? Number(int value)
+        {
+            return value;
+        }
     }
 
     [Cmdlet("Get", "NcIscsiSession")]
-    public class GetNcIscsiSession : LabCmdlet
+    public class GetNcIscsiSession : GetIscsiSession<int?>
     {
-        protected override void Run()
+        protected override int? Number(int value)
         {
-            Write(Read(s => s.Ctl.iscsiSessions.Where(i => i.owner == s.Owner).Select(i => new NcIscsiSession
-            {
-                InitiatorNodename = i.initiator,
-                InitiatorAliasname = i.alias,
-                TargetSessionId = i.tsih,
-                IscsiSessionConnectionListEntries = i.connections.Select(c => (object)new NcIscsiConnection
-                {
-                    LocalIpAddress = c.localAddress,
-                    LocalIpPort = c.localPort,
-                    RemoteIpAddress = c.remoteAddress,
-                    RemoteIpPort = c.remotePort,
-                    InterfaceName = c.interfaceName
-                }).ToArray()
-            }).ToList()));
+            return value;
         }
     }
 
