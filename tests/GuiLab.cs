@@ -32,6 +32,17 @@ namespace Tests
                 VSC.Program.InitializePowershell();
             }
             Session = new Session("https://127.0.0.11/", SessionRef);
+            ForgetHostLogins();
+        }
+
+        /// <summary>
+        /// Empties the host logins HostUtil keeps in memory once read from hosts.dat, as a new start of the program
+        /// has them (they belong to the process's HOME).
+        /// </summary>
+        public static void ForgetHostLogins()
+        {
+            ((System.Collections.IDictionary)typeof(Chronophasia.HostUtil).GetField("persistedHosts",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         }
 
         public static ControllerManager Manager

@@ -111,7 +111,8 @@ namespace VSC.View
         private void cancelButton_Click(object sender, EventArgs e)
         {
             parent.DoRefreshHosts = false;
-            this.Dispose();
+            // Closed, which ends ShowDialog; Mono leaves the owner disabled when a modal form is disposed.
+            this.Close();
         }
 
         private void saveButton_Click(object sender, EventArgs e)
@@ -156,7 +157,7 @@ namespace VSC.View
                 parent.DoRefreshHosts = true;
             }
 
-            this.Dispose();
+            this.Close();
         }
 
         #region Control Events
@@ -316,7 +317,8 @@ namespace VSC.View
             // HostCredentialsWindow
             // 
             this.AutoScaleDimensions = new SizeF(6F, 16F);
-            this.AutoScaleMode = AutoScaleMode.Font;
+            // Not scaled: Mono's substitute font would shrink the buttons below their text.
+            this.AutoScaleMode = AutoScaleMode.None;
             this.ClientSize = new Size(254, 139);
             this.Controls.Add(this.testButton);
             this.Controls.Add(this.saveButton);

@@ -1059,7 +1059,10 @@ namespace VSC.View {
                 bool authenticated = HostCredentialsUtil.ValidateCredentials(host.Address, host.Username, host.Password);
                 // Values follow the designer column order. The hidden xenAuthenticated cell holds
                 // the bool that the selection handler parses. xenMixedMode gets no value.
-                hostsGrid.Rows.Add(new object[] {
+                // Made with its values before it is added: Mono adds a row before setting its values,
+                // and the first row's selection event reads its cells.
+                DataGridViewRow row = new DataGridViewRow();
+                row.CreateCells(hostsGrid, new object[] {
                     host.Uuid,
                     host.Name,
                     host.Address,
@@ -1071,6 +1074,7 @@ namespace VSC.View {
                     (authenticated && IsXenHostMultipathConfigured(host)) ? CheckImage : CrossImage,
                     (authenticated && IsXenHostIscsiConfigured(host)) ? CheckImage : CrossImage,
                 });
+                hostsGrid.Rows.Add(row);
             }
             this.hostsGrid.Sort(hostsGrid.Columns["xenName"], ListSortDirection.Ascending);
             this.hostInformationLoaded = true;

@@ -224,6 +224,7 @@ namespace VSC.Wizard.Controller
             // 
             // singleControllerRadioButton
             // 
+            this.singleControllerRadioButton.AutoSize = true;
             this.singleControllerRadioButton.Checked = true;
             this.singleControllerRadioButton.Location = new System.Drawing.Point(18, 22);
             this.singleControllerRadioButton.Margin = new System.Windows.Forms.Padding(3, 4, 3, 4);
@@ -338,7 +339,8 @@ namespace VSC.Wizard.Controller
             // ControllerDetailsPanel
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 18F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            // Not scaled: with Mono's substitute font the two docked group boxes would overlap.
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.AutoSize = true;
             this.Controls.Add(this.addressGroupBox);
             this.Controls.Add(this.credentialsGroupBox);

@@ -2,6 +2,7 @@
 
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows.Forms;
 using AlbeZo;
 using AlbeZo.data;
@@ -72,6 +73,12 @@ namespace VSC.Wizard.Controller
         private DataGridViewTextBoxColumn VolumeName;
 
         /// <summary>
+        /// The rows render selected, selected again by validate once the panel is shown: Mono selects only
+        /// a grid's first row when the grid gets its window.
+        /// </summary>
+        private readonly System.Collections.Generic.List<DataGridViewRow> marked = new System.Collections.Generic.List<DataGridViewRow>();
+
+        /// <summary>
         /// Creates a usables panel.
         /// </summary>
         public UsablesPanel()
@@ -109,8 +116,26 @@ namespace VSC.Wizard.Controller
             loadInterfaces();
             loadAggregates();
             loadVolumes();
+            marked.Clear();
+            marked.AddRange(usableInterfacesGrid.SelectedRows.Cast<DataGridViewRow>().Concat(usableAggregatesGrid.SelectedRows.Cast<DataGridViewRow>())
+                .Concat(usableVolumesGrid.SelectedRows.Cast<DataGridViewRow>()));
 
             Cursor.Current = Cursors.Default;
+        }
+
+        /// <summary>
+        /// Called once the panel is shown: the rows render selected are selected again.
+        /// </summary>
+        public override void validate()
+        {
+            foreach (DataGridView grid in new[] { usableInterfacesGrid, usableAggregatesGrid, usableVolumesGrid })
+            {
+                foreach (DataGridViewRow row in grid.Rows)
+                {
+                    row.Selected = marked.Contains(row);
+                }
+            }
+            base.validate();
         }
 
         /// <summary>
