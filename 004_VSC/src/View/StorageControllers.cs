@@ -1115,10 +1115,12 @@ namespace VSC.View {
                 connections.Add(hosts[hostName]);
             }
 
-            new HostCredentialsWindow(connections, this) {
+            using (HostCredentialsWindow window = new HostCredentialsWindow(connections, this) {
                 // Add selected rows
                 SelectedHosts = hostsGrid.SelectedRows
-            }.ShowDialog(this);
+            }) {
+                window.ShowDialog(this);
+            }
 
             if (DoRefreshHosts) {
                 RefreshHosts();
