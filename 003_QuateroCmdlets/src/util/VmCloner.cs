@@ -923,8 +923,9 @@ namespace Quatero.Cmdlets.util
                     this.invoker.LogToEms(this.controller, "Finished executing the cloning operation",
                         6, StorageRepositoryUtil.ApplicationName, StorageRepositoryUtil.Version, this.srUtil.HomeNodeName);
 
-                    // Only the temporary repository directories are removed. The VDI files were
-                    // already moved out into the SR directories.
+                    // Only the temporary repository directories are removed, a new SR's with the
+                    // spare copies left in it. The VDI files were already moved out into the SR
+                    // directories.
                     if (newSRs.Count > 0)
                     {
                         logger.InfoFormat("{0} newSRs, deleting their paths", newSRs.Count);

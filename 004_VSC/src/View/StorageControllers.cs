@@ -512,7 +512,7 @@ namespace VSC.View {
         }
 
         /// <summary>
-        /// Can run on a worker thread. It gathers iSCSI, FC and FCoE repositories for the selected
+        /// Can run on a worker thread. It gathers NFS, iSCSI and FC repositories for the selected
         /// controller from every session. An SR seen through two sessions gives two rows, one per
         /// session URL.
         /// </summary>

@@ -266,7 +266,7 @@ namespace VSC.Wizard.Provision
 		private void enableDedupeCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
 			// The action depends on both the volume's current state and the box. The start box is
-			// usable only while the action is Disable.
+			// usable only while the action is Enable.
 			if (volume.IsSisEnabled)
 			{
 				if (enableDedupeCheckBox.Checked)
