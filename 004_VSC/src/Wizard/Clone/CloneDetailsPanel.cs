@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Windows.Forms;
 using VSC.Wizard.Common;
 using VSC.Properties;
@@ -18,7 +17,6 @@ namespace VSC.Wizard.Clone
 
         private CloneWizardModel wizardModel;
 
-        private IContainer components;
         private Label descriptionLabel;
         private Label numberOfClonesLabel;
         private TextBox numberOfClonesTextBox;
@@ -88,15 +86,6 @@ namespace VSC.Wizard.Clone
             validate();
         }
 
-        protected override void Dispose(bool disposing)
-        {
-            if (disposing && (components != null))
-            {
-                components.Dispose();
-            }
-            base.Dispose(disposing);
-        }
-
         private void InitializeComponent()
         {
             this.descriptionLabel = new System.Windows.Forms.Label();
@@ -118,7 +107,6 @@ namespace VSC.Wizard.Clone
             this.descriptionLabel.Name = "descriptionLabel";
             this.descriptionLabel.Size = new System.Drawing.Size(591, 36);
             this.descriptionLabel.TabIndex = 0;
-            this.descriptionLabel.Text = "Enter how many clones to create, how to name them and whether to start them.";
             // 
             // numberOfClonesLabel
             // 
@@ -165,7 +153,6 @@ namespace VSC.Wizard.Clone
             this.powerOnLabel.Name = "powerOnLabel";
             this.powerOnLabel.Size = new System.Drawing.Size(64, 18);
             this.powerOnLabel.TabIndex = 5;
-            this.powerOnLabel.Text = "Power On:";
             // 
             // powerOnCheckBox
             // 

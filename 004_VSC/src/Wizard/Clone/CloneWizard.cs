@@ -8,8 +8,7 @@ namespace VSC.Wizard.Clone
     /// <summary>
     /// The clone wizard for a halted virtual machine: the target controller, the number and names of
     /// the clones, their CPUs and memory, their storage repository, then the summary that runs the
-    /// clone. The model starts with
-    /// the virtual machine and one clone named after it.
+    /// clone. The model starts with the virtual machine and one clone named after it.
     /// </summary>
     class CloneWizard
     {

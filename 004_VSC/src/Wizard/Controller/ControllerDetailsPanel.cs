@@ -377,14 +377,10 @@ namespace VSC.Wizard.Controller
             Cursor.Current = Cursors.WaitCursor;
             List<ElsatraConnectionInfo> found = this.controllerManager.DiscoverControllers(start, end, isMask,
                 Properties.Settings.Default.controller_discovery_timeout);
-            int adding = 0;
-            if (found != null)
-            {
-                ElsatraConnectionInfo entered = this.GetConnectionInfo();
-                adding = this.controllerManager.AddConnections(found.Select(x => new ElsatraConnectionInfo(x.ConnectIpAddress,
-                    entered.ConnectUserName, entered.ConnectPassword, entered.ConnectPort, entered.IsConnectSSL,
-                    entered.ConnectTimeoutMSec)).ToList(), false);
-            }
+            ElsatraConnectionInfo entered = this.GetConnectionInfo();
+            int adding = this.controllerManager.AddConnections(found.Select(x => new ElsatraConnectionInfo(x.ConnectIpAddress,
+                entered.ConnectUserName, entered.ConnectPassword, entered.ConnectPort, entered.IsConnectSSL,
+                entered.ConnectTimeoutMSec)).ToList(), false);
             Cursor.Current = Cursors.Default;
             if (adding == 0)
             {

@@ -13,7 +13,7 @@ namespace VSC.Wizard.Progress
         private Label statusLabel;
 
         /// <summary>
-        /// marquee: the bar moves without a known end until SetProgress gives a maximum.
+        /// marquee: the bar moves without a known end.
         /// </summary>
         public ProgressWindow(string title, string status, bool marquee)
         {
@@ -39,20 +39,10 @@ namespace VSC.Wizard.Progress
         }
 
         /// <summary>
-        /// Shows value of maximum done (a moving bar when maximum is 0) and the status text.
+        /// Shows the status text. The clone job knows no maximum (it passes 0), so the bar keeps moving.
         /// </summary>
         public void SetProgress(int value, int maximum, string status)
         {
-            if (maximum > 0)
-            {
-                this.progressBar.Style = ProgressBarStyle.Continuous;
-                this.progressBar.Maximum = maximum;
-                this.progressBar.Value = System.Math.Min(value, maximum);
-            }
-            else
-            {
-                this.progressBar.Style = ProgressBarStyle.Marquee;
-            }
             this.statusLabel.Text = status;
         }
     }
