@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using VSC.Wizard;
 using VSC.Wizard.Clone;
@@ -35,8 +34,9 @@ namespace Tests
             });
 
             Assert.Equal(new[] { "labnfs" }, offered);
-            Assert.Empty(captions.Where(c => c != "Cloning"));
-            Assert.Equal(new[] { "labnfs", "labnfs" }, new[] { "labvm_clone1", "labvm_clone2" }.Select(name => DisksSr(lab, name)));
+            Assert.DoesNotContain(captions, c => c != "Cloning");
+            Assert.Equal(new[] { "labnfs", "labnfs" }, new[] { "labvm_clone1", "labvm_clone2" }.Select(lab.CloneSr));
+            Assert.Equal(6, SR.get_VDIs(lab.Session, SR.get_by_uuid(lab.Session, GuiLab.LabNfsUuid)).Count);
         }
 
         [Fact]
@@ -53,10 +53,10 @@ namespace Tests
                     return;
                 }
                 Click(window, "Next >");
-                Find<CheckBox>(window, "powerOnCheckBox").Checked = true;
+                GuiLab.Find<CheckBox>(window, "powerOnCheckBox").Checked = true;
                 Click(window, "Next >");
                 Click(window, "Next >");
-                Find<Button>(window, "addButton").PerformClick();
+                GuiLab.Find<Button>(window, "addButton").PerformClick();
                 DataGridView grid = Grid(window);
                 grid.CurrentCell = grid.Rows[grid.Rows.Count - 1].Cells[0];
                 Click(window, "Next >");
@@ -64,7 +64,7 @@ namespace Tests
             });
 
             Assert.Equal(new[] { VSC.Properties.Resources.Add_New_Storage_Repository }, captions.Where(c => c != "Cloning"));
-            Assert.Equal("clonesr", DisksSr(lab, "labvm_clone"));
+            Assert.Equal("clonesr", lab.CloneSr("labvm_clone"));
             Assert.Equal(vm_power_state.Running, VM.get_power_state(lab.Session, VM.get_by_name_label(lab.Session, "labvm_clone").Single()));
             Assert.Contains("clonesr", GuiLab.Manager.GetControllers().OfType<AlbeZo.data.ElsatraPhysicalFiler>().Single().Volumes.Keys);
         }
@@ -74,11 +74,9 @@ namespace Tests
         {
             GuiLab lab = new GuiLab();
             lab.Filer7();
-            XenRef<VM> vm = VM.get_by_uuid(lab.Session, GuiLab.LabVmUuid);
-            Task.get_status(lab.Session, VM.async_start(lab.Session, vm, false, true));
+            lab.StartVm();
 
-            Assert.Equal(new[] { "Error 1101" }, GuiLab.Answering(() => typeof(VSC.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { new[] { "Clone", "https://127.0.0.11/", GuiLab.SessionRef, "vm", GuiLab.LabVmUuid } })));
+            Assert.Equal(new[] { "Error 1101" }, GuiLab.Start("Clone", "vm", GuiLab.LabVmUuid));
             Assert.Single(VM.get_all(lab.Session));
         }
 
@@ -95,7 +93,7 @@ namespace Tests
                 {
                     Type(window, "numberOfClonesTextBox", entry[0]);
                     Type(window, "baseNameTextBox", entry[1]);
-                    nextAllowed.Add(Button(window, "Next >").Enabled);
+                    nextAllowed.Add(GuiLab.Button(window, "Next >").Enabled);
                 }
                 Click(window, "Cancel");
             });
@@ -149,40 +147,19 @@ namespace Tests
             return captions.Skip(1).ToList();
         }
 
-        /// <summary>The name of the one SR that holds the clone's two disks.</summary>
-        private static string DisksSr(GuiLab lab, string clone)
-        {
-            XenRef<VM> vm = VM.get_by_name_label(lab.Session, clone).Single();
-            List<XenRef<VDI>> disks = VM.get_VBDs(lab.Session, vm).Where(b => VBD.get_type(lab.Session, b) == vbd_type.Disk)
-                .Select(b => VBD.get_VDI(lab.Session, b)).ToList();
-            Assert.Equal(2, disks.Count);
-            return SR.get_name_label(lab.Session, disks.Select(d => VDI.get_SR(lab.Session, d).opaque_ref).Distinct().Single());
-        }
-
-        private static T Find<T>(Control window, string name) where T : Control
-        {
-            return (T)window.Controls.Find(name, true).Single();
-        }
-
         private static DataGridView Grid(Control window)
         {
-            return Find<DataGridView>(window, "storageRepositoriesGrid");
+            return GuiLab.Find<DataGridView>(window, "storageRepositoriesGrid");
         }
 
         private static void Type(Control window, string name, string text)
         {
-            Find<TextBox>(window, name).Text = text;
-        }
-
-        private static Button Button(Control control, string text)
-        {
-            return control.Controls.OfType<Button>().FirstOrDefault(b => b.Text == text)
-                ?? control.Controls.Cast<Control>().Select(c => Button(c, text)).FirstOrDefault(b => b != null);
+            GuiLab.Find<TextBox>(window, name).Text = text;
         }
 
         private static void Click(Control window, string text)
         {
-            Button(window, text).PerformClick();
+            GuiLab.Button(window, text).PerformClick();
         }
     }
 }

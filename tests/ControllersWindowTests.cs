@@ -1,16 +1,13 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Management.Automation;
 using System.Reflection;
 using System.Windows.Forms;
 using AlbeZo;
 using AlbeZo.data;
 using Chronophasia;
-using Chronophasia.data;
 using Quatero.Cmdlets;
 using VSC.Properties;
 using VSC.View;
@@ -135,17 +132,6 @@ namespace Tests
             return GuiLab.Answering(work, w => w.DialogResult = reply);
         }
 
-        private static void WaitFor(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(30);
-            while (!done() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-            Assert.True(done());
-        }
-
         /// <summary>The controllers a second start of the program reads from its HOME.</summary>
         private static ICollection<ElsatraController> Saved()
         {
@@ -229,9 +215,10 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("127.0.0.21", "root", "wrongpass", "Incorrect credentials for 127.0.0.21.")]
-        [InlineData("127.0.0.99", "root", "filerpass", "Unable to connect to the remote server 127.0.0.99")]
-        public void ControllerThatCannotBeReachedIsNotAdded(string address, string user, string password, string reason)
+        [InlineData("127.0.0.21", "root", "wrongpass", "1127", "Incorrect credentials for 127.0.0.21.")]
+        [InlineData("127.0.0.99", "root", "filerpass", "1127", "Unable to connect to the remote server 127.0.0.99")]
+        [InlineData("127.0.0.33", "admin", "clusterpass", "1124", "node management interface")]
+        public void ControllerThatCannotBeAddedIsRefusedWithTheReason(string address, string user, string password, string code, string reason)
         {
             GuiLab lab = new GuiLab();
             StorageControllers form = Open(lab);
@@ -255,7 +242,7 @@ namespace Tests
                 }
             });
 
-            Assert.Equal(new[] { Resources.New_Controller_Wizard, "Error 1127" }, captions);
+            Assert.Equal(new[] { Resources.New_Controller_Wizard, "Error " + code }, captions);
             Assert.Contains(reason, shown);
             Assert.Empty(Grid(form, "controllersGrid").Rows);
             form.Close();
@@ -278,7 +265,7 @@ namespace Tests
             List<string> captions = Dialog<WizardWindow>(() =>
             {
                 Press(form, "addButton");
-                WaitFor(() => !progress.Visible);
+                Assert.True(GuiLab.Pump(() => !progress.Visible));
             }, w =>
             {
                 WizardPanel details = Panel(w, 0);
@@ -352,11 +339,7 @@ namespace Tests
         {
             GuiLab lab = new GuiLab();
             ElsatraPhysicalFiler filer = lab.Filer7();
-            PowerShell ps = PowerShell.Create();
-            ps.Runspace = VSC.Program.RUN_SPACE;
-            ps.AddCommand("New-NaVol").AddParameter("Controller", filer.ConnectionInfo.PSObject).AddParameter("Name", "newvol")
-                .AddParameter("Aggregate", "aggr1").AddParameter("Size", "1g");
-            ps.Invoke();
+            GuiLab.NewVolume(filer, "newvol");
             StorageControllers form = Open(lab);
             Select(Grid(form, "controllersGrid"), "ControllerName", "filer7");
 
@@ -400,20 +383,13 @@ namespace Tests
         {
             GuiLab lab = new GuiLab();
             ElsatraPhysicalFiler filer = lab.Filer7();
-            PowerShell ps = PowerShell.Create();
-            ps.Runspace = VSC.Program.RUN_SPACE;
-            ps.AddCommand("New-VscxStorageRepository").AddParameter("Controller", filer.ConnectionInfo.PSObject)
-                .AddParameter("XenSession", lab.Session).AddParameter("Name", "iscsi1").AddParameter("Container", "lunvol")
-                .AddParameter("Preferences", VSC.View.Preferences.getUserPreferences()).AddParameter("VolumeOptions", new Hashtable())
-                .AddParameter("Size", 1.0 * (1L << 30)).AddParameter("Protocol", SrProtocols.ISCSI).AddParameter("Reserve", "none");
-            ps.Invoke();
-            Assert.Empty(ps.Streams.Error);
+            GuiLab.RunClean(lab.NewSr(filer, "iscsi1", "lunvol", SrProtocols.ISCSI, 1L << 30));
             StorageControllers form = Open(lab);
             Select(Grid(form, "controllersGrid"), "ControllerName", "filer7");
 
             Get<TabControl>(form, "tabControl").SelectedIndex = 1;
             DataGridView grid = Grid(form, "storageRepositoriesGrid");
-            WaitFor(() => grid.Rows.Count == 2);
+            Assert.True(GuiLab.Pump(() => grid.Rows.Count == 2));
 
             Dictionary<string, string[]> details = new Dictionary<string, string[]>();
             foreach (string name in new[] { "labnfs", "iscsi1" })
@@ -437,10 +413,10 @@ namespace Tests
             return Dialog(() => Press(form, "hostEditButton"), steps);
         }
 
+        /// <summary>hosts.dat, which 001 keeps in the program's folder beside 002's controllers.dat (under another vendor folder).</summary>
         private static string HostsFile()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                "IBM", "Virtual Storage Console for Citrix XenServer", "Data", "hosts.dat");
+            return Path.Combine(Path.GetDirectoryName(new OfftapPreferences().PersistorFileName).Replace("Northwind", "IBM"), "hosts.dat");
         }
 
         [Fact]
@@ -461,9 +437,14 @@ namespace Tests
             Assert.True(form.Enabled);
             DataGridView hosts = Grid(form, "hostsGrid");
             Assert.Equal(new[] { "True", "True" }, Column(hosts, "xenAuthenticated"));
+            Assert.Equal(new[] { "127.0.0.11", "127.0.0.12" }, Column(hosts, "xenIP"));
+            Assert.Equal(new[] { "8", "4" }, Column(hosts, "xenCpus"));
+            Assert.Equal(new[] { "64.00", "32.00" }, Column(hosts, "xenMemory"));
+            Assert.Equal(new[] { "8.2.1", "8.2.1" }, Column(hosts, "xenVersion"));
             Image cross = Get<Image>(form, "CrossImage");
             Assert.All(hosts.Rows.Cast<DataGridViewRow>(), r => Assert.Same(cross, r.Cells["xenIscsiSettings"].Value));
             form.Close();
+            Assert.True(File.Exists(HostsFile()));
             GuiLab.ForgetHostLogins();
             Assert.True(HostUtil.GetXenHosts(lab.Session).Values.All(h => h.Username == "root" && h.Password == "xenpass"));
         }
@@ -493,12 +474,7 @@ namespace Tests
         public void RecommendedHostSettingsAreWrittenWithACopyKept()
         {
             GuiLab lab = new GuiLab();
-            foreach (XenHost host in HostUtil.GetXenHosts(lab.Session).Values)
-            {
-                host.Username = "root";
-                host.Password = "xenpass";
-                HostUtil.UpdateHost(host);
-            }
+            lab.SaveHostLogins();
             string etc = Path.Combine(lab.Folder, "hosts", "xenhost1", "etc");
             string iscsi = File.ReadAllText(Path.Combine(etc, "iscsi", "iscsid.conf"));
             string multipath = File.ReadAllText(Path.Combine(etc, "multipath.conf"));

@@ -6,8 +6,6 @@ using System.Management.Automation;
 using System.Reflection;
 using System.Windows.Forms;
 using AlbeZo.data;
-using Chronophasia;
-using Chronophasia.data;
 using Newtonsoft.Json.Linq;
 using VSC.Properties;
 using VSC.Wizard;
@@ -44,25 +42,25 @@ namespace Tests
             /// <summary>A control of the current panel (or of the window) by its name.</summary>
             public T Field<T>(string name) where T : Control
             {
-                return (T)Window.Controls.Find(name, true).Single();
+                return GuiLab.Find<T>(Window, name);
             }
 
             /// <summary>Clicks a button of the window; returns the captions of the windows it opened (closed).</summary>
             public List<string> Click(string text)
             {
-                Button button = All(Window).OfType<Button>().Single(b => b.Text == text);
+                Button button = GuiLab.Button(Window, text);
                 return GuiLab.Answering(() => button.PerformClick());
             }
 
             public bool Enabled(string text)
             {
-                return All(Window).OfType<Button>().Single(b => b.Text == text).Enabled;
+                return GuiLab.Button(Window, text).Enabled;
             }
 
             /// <summary>The message the current panel's error (or warning) provider shows beside the control, or "".</summary>
             public string Error(string name, string provider = "errorProvider")
             {
-                WizardPanel panel = All(Window).OfType<WizardPanel>().Single();
+                WizardPanel panel = GuiLab.All(Window).OfType<WizardPanel>().Single();
                 ErrorProvider errors = (ErrorProvider)typeof(WizardPanel).GetField(provider, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
                 return errors.GetError(Field<Control>(name));
             }
@@ -90,11 +88,6 @@ namespace Tests
                 Field<TextBox>("storageRepositorySizeTextBox").Text = sizeGb;
                 ComboBox containers = Field<ComboBox>("aggVolComboBox");
                 containers.SelectedItem = containers.Items.Cast<string>().Single(c => c.StartsWith(container + " "));
-            }
-
-            private static IEnumerable<Control> All(Control parent)
-            {
-                return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
             }
         }
 
@@ -124,7 +117,10 @@ namespace Tests
                 XenRef<SR> sr = SR.get_by_name_label(lab.Session, "nfscm").Single();
                 Assert.Equal("nfs", SR.get_type(lab.Session, sr));
                 Assert.Equal(2L << 30, SR.get_record(lab.Session, sr).physical_size);
+                Dictionary<string, string> config = PBD.get_device_config(lab.Session, SR.get_PBDs(lab.Session, sr)[0]);
+                Assert.Equal(new[] { "127.0.0.32", "/nfscm" }, new[] { config["server"], config["serverpath"] });
                 svm = (ElsatraDataVServer)GuiLab.Manager.GetController(svm.Id);
+                Assert.Equal("/nfscm", svm.Volumes["nfscm"].JunctionPath);
                 Assert.True(svm.Volumes["nfscm"].IsAutoSizeEnabled);
                 Assert.Equal(4L << 30, svm.Volumes["nfscm"].AutoSizeMaximum);
                 Assert.True(Persisted(lab, "nfscm", svm));
@@ -147,8 +143,18 @@ namespace Tests
                 XenRef<SR> sr = SR.get_by_name_label(lab.Session, "iscsi7").Single();
                 Assert.Equal("lvmoiscsi", SR.get_type(lab.Session, sr));
                 Assert.Equal(1L << 30, SR.get_record(lab.Session, sr).physical_size);
+                Assert.Equal(2, SR.get_PBDs(lab.Session, sr).Count(pbd => PBD.get_currently_attached(lab.Session, pbd)));
                 filer = (ElsatraPhysicalFiler)GuiLab.Manager.GetController(filer.Id);
-                Assert.True(filer.Luns.ContainsKey("/vol/lunvol/iscsi7"));
+                Dictionary<string, string> config = PBD.get_device_config(lab.Session, SR.get_PBDs(lab.Session, sr)[0]);
+                Assert.Equal(filer.Luns["/vol/lunvol/iscsi7"].SerialNumber, config["serial"]);
+                Assert.False(string.IsNullOrEmpty(config["SCSIid"]));
+                // The target is the controller's iSCSI node name, as the toolkit reads it.
+                using (PowerShell ps = PowerShell.Create())
+                {
+                    ps.Runspace = VSC.Program.RUN_SPACE;
+                    ps.AddCommand("Get-NaIscsiNodeName").AddParameter("Controller", filer.ConnectionInfo.PSObject);
+                    Assert.Equal(ps.Invoke().Single().BaseObject, config["targetIQN"]);
+                }
                 Assert.True(Persisted(lab, "iscsi7", filer));
             }
         }
@@ -158,13 +164,8 @@ namespace Tests
         {
             GuiLab lab = new GuiLab();
             ElsatraPhysicalFiler filer = lab.Filer7();
-            // The hosts' logins, as the Controllers window's host tab saves them: the port names are read over SSH.
-            foreach (XenHost host in HostUtil.GetXenHosts(lab.Session).Values)
-            {
-                host.Username = "root";
-                host.Password = "xenpass";
-                HostUtil.UpdateHost(host);
-            }
+            // The port names are read over SSH with the hosts' logins.
+            lab.SaveHostLogins();
             using (Wizard wizard = new Wizard(lab))
             {
                 wizard.Target("filer7", "fibreChannelRadioButton");
@@ -181,6 +182,8 @@ namespace Tests
                 filer = (ElsatraPhysicalFiler)GuiLab.Manager.GetController(filer.Id);
                 Assert.True(filer.Luns.ContainsKey("/vol/fc7/fc7"));
                 Assert.True(filer.UsableVolumes.ContainsKey("fc7"));
+                // The volume wrapper holds the LUN and the buffer the preferences give (5 GB).
+                Assert.Equal((1L << 30) + (5L << 30), filer.Volumes["fc7"].TotalSize);
                 Assert.True(Persisted(lab, "fc7", filer));
             }
         }
@@ -189,8 +192,7 @@ namespace Tests
         public void TargetRefusesAUserWithoutTheRightToCreateStorage()
         {
             GuiLab lab = new GuiLab();
-            GuiLab.Manager.AddConnection(new ElsatraConnectionInfo("127.0.0.21", "vscuser", "vscpass", 0, false, 30000));
-            GuiLab.Manager.Save();
+            GuiLab.Add("127.0.0.21", "vscuser", "vscpass");
             using (Wizard wizard = new Wizard(lab))
             {
 
@@ -282,13 +284,7 @@ namespace Tests
                 wizard.Details("nfsrace", "1", "aggr1");
                 Assert.Empty(wizard.Click("Next >"));
                 // Meanwhile the name is taken on the controller.
-                using (PowerShell ps = PowerShell.Create())
-                {
-                    ps.Runspace = VSC.Program.RUN_SPACE;
-                    ps.AddCommand("New-NaVol").AddParameter("Name", "nfsrace").AddParameter("Aggregate", "aggr1").AddParameter("Size", "1g")
-                        .AddParameter("Controller", filer.ConnectionInfo.PSObject);
-                    ps.Invoke();
-                }
+                GuiLab.NewVolume(filer, "nfsrace");
 
                 Assert.Equal(new[] { "Error 1004" }, wizard.Click("Finish"));
 

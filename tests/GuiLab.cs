@@ -1,17 +1,27 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
 using System.Linq;
+using System.Management.Automation;
+using System.Reflection;
 using System.Windows.Forms;
 using AlbeZo;
 using AlbeZo.data;
+using Chronophasia;
+using Chronophasia.data;
+using Newtonsoft.Json.Linq;
+using Quatero.Cmdlets;
 using XenAPI;
+using Xunit;
 
 namespace Tests
 {
     /// <summary>
     /// A temp lab and HOME with the program's statics set as its start sets them (a new controller manager,
-    /// the VSCX runspace) and the start command's session, for tests that drive the forms and panels.
-    /// Forms need a display (DISPLAY, e.g. Xvfb).
+    /// the VSCX runspace) and the start command's session, for tests that drive the program's windows, panels
+    /// and cmdlets. Forms need a display (DISPLAY, e.g. Xvfb).
     /// </summary>
     public sealed class GuiLab
     {
@@ -45,6 +55,17 @@ namespace Tests
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         }
 
+        /// <summary>The hosts' logins (root, xenpass) saved as the Controllers window's hosts tab saves them.</summary>
+        public void SaveHostLogins()
+        {
+            foreach (XenHost host in HostUtil.GetXenHosts(Session).Values)
+            {
+                host.Username = "root";
+                host.Password = "xenpass";
+                HostUtil.UpdateHost(host);
+            }
+        }
+
         public static ControllerManager Manager
         {
             get { return VSC.Program.CONTROLLER_MANAGER; }
@@ -62,11 +83,124 @@ namespace Tests
             return (ElsatraAdminVServer)Add("127.0.0.31", "admin", "clusterpass");
         }
 
-        private static ElsatraController Add(string address, string user, string password)
+        /// <summary>A controller added with a login and saved, as the controller wizard adds it (null if refused).</summary>
+        public static ElsatraController Add(string address, string user, string password)
         {
             ElsatraController controller = Manager.AddConnection(new ElsatraConnectionInfo(address, user, password, 0, false, 30000));
             Manager.Save();
             return controller;
+        }
+
+        /// <summary>The seed's VM started (the clone and destroy jobs treat a running VM apart).</summary>
+        public XenRef<VM> StartVm()
+        {
+            XenRef<VM> vm = VM.get_by_uuid(Session, LabVmUuid);
+            Assert.Equal(task_status_type.success, Task.get_status(Session, VM.async_start(Session, vm, false, true)));
+            return vm;
+        }
+
+        /// <summary>A Vscx cmdlet in the program's runspace with the controller and session every wizard passes.</summary>
+        public PowerShell Command(string name, ElsatraController controller)
+        {
+            PowerShell ps = PowerShell.Create();
+            ps.Runspace = VSC.Program.RUN_SPACE;
+            ps.AddCommand(name);
+            ps.AddParameter("Controller", controller.ConnectionInfo.PSObject);
+            ps.AddParameter("XenSession", Session);
+            return ps;
+        }
+
+        /// <summary>
+        /// New-VscxStorageRepository as the create wizard passes it, thin, with the program's preferences and volume
+        /// options (fractional reserve 0, as the wizard sets it on the lab's ONTAPI versions): NFS in an aggregate (a
+        /// filer's with its usable interfaces), or a LUN in a volume or, with wrapper, in a new volume of its own.
+        /// </summary>
+        public PowerShell NewSr(ElsatraController controller, string name, string container, SrProtocols protocol,
+            double size, bool wrapper = false)
+        {
+            PowerShell ps = Command("New-VscxStorageRepository", controller);
+            ps.AddParameter("Name", name);
+            ps.AddParameter(protocol == SrProtocols.NFS ? "Aggregate" : "Container", container);
+            if (protocol != SrProtocols.NFS)
+            {
+                ps.AddParameter("Protocol", protocol);
+            }
+            else if (controller is ElsatraPhysicalFiler)
+            {
+                ps.AddParameter("PreferredIPAddress", ((ElsatraPhysicalFiler)controller).UsableInterfaces.Keys.ToArray());
+            }
+            Hashtable volumeOptions = VSC.View.Preferences.getVolumePreferences();
+            volumeOptions["fractional_reserve"] = "0";
+            ps.AddParameter("Preferences", VSC.View.Preferences.getUserPreferences());
+            ps.AddParameter("VolumeOptions", volumeOptions);
+            ps.AddParameter("Size", size);
+            ps.AddParameter("Reserve", "none");
+            if (wrapper)
+            {
+                ps.AddParameter("CreateVolumeWrapper");
+            }
+            return ps;
+        }
+
+        /// <summary>Runs the command and fails with the errors it wrote, if any.</summary>
+        public static Collection<PSObject> RunClean(PowerShell ps)
+        {
+            Collection<PSObject> output = ps.Invoke();
+            Assert.True(ps.Streams.Error.Count == 0, string.Join("\n", ps.Streams.Error.Select(e => e.Exception.ToString())));
+            return output;
+        }
+
+        /// <summary>A volume made on the controller outside the program (as another administrator makes one).</summary>
+        public static void NewVolume(ElsatraController controller, string name)
+        {
+            using (PowerShell ps = PowerShell.Create())
+            {
+                ps.Runspace = VSC.Program.RUN_SPACE;
+                ps.AddCommand("New-NaVol").AddParameter("Controller", controller.ConnectionInfo.PSObject).AddParameter("Name", name)
+                    .AddParameter("Aggregate", "aggr1").AddParameter("Size", "1g");
+                RunClean(ps);
+            }
+        }
+
+        /// <summary>A volume as the lab's storage.json holds it, or null.</summary>
+        public JObject Volume(string controller, string volume)
+        {
+            JObject storage = JObject.Parse(File.ReadAllText(Path.Combine(Folder, "storage.json")));
+            return (JObject)storage["controllers"].Single(c => (string)c["name"] == controller)["volumes"]
+                .SingleOrDefault(v => (string)v["name"] == volume);
+        }
+
+        /// <summary>Puts a dedupe run in progress on a volume of the lab (runs in the lab end at once).</summary>
+        public void SetSisRunning(string controller, string volume)
+        {
+            string file = Path.Combine(Folder, "storage.json");
+            JObject storage = JObject.Parse(File.ReadAllText(file));
+            storage["controllers"].Single(c => (string)c["name"] == controller)["volumes"].Single(v => (string)v["name"] == volume)["sis"]["status"] = "active";
+            File.WriteAllText(file, storage.ToString());
+        }
+
+        /// <summary>
+        /// The name of the one SR that holds a clone of the seed's VM: its two disks, named after the clone, and its
+        /// network interface are checked on the way.
+        /// </summary>
+        public string CloneSr(string clone)
+        {
+            XenRef<VM> vm = VM.get_by_name_label(Session, clone).Single();
+            List<XenRef<VDI>> disks = VM.get_VBDs(Session, vm).Where(b => VBD.get_type(Session, b) == vbd_type.Disk)
+                .Select(b => VBD.get_VDI(Session, b)).ToList();
+            Assert.Equal(new[] { clone + " 0", clone + " 1" }, disks.Select(d => VDI.get_name_label(Session, d)));
+            Assert.Single(VM.get_VIFs(Session, vm));
+            return SR.get_name_label(Session, disks.Select(d => VDI.get_SR(Session, d).opaque_ref).Distinct().Single());
+        }
+
+        /// <summary>
+        /// Runs the program as the console starts it (Main with the command, the pool master's URL, the seed's session,
+        /// the object's class and uuid), closing the windows it opens; returns their captions.
+        /// </summary>
+        public static List<string> Start(string command, string objectClass, string uuid)
+        {
+            return Answering(() => typeof(VSC.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { new[] { command, "https://127.0.0.11/", SessionRef, objectClass, uuid } }));
         }
 
         /// <summary>
@@ -93,6 +227,36 @@ namespace Tests
                 work();
             }
             return captions;
+        }
+
+        /// <summary>Handles the windows' messages until done or the time is up; says whether done.</summary>
+        public static bool Pump(Func<bool> done, int milliseconds = 30000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            return done();
+        }
+
+        /// <summary>A control and every control inside it.</summary>
+        public static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        /// <summary>The control of that name inside a window or panel.</summary>
+        public static T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true).Single();
+        }
+
+        /// <summary>The button with that text inside a window or panel.</summary>
+        public static Button Button(Control parent, string text)
+        {
+            return All(parent).OfType<Button>().First(b => b.Text == text);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Configuration;
 using System.IO;
 using System.Linq;
 using System.Management.Automation;
-using System.Reflection;
 using System.Windows.Forms;
 using AlbeZo.data;
 using Ionic.Zip;
@@ -215,27 +214,7 @@ namespace Tests
         /// <summary>Invoke-VscxStorageRepositoryDedupe on the seed's NFS SR as the dedupe wizard runs it.</summary>
         private static void Dedupe(GuiLab lab, ElsatraPhysicalFiler filer, DedupeActions action)
         {
-            PowerShell ps = PowerShell.Create();
-            ps.Runspace = VSC.Program.RUN_SPACE;
-            ps.AddCommand("Invoke-VscxStorageRepositoryDedupe");
-            ps.AddParameter("Name", "labnfs");
-            ps.AddParameter("DedupeAction", action);
-            ps.AddParameter("Controller", filer.ConnectionInfo.PSObject);
-            ps.AddParameter("XenSession", lab.Session);
-            ps.Invoke();
-            Assert.Empty(ps.Streams.Error);
-        }
-
-        /// <summary>Handles the windows' messages until done or the time is up; says whether done.</summary>
-        private static bool Pump(int milliseconds, Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (!done() && DateTime.Now < end)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(20);
-            }
-            return done();
+            GuiLab.RunClean(lab.Command("Invoke-VscxStorageRepositoryDedupe", filer).AddParameter("Name", "labnfs").AddParameter("DedupeAction", action));
         }
 
         private static int Runs(TextBox text)
@@ -265,9 +244,9 @@ namespace Tests
             Assert.DoesNotContain(" DEBUG ", text.Text);
 
             Dedupe(lab, filer, DedupeActions.START);
-            Assert.True(Pump(10000, () => Runs(text) == runs + 1));
+            Assert.True(GuiLab.Pump(() => Runs(text) == runs + 1, 10000));
             // The reloads still under way end before the window closes.
-            Pump(500, () => false);
+            GuiLab.Pump(() => false, 500);
 
             DateTime start = DateTime.UtcNow.AddSeconds(-1);
             Assert.Equal(new List<string> { "Export Support Logs" }, GuiLab.Answering(Button(audit, "toolExportSupportLogs").PerformClick));
@@ -283,9 +262,7 @@ namespace Tests
         {
             new GuiLab();
             DateTime start = DateTime.UtcNow.AddSeconds(-1);
-            Assert.Equal(new List<string> { "Export Support Logs" }, GuiLab.Answering(() => typeof(VSC.Program)
-                .GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { new[] { "Ziplogs", "https://127.0.0.11/", GuiLab.SessionRef, "pool", GuiLab.PoolUuid } })));
+            Assert.Equal(new List<string> { "Export Support Logs" }, GuiLab.Start("Ziplogs", "pool", GuiLab.PoolUuid));
             using (ZipFile zip = SupportZip(start))
             using (StreamReader details = new StreamReader(zip["Logs/SystemDetails.txt"].OpenReader()))
             {

@@ -1,5 +1,3 @@
-using System.Linq;
-using System.Reflection;
 using Xunit;
 
 namespace Tests
@@ -14,15 +12,7 @@ namespace Tests
         public void ProvisioningOnAStorageRepositoryShowsError1125()
         {
             new GuiLab();
-            Assert.Equal("Error 1125", RunMain("CreateStorageRepository", "sr", GuiLab.LabNfsUuid));
-        }
-
-        /// <summary>Runs Main, closing the windows it opens; returns the first one's caption, or null.</summary>
-        private static string RunMain(string command, string objectClass, string uuid)
-        {
-            return GuiLab.Answering(() => typeof(VSC.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { new[] { command, "https://127.0.0.11/", GuiLab.SessionRef, objectClass, uuid } }))
-                .FirstOrDefault();
+            Assert.Equal("Error 1125", Assert.Single(GuiLab.Start("CreateStorageRepository", "sr", GuiLab.LabNfsUuid)));
         }
     }
 }

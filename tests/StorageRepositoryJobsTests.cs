@@ -1,14 +1,11 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Management.Automation;
-using System.Reflection;
 using System.Windows.Forms;
 using AlbeZo;
 using AlbeZo.data;
-using Newtonsoft.Json.Linq;
 using Quatero.Cmdlets;
 using VSC;
 using VSC.Properties;
@@ -56,83 +53,45 @@ namespace Tests
             return Open(panel, new DestroyDatastoreWizardModel());
         }
 
-        private static T Find<T>(Control control, string name) where T : Control
-        {
-            return (T)control.Controls.Find(name, true).Single();
-        }
-
         private static string Text(Control panel, string name)
         {
-            return Find<Control>(panel, name).Text;
+            return GuiLab.Find<Control>(panel, name).Text;
         }
 
         /// <summary>Ticks a check box as a user does (it must be enabled).</summary>
         private static void Tick(Control panel, string name)
         {
-            CheckBox box = Find<CheckBox>(panel, name);
+            CheckBox box = GuiLab.Find<CheckBox>(panel, name);
             Assert.True(box.Enabled, name);
             box.Checked = !box.Checked;
         }
 
         private static bool FinishEnabled(WizardPanel panel)
         {
-            return All(panel.ParentWindow).OfType<Button>().Single(b => b.Text == "Finish").Enabled;
-        }
-
-        private static IEnumerable<Control> All(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+            return GuiLab.Button(panel.ParentWindow, "Finish").Enabled;
         }
 
         /// <summary>Finish as the wizard window runs it, answering Yes; returns the captions of the windows shown.</summary>
         private static List<string> Finish(WizardPanel panel)
         {
             return GuiLab.Answering(() => Assert.True(panel.finish()),
-                f => All(f).OfType<Button>().First(b => b.Text == "Yes" || b.Text == "OK").PerformClick());
+                f => GuiLab.All(f).OfType<Button>().First(b => b.Text == "Yes" || b.Text == "OK").PerformClick());
         }
 
         /// <summary>
-        /// New-VscxStorageRepository through the program's runspace as the create wizard runs it (2 GB, thin), and
-        /// the SR remembered for its controller as the wizard does; returns the SR's uuid.
+        /// A 2 GB SR made as the create wizard makes it, and remembered for its controller as the wizard does; returns
+        /// the SR's uuid.
         /// </summary>
         private static string NewSr(GuiLab lab, ElsatraDataController controller, string name, string container,
             SrProtocols protocol, bool wrapper = false)
         {
-            using (PowerShell ps = PowerShell.Create())
+            using (PowerShell ps = lab.NewSr(controller, name, container, protocol, 2 * GiB, wrapper))
             {
-                ps.Runspace = Program.RUN_SPACE;
-                ps.AddCommand("New-VscxStorageRepository");
-                ps.AddParameter("Name", name);
-                ps.AddParameter(protocol == SrProtocols.NFS ? "Aggregate" : "Container", container);
-                if (protocol != SrProtocols.NFS)
-                {
-                    ps.AddParameter("Protocol", protocol);
-                }
-                Hashtable volumeOptions = VSC.View.Preferences.getVolumePreferences();
-                volumeOptions["fractional_reserve"] = "0";
-                ps.AddParameter("Preferences", VSC.View.Preferences.getUserPreferences());
-                ps.AddParameter("VolumeOptions", volumeOptions);
-                ps.AddParameter("Size", 2 * GiB);
-                ps.AddParameter("Reserve", "none");
-                if (wrapper)
-                {
-                    ps.AddParameter("CreateVolumeWrapper");
-                }
-                ps.AddParameter("Controller", controller.ConnectionInfo.PSObject);
-                ps.AddParameter("XenSession", lab.Session);
-                ps.Invoke();
-                Assert.Empty(ps.Streams.Error);
+                GuiLab.RunClean(ps);
             }
             string uuid = SR.get_uuid(lab.Session, SR.get_by_name_label(lab.Session, name).Single());
             SRControllerFinder.PersistSRController(uuid, lab.Session, controller, null);
             return uuid;
-        }
-
-        private static JObject Volume(GuiLab lab, string controller, string volume)
-        {
-            JObject storage = JObject.Parse(File.ReadAllText(Path.Combine(lab.Folder, "storage.json")));
-            return (JObject)storage["controllers"].Single(c => (string)c["name"] == controller)["volumes"]
-                .SingleOrDefault(v => (string)v["name"] == volume);
         }
 
         [Fact]
@@ -145,7 +104,7 @@ namespace Tests
             {
                 ResizePanel panel = Resize(lab, GuiLab.LabNfsUuid, "labnfs");
                 Assert.Equal("10.00 GB", Text(panel, "storageRepositoryCurrentSizeLabel"));
-                Find<TextBox>(panel, "storageRepositoryNewSizeTextBox").Text = "12";
+                GuiLab.Find<TextBox>(panel, "storageRepositoryNewSizeTextBox").Text = "12";
                 Assert.True(FinishEnabled(panel));
 
                 Assert.Empty(Finish(panel));
@@ -156,8 +115,8 @@ namespace Tests
             }
 
             Assert.Equal(12 * (1L << 30), SR.get_record(lab.Session, SR.get_by_uuid(lab.Session, GuiLab.LabNfsUuid)).physical_size);
-            Assert.Equal(12 * (1L << 30), (long)Volume(lab, "filer7", "labnfs")["size"]);
-            Assert.StartsWith("ibm_vscx", (string)Volume(lab, "filer7", "labnfs")["snapshots"].Single()["name"]);
+            Assert.Equal(12 * (1L << 30), (long)lab.Volume("filer7", "labnfs")["size"]);
+            Assert.StartsWith("ibm_vscx", (string)lab.Volume("filer7", "labnfs")["snapshots"].Single()["name"]);
         }
 
         [Fact]
@@ -166,7 +125,7 @@ namespace Tests
             GuiLab lab = new GuiLab();
             ElsatraPhysicalFiler filer = lab.Filer7();
             ResizePanel panel = Resize(lab, GuiLab.LabNfsUuid, "labnfs");
-            TextBox newSize = Find<TextBox>(panel, "storageRepositoryNewSizeTextBox");
+            TextBox newSize = GuiLab.Find<TextBox>(panel, "storageRepositoryNewSizeTextBox");
 
             // The minimum is the used space with headroom plus 100 MB; the maximum the volume and 95% of the
             // aggregate's free space.
@@ -181,17 +140,17 @@ namespace Tests
             newSize.Text = "twelve";
             Assert.False(FinishEnabled(panel));
 
-            Find<ComboBox>(panel, "sizeComboBox").SelectedIndex = 0;
+            GuiLab.Find<ComboBox>(panel, "sizeComboBox").SelectedIndex = 0;
             Assert.Equal("10240 MB", Text(panel, "storageRepositoryCurrentSizeLabel"));
             newSize.Text = "12288";
             Assert.True(FinishEnabled(panel));
-            Find<ComboBox>(panel, "sizeComboBox").SelectedIndex = 2;
+            GuiLab.Find<ComboBox>(panel, "sizeComboBox").SelectedIndex = 2;
             newSize.Text = "1000";
             Assert.False(FinishEnabled(panel));
         }
 
         [Fact]
-        public void ResizeOfAThinRepositoryIsBoundedByTheVolumeMaximums()
+        public void ResizeOfAThinRepositoryOnTheVserverIsBoundedByTheVolumeMaximums()
         {
             GuiLab lab = new GuiLab();
             ElsatraDataVServer svm = lab.Cluster1().DataVServers["svm1"];
@@ -201,6 +160,10 @@ namespace Tests
 
             double maximum = VolumeMaximums.GetMaxDenseVolSize(svm, svm.Aggregates["aggr1"]) / GiB;
             Assert.Equal((Math.Truncate(maximum * 100) / 100).ToString("F2") + " GB", Text(panel, "storageRepositoryMaxSizeLabel"));
+            GuiLab.Find<TextBox>(panel, "storageRepositoryNewSizeTextBox").Text = "3";
+            Assert.Empty(Finish(panel));
+            Assert.Equal(3 * (1L << 30), SR.get_record(lab.Session, SR.get_by_uuid(lab.Session, uuid)).physical_size);
+            Assert.Equal(3 * (1L << 30), (long)lab.Volume("cluster1", "thinnfs")["size"]);
         }
 
         [Fact]
@@ -209,10 +172,7 @@ namespace Tests
             GuiLab lab = new GuiLab();
             string uuid = NewSr(lab, lab.Filer7(), "iscsi1", "lunvol", SrProtocols.ISCSI);
 
-            List<string> captions = GuiLab.Answering(() => typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static)
-                .Invoke(null, new object[] { new[] { "ResizeStorageRepository", "https://127.0.0.11/", GuiLab.SessionRef, "sr", uuid } }));
-
-            Assert.Equal(new[] { "Error 1144" }, captions);
+            Assert.Equal(new[] { "Error 1144" }, GuiLab.Start("ResizeStorageRepository", "sr", uuid));
         }
 
         [Fact]
@@ -228,7 +188,7 @@ namespace Tests
             Assert.Equal(new[] { "labnfs", "Disabled", "IDLE" }, new[] { "volumeLabel", "dedupeStateLabel", "dedupeStatusLabel" }.Select(x => Text(panel, x)));
             Tick(panel, "enableDedupeCheckBox");
             Assert.Empty(Finish(panel));
-            Assert.Equal("enabled", (string)Volume(lab, "filer7", "labnfs")["sis"]["state"]);
+            Assert.Equal("enabled", (string)lab.Volume("filer7", "labnfs")["sis"]["state"]);
 
             panel = Dedupe(lab, GuiLab.LabNfsUuid, "labnfs");
             Assert.Equal("Enabled", Text(panel, "dedupeStateLabel"));
@@ -237,7 +197,7 @@ namespace Tests
             Assert.Empty(Finish(panel));
 
             panel = Dedupe(lab, GuiLab.LabNfsUuid, "labnfs");
-            Assert.Equal(4096, (long)Volume(lab, "filer7", "labnfs")["sis"]["saved"]);
+            Assert.Equal(4096, (long)lab.Volume("filer7", "labnfs")["sis"]["saved"]);
             Assert.Equal("33%", Text(panel, "percentSavedLabel"));
             Assert.Contains(DateTime.Now.ToShortDateString(), Text(panel, "lastDedupeEndLabel"));
         }
@@ -252,23 +212,20 @@ namespace Tests
             Assert.Equal("Enabled", Text(panel, "dedupeStateLabel"));
             Tick(panel, "startDedupeCheckBox");
             Assert.Empty(Finish(panel));
-            Assert.NotEqual(0, (long)Volume(lab, "filer7", "iscsi2")["sis"]["lastEnd"]);
+            Assert.NotEqual(0, (long)lab.Volume("filer7", "iscsi2")["sis"]["lastEnd"]);
 
-            // A run in progress (runs in the lab end at once) is stopped.
-            string file = Path.Combine(lab.Folder, "storage.json");
-            JObject storage = JObject.Parse(File.ReadAllText(file));
-            storage["controllers"].Single(c => (string)c["name"] == "filer7")["volumes"].Single(v => (string)v["name"] == "iscsi2")["sis"]["status"] = "active";
-            File.WriteAllText(file, storage.ToString());
+            // A run in progress is stopped.
+            lab.SetSisRunning("filer7", "iscsi2");
             panel = Dedupe(lab, uuid, "iscsi2");
             Assert.Equal("ACTIVE", Text(panel, "dedupeStatusLabel"));
             Tick(panel, "startDedupeCheckBox");
             Assert.Empty(Finish(panel));
-            Assert.Equal("idle", (string)Volume(lab, "filer7", "iscsi2")["sis"]["status"]);
+            Assert.Equal("idle", (string)lab.Volume("filer7", "iscsi2")["sis"]["status"]);
 
             panel = Dedupe(lab, uuid, "iscsi2");
             Tick(panel, "enableDedupeCheckBox");
             Assert.Empty(Finish(panel));
-            Assert.Equal("disabled", (string)Volume(lab, "filer7", "iscsi2")["sis"]["state"]);
+            Assert.Equal("disabled", (string)lab.Volume("filer7", "iscsi2")["sis"]["state"]);
         }
 
         [Fact]
@@ -292,14 +249,14 @@ namespace Tests
             GuiLab lab = new GuiLab();
             lab.Filer7();
             DestroyPanel panel = Destroy(lab, GuiLab.LabNfsUuid, "labnfs");
-            DataGridViewRow row = Find<DataGridView>(panel, "virtualMachinesGrid").Rows.Cast<DataGridViewRow>().Single();
+            DataGridViewRow row = GuiLab.Find<DataGridView>(panel, "virtualMachinesGrid").Rows.Cast<DataGridViewRow>().Single();
             Assert.Equal(new object[] { "labvm", "Halted" }, new[] { row.Cells[0].Value, row.Cells[1].Value });
 
             Assert.Equal(new[] { "Warning" }, Finish(panel));
 
             Assert.Throws<Failure>(() => SR.get_by_uuid(lab.Session, GuiLab.LabNfsUuid));
             Assert.Throws<Failure>(() => VM.get_by_uuid(lab.Session, GuiLab.LabVmUuid));
-            Assert.Null(Volume(lab, "filer7", "labnfs"));
+            Assert.Null(lab.Volume("filer7", "labnfs"));
         }
 
         [Fact]
@@ -332,10 +289,11 @@ namespace Tests
                 Settings.Default.destroy_volume_if_last_lun = false;
             }
 
-            Assert.Empty(SR.get_all(lab.Session).Where(sr => SR.get_type(lab.Session, sr) == "lvmoiscsi"));
+            Assert.DoesNotContain(SR.get_all(lab.Session), sr => SR.get_type(lab.Session, sr) == "lvmoiscsi");
             GuiLab.Manager.UpdateLuns(filer);
             Assert.False(filer.Luns[lun].Online);
-            Assert.Null(Volume(lab, "filer7", "iscsi2"));
+            Assert.Null(lab.Volume("filer7", "iscsi2"));
+            Assert.NotNull(lab.Volume("filer7", "lunvol"));
             Assert.DoesNotContain(inVolume, File.ReadAllText(map));
             Assert.DoesNotContain(inWrapper, File.ReadAllText(map));
         }
