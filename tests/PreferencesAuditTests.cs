@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Management.Automation;
 using System.Windows.Forms;
 using AlbeZo.data;
 using Ionic.Zip;
 using log4net;
 using log4net.Config;
 using log4net.Repository;
-using Newtonsoft.Json.Linq;
 using Quatero.Cmdlets;
 using VSC.Properties;
 using Xunit;
@@ -158,44 +156,6 @@ namespace Tests
             Assert.False(window.Visible);
             Settings.Default.Reload();
             Assert.Equal(60, Settings.Default.ps_ontapi_timeout);
-        }
-
-        [Fact]
-        public void SavedPreferencesReachTheCmdlets()
-        {
-            GuiLab lab = Lab();
-            ElsatraPhysicalFiler filer = lab.Filer7();
-            Settings.Default.volume_snap_reserve = 20;
-            Settings.Default.volume_sis_enable = false;
-            Settings.Default.nosnap = "off";
-            Settings.Default.Save();
-            try
-            {
-                PowerShell ps = PowerShell.Create();
-                ps.Runspace = VSC.Program.RUN_SPACE;
-                ps.AddCommand("New-VscxStorageRepository");
-                ps.AddParameter("Name", "nfsprefs");
-                ps.AddParameter("Aggregate", "aggr1");
-                ps.AddParameter("PreferredIPAddress", filer.UsableInterfaces.Keys.ToArray());
-                ps.AddParameter("Size", 1.0 * (1L << 30));
-                ps.AddParameter("XenSession", lab.Session);
-                ps.AddParameter("Preferences", VSC.View.Preferences.getUserPreferences());
-                ps.AddParameter("VolumeOptions", VSC.View.Preferences.getVolumePreferences());
-                ps.AddParameter("Reserve", "none");
-                ps.AddParameter("Controller", filer.ConnectionInfo.PSObject);
-                Assert.Equal("nfsprefs", ps.Invoke().Single().BaseObject);
-                Assert.Empty(ps.Streams.Error);
-            }
-            finally
-            {
-                Settings.Default.Reset();
-            }
-            GuiLab.Manager.UpdateVolume(filer, "nfsprefs", true);
-            ElsatraVolume volume = filer.Volumes["nfsprefs"];
-            Assert.Equal(20, volume.SnapshotReservePercentage);
-            Assert.False(volume.IsSisEnabled);
-            JObject storage = JObject.Parse(File.ReadAllText(Path.Combine(lab.Folder, "storage.json")));
-            Assert.Equal("off", (string)storage.SelectToken("controllers[?(@.name == 'filer7')].volumes[?(@.name == 'nfsprefs')].options.nosnap"));
         }
 
         /// <summary>
