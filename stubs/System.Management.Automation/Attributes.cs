@@ -41,20 +41,12 @@ namespace System.Management.Automation
         public string[] AliasNames { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
-    public sealed class ValidateNotNullOrEmptyAttribute : Attribute
-    {
-    }
-
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class OutputTypeAttribute : Attribute
     {
         public OutputTypeAttribute(params string[] type)
         {
-            Type = type;
         }
-
-        public string[] Type { get; }
     }
 
     public struct SwitchParameter
@@ -80,21 +72,10 @@ namespace System.Management.Automation
         {
             return switchParameter.isPresent;
         }
-
-        public static implicit operator SwitchParameter(bool value)
-        {
-            return new SwitchParameter(value);
-        }
-
-        public override string ToString()
-        {
-            return isPresent.ToString();
-        }
     }
 
     public enum ConfirmImpact
     {
-        None,
         Low,
         Medium,
         High
@@ -102,15 +83,13 @@ namespace System.Management.Automation
 
     public enum ErrorCategory
     {
-        NotSpecified = 0,
-        InvalidArgument = 5,
-        InvalidOperation = 7
+        NotSpecified,
+        InvalidArgument,
+        InvalidOperation
     }
 
     public static class VerbsCommon
     {
-        public const string Add = "Add";
-        public const string Get = "Get";
         public const string New = "New";
         public const string Remove = "Remove";
         public const string Set = "Set";
@@ -119,12 +98,5 @@ namespace System.Management.Automation
     public static class VerbsLifecycle
     {
         public const string Invoke = "Invoke";
-        public const string Start = "Start";
-        public const string Stop = "Stop";
-    }
-
-    public static class VerbsData
-    {
-        public const string Initialize = "Initialize";
     }
 }

@@ -34,7 +34,7 @@ namespace System.Management.Automation
         }
     }
 
-    public class PSMemberInfoCollection<T> where T : PSMemberInfo
+    public class PSMemberInfoCollection<T> where T : class
     {
         private readonly Func<string, T> find;
 
@@ -54,7 +54,6 @@ namespace System.Management.Automation
 
     public abstract class PSMemberInfo
     {
-        public string Name { get; protected set; }
         public abstract object Value { get; }
     }
 
@@ -67,7 +66,6 @@ namespace System.Management.Automation
         {
             this.obj = obj;
             this.member = member;
-            Name = member.Name;
         }
 
         /// <summary>
@@ -109,25 +107,21 @@ namespace System.Management.Automation
         }
     }
 
-    public class PSMethodInfo : PSMemberInfo
+    public class PSMethodInfo
     {
         private readonly object obj;
+        private readonly string name;
 
         private PSMethodInfo(object obj, string name)
         {
             this.obj = obj;
-            Name = name;
-        }
-
-        public override object Value
-        {
-            get { return this; }
+            this.name = name;
         }
 
         public object Invoke(params object[] arguments)
         {
             MethodInfo method = obj.GetType().GetMethods().First(m => !m.IsStatic && m.GetParameters().Length == arguments.Length
-                && string.Equals(m.Name, Name, StringComparison.OrdinalIgnoreCase));
+                && string.Equals(m.Name, name, StringComparison.OrdinalIgnoreCase));
             return method.Invoke(obj, arguments);
         }
 

@@ -96,10 +96,6 @@ namespace System.Management.Automation
 
         private PSCommand.Command Last()
         {
-            if (Commands.List.Count == 0)
-            {
-                throw new InvalidOperationException("No command has been added.");
-            }
             return Commands.List[Commands.List.Count - 1];
         }
 
@@ -199,18 +195,15 @@ namespace System.Management.Automation
             EventHandler<DataAddedEventArgs> handler = DataAdded;
             if (handler != null)
             {
-                handler(this, new DataAddedEventArgs(index));
+                handler(this, new DataAddedEventArgs());
             }
         }
     }
 
     public sealed class DataAddedEventArgs : EventArgs
     {
-        internal DataAddedEventArgs(int index)
+        internal DataAddedEventArgs()
         {
-            Index = index;
         }
-
-        public int Index { get; }
     }
 }

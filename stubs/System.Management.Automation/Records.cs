@@ -1,4 +1,4 @@
-// Stands in for PowerShell: error, progress, credential and module records.
+// Stands in for PowerShell: error, progress and credential records.
 using System.Net;
 using System.Security;
 
@@ -9,52 +9,28 @@ namespace System.Management.Automation
         public ErrorRecord(Exception exception, string errorId, ErrorCategory errorCategory, object targetObject)
         {
             Exception = exception;
-            FullyQualifiedErrorId = errorId;
-            Category = errorCategory;
-            TargetObject = targetObject;
         }
 
         public Exception Exception { get; }
-        public string FullyQualifiedErrorId { get; }
-        public ErrorCategory Category { get; }
-        public object TargetObject { get; }
-        public ErrorDetails ErrorDetails { get; set; }
+
+        /// <summary>Nothing in the program sets error details, so this stays null.</summary>
+        public ErrorDetails ErrorDetails { get; }
 
         public override string ToString()
         {
-            return Exception == null ? FullyQualifiedErrorId : Exception.Message;
+            return Exception.Message;
         }
     }
 
     public class ErrorDetails
     {
-        public ErrorDetails(string message)
-        {
-            Message = message;
-        }
-
-        public string Message { get; }
-
-        public override string ToString()
-        {
-            return Message;
-        }
     }
 
-    [Serializable]
     public class RuntimeException : Exception
     {
         private readonly ErrorRecord errorRecord;
 
-        public RuntimeException()
-        {
-        }
-
         public RuntimeException(string message) : base(message)
-        {
-        }
-
-        public RuntimeException(string message, Exception innerException) : base(message, innerException)
         {
         }
 
@@ -68,7 +44,7 @@ namespace System.Management.Automation
 
         public ErrorRecord ErrorRecord
         {
-            get { return errorRecord ?? new ErrorRecord(InnerException ?? this, GetType().Name, ErrorCategory.NotSpecified, null); }
+            get { return errorRecord ?? new ErrorRecord(this, null, ErrorCategory.NotSpecified, null); }
         }
     }
 
@@ -76,14 +52,10 @@ namespace System.Management.Automation
     {
         public ProgressRecord(int activityId, string activity, string statusDescription)
         {
-            ActivityId = activityId;
-            Activity = activity;
             StatusDescription = statusDescription;
         }
 
-        public int ActivityId { get; }
-        public string Activity { get; set; }
-        public string StatusDescription { get; set; }
+        public string StatusDescription { get; }
     }
 
     public sealed class PSCredential
@@ -101,14 +73,5 @@ namespace System.Management.Automation
         {
             return new NetworkCredential(UserName, Password);
         }
-    }
-
-    public sealed class PSModuleInfo
-    {
-        internal PSModuleInfo()
-        {
-        }
-
-        public string Description { get; set; }
     }
 }
