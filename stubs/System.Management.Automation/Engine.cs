@@ -35,7 +35,6 @@ namespace System.Management.Automation
         public PSDataStreams Streams;
         public List<PSObject> Output;
         public bool Stop;
-        public bool WhatIf;
     }
 
     /// <summary>
@@ -73,7 +72,6 @@ namespace System.Management.Automation
 
     internal static class CommandRunner
     {
-        private static readonly string[] CommonSwitches = { "WhatIf", "Confirm", "Verbose" };
         private static readonly ConcurrentDictionary<Type, List<CmdletParameter>> parameterCache = new ConcurrentDictionary<Type, List<CmdletParameter>>();
 
         /// <summary>
@@ -102,10 +100,6 @@ namespace System.Management.Automation
         public static bool IsSwitch(Runspace runspace, string command, string parameter)
         {
             Type type;
-            if (CommonSwitches.Any(c => string.Equals(c, parameter, StringComparison.OrdinalIgnoreCase)))
-            {
-                return true;
-            }
             return runspace.Cmdlets.TryGetValue(command, out type)
                 && Parameters(type).Any(p => p.Matches(parameter) && p.Type == typeof(SwitchParameter));
         }
@@ -144,7 +138,6 @@ namespace System.Management.Automation
             CmdletAttribute attribute = cmdlet.GetType().GetCustomAttribute<CmdletAttribute>();
             string name = attribute.VerbName + "-" + attribute.NounName;
             List<CmdletParameter> parameters = Parameters(cmdlet.GetType());
-            Dictionary<string, object> bound = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             Dictionary<CmdletParameter, object> named = new Dictionary<CmdletParameter, object>();
             List<object> positional = new List<object>();
             foreach (CommandArgument argument in arguments)
@@ -157,7 +150,7 @@ namespace System.Management.Automation
                 CmdletParameter parameter = parameters.FirstOrDefault(p => p.Matches(argument.Name));
                 if (parameter == null)
                 {
-                    BindCommon(cmdlet.Context, name, argument, bound);
+                    BindCommon(cmdlet.Context, name, argument);
                     continue;
                 }
                 if (!argument.HasValue && parameter.Type != typeof(SwitchParameter))
@@ -225,39 +218,24 @@ namespace System.Management.Automation
                     throw BindingError(name, "Cannot bind parameter '" + pair.Key.Name + "'. " + (ex.InnerException ?? ex).Message);
                 }
                 PSPropertyInfo.Set(pair.Key.Member, cmdlet, value);
-                bound[pair.Key.Name] = value;
             }
             cmdlet.ParameterSetName = chosen;
-            cmdlet.MyInvocation = new InvocationInfo(name, bound);
         }
 
         /// <summary>
-        /// The common parameters any cmdlet takes: -ErrorAction, -WhatIf, -Confirm, -Verbose.
+        /// The common parameters the program passes: -ErrorAction (Stop makes an error stop the
+        /// command) and -Confirm (nothing asks for confirmation, so its value changes nothing).
         /// </summary>
-        private static void BindCommon(CommandContext context, string command, CommandArgument argument, Dictionary<string, object> bound)
+        private static void BindCommon(CommandContext context, string command, CommandArgument argument)
         {
-            object value = argument.HasValue ? PSObject.Unwrap(argument.Value) : true;
             if (string.Equals(argument.Name, "ErrorAction", StringComparison.OrdinalIgnoreCase))
             {
-                if (!argument.HasValue)
-                {
-                    throw BindingError(command, "Missing an argument for parameter 'ErrorAction'.");
-                }
-                context.Stop = string.Equals(Convert.ToString(value, CultureInfo.InvariantCulture), "Stop", StringComparison.OrdinalIgnoreCase);
-                bound["ErrorAction"] = value;
-                return;
+                context.Stop = string.Equals(Convert.ToString(PSObject.Unwrap(argument.Value), CultureInfo.InvariantCulture), "Stop", StringComparison.OrdinalIgnoreCase);
             }
-            string common = CommonSwitches.FirstOrDefault(c => string.Equals(c, argument.Name, StringComparison.OrdinalIgnoreCase));
-            if (common == null)
+            else if (!string.Equals(argument.Name, "Confirm", StringComparison.OrdinalIgnoreCase))
             {
                 throw BindingError(command, "A parameter cannot be found that matches parameter name '" + argument.Name + "'.");
             }
-            SwitchParameter present = (SwitchParameter)Converter.To(value, typeof(SwitchParameter));
-            if (common == "WhatIf")
-            {
-                context.WhatIf = present;
-            }
-            bound[common] = present;
         }
 
         private static RuntimeException BindingError(string command, string message)

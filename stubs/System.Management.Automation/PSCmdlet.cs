@@ -20,7 +20,6 @@ namespace System.Management.Automation
         }
 
         public string ParameterSetName { get; internal set; }
-        public InvocationInfo MyInvocation { get; internal set; }
 
         public CommandInvocationIntrinsics InvokeCommand
         {
@@ -53,36 +52,13 @@ namespace System.Management.Automation
             Context.Streams.Progress.Add(progressRecord);
         }
 
+        /// <summary>
+        /// Nothing asks for confirmation: the program never passes -WhatIf and confirms with -Confirm:$false.
+        /// </summary>
         public bool ShouldProcess(string verboseDescription, string verboseWarning, string caption)
         {
-            return !Context.WhatIf;
+            return true;
         }
-    }
-
-    public class InvocationInfo
-    {
-        internal InvocationInfo(string name, Dictionary<string, object> boundParameters)
-        {
-            MyCommand = new CommandInfo(name);
-            BoundParameters = boundParameters;
-        }
-
-        public CommandInfo MyCommand { get; }
-
-        /// <summary>
-        /// Keyed by parameter name in any case.
-        /// </summary>
-        public Dictionary<string, object> BoundParameters { get; }
-    }
-
-    public class CommandInfo
-    {
-        internal CommandInfo(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
     }
 
     public class CommandInvocationIntrinsics
