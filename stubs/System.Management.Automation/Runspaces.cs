@@ -36,28 +36,20 @@ namespace System.Management.Automation.Runspaces
         {
             Name = name;
             Value = value;
-            Description = description;
         }
 
-        public string Name { get; }
-        public object Value { get; }
-        public string Description { get; }
+        internal string Name { get; }
+        internal object Value { get; }
     }
 
     public enum PSThreadOptions
     {
-        Default,
-        UseNewThread,
-        ReuseThread,
         UseCurrentThread
     }
 
-    [Flags]
     public enum PipelineResultTypes
     {
-        None = 0,
-        Output = 1,
-        Error = 2
+        None
     }
 
     public static class RunspaceFactory
@@ -115,12 +107,14 @@ namespace System.Management.Automation.Runspaces
             }
             else if (extension == ".dll")
             {
-                foreach (Type type in ExportedTypes(LoadAssembly(path)))
+                // Loaded by its name, so that its types are the ones the program knows (the program's
+                // folder holds every module assembly).
+                foreach (Type type in Assembly.Load(AssemblyName.GetAssemblyName(path)).GetTypes())
                 {
                     CmdletAttribute cmdlet = type.GetCustomAttribute<CmdletAttribute>();
-                    if (cmdlet != null && !type.IsAbstract && typeof(PSCmdlet).IsAssignableFrom(type) && !Cmdlets.ContainsKey(cmdlet.VerbName + "-" + cmdlet.NounName))
+                    if (cmdlet != null && !type.IsAbstract)
                     {
-                        Cmdlets.Add(cmdlet.VerbName + "-" + cmdlet.NounName, type);
+                        Cmdlets[cmdlet.VerbName + "-" + cmdlet.NounName] = type;
                     }
                 }
             }
@@ -128,81 +122,33 @@ namespace System.Management.Automation.Runspaces
         }
 
         /// <summary>
-        /// The RootModule (or ModuleToProcess) and NestedModules named in a module manifest.
+        /// The RootModule = '...' and NestedModules = @('...', ...) named in a module manifest.
         /// </summary>
         private static IEnumerable<string> ManifestModules(string manifest)
         {
-            string text = string.Join("\n", manifest.Split('\n').Where(line => !line.TrimStart().StartsWith("#")));
-            const string quoted = @"('[^']*'|""[^""]*"")";
-            Regex entry = new Regex(@"\b(RootModule|ModuleToProcess|NestedModules)\s*=\s*(@\([^)]*\)|" + quoted + @"(\s*,\s*" + quoted + ")*)", RegexOptions.IgnoreCase);
-            foreach (Match match in entry.Matches(text))
+            foreach (Match match in Regex.Matches(manifest, @"\b(RootModule|NestedModules)\s*=\s*(@\([^)]*\)|'[^']*')"))
             {
-                foreach (Match value in Regex.Matches(match.Groups[2].Value, quoted))
+                foreach (Match value in Regex.Matches(match.Groups[2].Value, "'([^']+)'"))
                 {
-                    string module = value.Value.Substring(1, value.Value.Length - 2).Trim();
-                    if (module.Length > 0)
-                    {
-                        yield return module;
-                    }
+                    yield return value.Groups[1].Value;
                 }
             }
         }
 
         /// <summary>
-        /// A module path, relative or with backslashes, is looked for beside the manifest that names
-        /// it, then in the current folder, then in the program's folder.
+        /// A module path, relative (or rooted) and with backslashes, is looked for beside the manifest
+        /// that names it, then in the current folder, then in the program's folder.
         /// </summary>
         private static string Resolve(string name, string manifestDirectory)
         {
             string path = name.Replace('\\', Path.DirectorySeparatorChar);
-            List<string> candidates = new List<string>();
-            if (Path.IsPathRooted(path))
-            {
-                candidates.Add(path);
-            }
-            else
-            {
-                if (manifestDirectory != null)
-                {
-                    candidates.Add(Path.Combine(manifestDirectory, path));
-                }
-                candidates.Add(Path.Combine(Directory.GetCurrentDirectory(), path));
-                candidates.Add(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path));
-            }
-            string found = candidates.FirstOrDefault(File.Exists);
+            string found = new[] { manifestDirectory, Directory.GetCurrentDirectory(), AppDomain.CurrentDomain.BaseDirectory }
+                .Where(folder => folder != null).Select(folder => Path.Combine(folder, path)).FirstOrDefault(File.Exists);
             if (found == null)
             {
                 throw new RuntimeException("The module '" + name + "' could not be loaded: no such file was found.");
             }
             return found;
-        }
-
-        /// <summary>
-        /// An assembly that the program can load by name is used as that same assembly, so that its
-        /// types are the ones the program knows; only otherwise is the file itself loaded.
-        /// </summary>
-        private static Assembly LoadAssembly(string path)
-        {
-            try
-            {
-                return Assembly.Load(AssemblyName.GetAssemblyName(path));
-            }
-            catch (IOException)
-            {
-                return Assembly.LoadFrom(path);
-            }
-        }
-
-        private static IEnumerable<Type> ExportedTypes(Assembly assembly)
-        {
-            try
-            {
-                return assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException ex)
-            {
-                return ex.Types.Where(t => t != null);
-            }
         }
     }
 

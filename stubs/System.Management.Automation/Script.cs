@@ -63,7 +63,7 @@ namespace System.Management.Automation
                     if (tokens[2].Kind == Kind.Word)
                     {
                         List<PSObject> results = RunCommand(scope, tokens.Skip(2).ToList());
-                        value = results.Count == 0 ? null : results.Count == 1 ? PSObject.Unwrap(results[0]) : results.Select(PSObject.Unwrap).ToArray();
+                        value = results.Count == 0 ? null : PSObject.Unwrap(results[0]);
                     }
                     else
                     {
@@ -173,9 +173,9 @@ namespace System.Management.Automation
             {
                 value = scope.Args;
             }
-            else if (string.Equals(token.Text, "true", StringComparison.OrdinalIgnoreCase) || string.Equals(token.Text, "false", StringComparison.OrdinalIgnoreCase))
+            else if (string.Equals(token.Text, "false", StringComparison.OrdinalIgnoreCase))
             {
-                value = string.Equals(token.Text, "true", StringComparison.OrdinalIgnoreCase);
+                value = false;
             }
             else if (!scope.Variables.TryGetValue(token.Text, out value))
             {
@@ -266,18 +266,11 @@ namespace System.Management.Automation
                         i++;
                     }
                     string word = line.Substring(start, i - start);
-                    tokens.Add(Regex.IsMatch(word, @"^\d+$") ? new Token { Kind = Kind.Number, Text = word, Value = Integer(word) }
-                        : Regex.IsMatch(word, @"^\d*\.\d+$") ? new Token { Kind = Kind.Number, Text = word, Value = double.Parse(word, CultureInfo.InvariantCulture) }
+                    tokens.Add(Regex.IsMatch(word, @"^\d+$") ? new Token { Kind = Kind.Number, Text = word, Value = int.Parse(word, CultureInfo.InvariantCulture) }
                         : new Token { Kind = Kind.Word, Text = word });
                 }
             }
             return tokens;
-        }
-
-        private static object Integer(string word)
-        {
-            int value;
-            return int.TryParse(word, NumberStyles.None, CultureInfo.InvariantCulture, out value) ? (object)value : long.Parse(word, CultureInfo.InvariantCulture);
         }
 
         private static string Identifier(string line, ref int i, int start)
