@@ -7,20 +7,54 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 
-// The hypervisor stand-in reads NFS volumes and mapped LUNs from this store.
+// The hypervisor stand-in keeps its pool through LabFiles and reads NFS volumes and mapped LUNs from this store.
 [assembly: InternalsVisibleTo("XenAPI")]
 
 namespace DataONTAP.Lab
 {
     /// <summary>
-    /// $VSC_LAB/storage.json: the controllers. Every call loads the file under one lock, works on it
-    /// and, when it changes something, saves it back. A volume's files live in
+    /// The lab folder and its state files (the pool's pool.json, the controllers' storage.json): a
+    /// call loads the file it needs under the one lock of the lab, works on it and, when it changes
+    /// something, saves it back.
+    /// </summary>
+    internal static class LabFiles
+    {
+        private static readonly object Lock = new object();
+
+        /// <summary>$VSC_LAB, or the folder lab beside the stand-ins.</summary>
+        internal static string Folder
+        {
+            get
+            {
+                string folder = Environment.GetEnvironmentVariable("VSC_LAB");
+                return String.IsNullOrEmpty(folder)
+                    ? Path.Combine(Path.GetDirectoryName(typeof(LabFiles).Assembly.Location), "lab")
+                    : folder;
+            }
+        }
+
+        internal static T Run<TState, T>(string name, JsonSerializerSettings settings, Func<TState, T> work, bool save)
+        {
+            lock (Lock)
+            {
+                string file = Path.Combine(Folder, name);
+                TState state = JsonConvert.DeserializeObject<TState>(File.ReadAllText(file), settings);
+                T result = work(state);
+                if (save)
+                {
+                    File.WriteAllText(file, JsonConvert.SerializeObject(state, settings));
+                }
+                return result;
+            }
+        }
+    }
+
+    /// <summary>
+    /// $VSC_LAB/storage.json: the controllers. A volume's files live in
     /// $VSC_LAB/volumes/&lt;controller&gt;/&lt;volume&gt;/.
     /// </summary>
     internal class StorageLab
     {
-        private static readonly object Lock = new object();
-
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
             Formatting = Formatting.Indented,
@@ -29,41 +63,14 @@ namespace DataONTAP.Lab
 
         public List<LabController> controllers = new List<LabController>();
 
-        /// <summary>$VSC_LAB, or the folder lab beside this assembly.</summary>
-        internal static string Folder
-        {
-            get
-            {
-                string folder = Environment.GetEnvironmentVariable("VSC_LAB");
-                return String.IsNullOrEmpty(folder)
-                    ? Path.Combine(Path.GetDirectoryName(typeof(StorageLab).Assembly.Location), "lab")
-                    : folder;
-            }
-        }
-
         internal static T Read<T>(Func<StorageLab, T> work)
         {
-            return Run(work, false);
+            return LabFiles.Run("storage.json", Settings, work, false);
         }
 
         internal static T Change<T>(Func<StorageLab, T> work)
         {
-            return Run(work, true);
-        }
-
-        private static T Run<T>(Func<StorageLab, T> work, bool save)
-        {
-            lock (Lock)
-            {
-                string file = Path.Combine(Folder, "storage.json");
-                StorageLab lab = JsonConvert.DeserializeObject<StorageLab>(File.ReadAllText(file), Settings);
-                T result = work(lab);
-                if (save)
-                {
-                    File.WriteAllText(file, JsonConvert.SerializeObject(lab, Settings));
-                }
-                return result;
-            }
+            return LabFiles.Run("storage.json", Settings, work, true);
         }
 
         /// <summary>The controller that answers on an address: its management address or one of its interfaces.</summary>
@@ -144,7 +151,7 @@ namespace DataONTAP.Lab
 
         internal string VolumeFolder(LabVolume volume)
         {
-            return Path.Combine(StorageLab.Folder, "volumes", name, volume.name);
+            return Path.Combine(LabFiles.Folder, "volumes", name, volume.name);
         }
 
         /// <summary>What a volume holds: its files (less what dedupe saved) and its space-reserved LUNs.</summary>

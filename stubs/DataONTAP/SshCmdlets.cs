@@ -125,8 +125,8 @@ namespace DataONTAP.PowerShell.SDK
                 }));
                 return;
             }
-            JToken host = JObject.Parse(File.ReadAllText(Path.Combine(StorageLab.Folder, "pool.json")))["hosts"]
-                .Children<JProperty>().Select(h => h.Value).FirstOrDefault(h => (string)h["address"] == Name);
+            JToken host = LabFiles.Run<JObject, JToken>("pool.json", null, pool => pool["hosts"].Children<JProperty>().Select(h => h.Value)
+                .FirstOrDefault(h => (string)h["address"] == Name), false);
             if (host == null)
             {
                 throw Failed("Unable to connect to " + Name, 13011);
@@ -135,7 +135,7 @@ namespace DataONTAP.PowerShell.SDK
             {
                 throw new NaAuthException("Permission denied (password) for " + Name + ".");
             }
-            string root = Path.Combine(StorageLab.Folder, "hosts", (string)host["name_label"]);
+            string root = Path.Combine(LabFiles.Folder, "hosts", (string)host["name_label"]);
             WriteObject(String.Concat(Command.Split(new[] { "; " }, StringSplitOptions.None).Select(c => Shell.Run(root, c.Trim()))));
         }
     }

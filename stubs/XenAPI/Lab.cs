@@ -1,8 +1,8 @@
 // Stands in for the hypervisor SDK: the pool's state, kept in pool.json in the lab folder.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
+using DataONTAP.Lab;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -10,13 +10,11 @@ namespace XenAPI
 {
     /// <summary>
     /// The pool as saved in $VSC_LAB/pool.json: the known session refs and one table per class,
-    /// keyed by opaque ref. Every call loads the file under one lock, works on it and, when it
-    /// changes something, saves it back.
+    /// keyed by opaque ref. Every call loads the file (under the lab's lock, see LabFiles), works on
+    /// it and, when it changes something, saves it back.
     /// </summary>
     internal class Lab
     {
-        private static readonly object Lock = new object();
-
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
             Formatting = Formatting.Indented,
@@ -38,18 +36,6 @@ namespace XenAPI
         public Dictionary<string, VIF> VIFs = new Dictionary<string, VIF>();
         public Dictionary<string, Task> tasks = new Dictionary<string, Task>();
 
-        /// <summary>$VSC_LAB, or the folder lab beside this assembly.</summary>
-        internal static string Folder
-        {
-            get
-            {
-                string folder = Environment.GetEnvironmentVariable("VSC_LAB");
-                return String.IsNullOrEmpty(folder)
-                    ? Path.Combine(Path.GetDirectoryName(typeof(Lab).Assembly.Location), "lab")
-                    : folder;
-            }
-        }
-
         internal static T Read<T>(Session session, Func<Lab, T> work)
         {
             return Run(session, work, false);
@@ -68,21 +54,14 @@ namespace XenAPI
         /// <summary>A session of null is the login itself, which needs no known session ref.</summary>
         private static T Run<T>(Session session, Func<Lab, T> work, bool save)
         {
-            lock (Lock)
+            return LabFiles.Run<Lab, T>("pool.json", Settings, lab =>
             {
-                string file = Path.Combine(Folder, "pool.json");
-                Lab lab = JsonConvert.DeserializeObject<Lab>(File.ReadAllText(file), Settings);
                 if (session != null && (session.opaque_ref == null || !lab.sessions.Contains(session.opaque_ref)))
                 {
                     throw new Failure("SESSION_INVALID", session.opaque_ref ?? "");
                 }
-                T result = work(lab);
-                if (save)
-                {
-                    File.WriteAllText(file, JsonConvert.SerializeObject(lab, Settings));
-                }
-                return result;
-            }
+                return work(lab);
+            }, save);
         }
 
         internal static T Get<T>(Dictionary<string, T> table, string opaqueRef)
