@@ -3,7 +3,7 @@ namespace XenAPI
 {
     public enum vm_power_state
     {
-        Halted, Paused, Running, Suspended, unknown
+        Halted, Paused, Running, Suspended
     }
 
     public enum vbd_type

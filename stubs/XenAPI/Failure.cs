@@ -1,28 +1,24 @@
 // Stands in for the hypervisor SDK: the error a call of the pool fails with.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace XenAPI
 {
     public class Failure : Exception
     {
-        public Failure(List<string> errorDescription)
+        internal Failure(params string[] errorDescription)
             : base(MessageOf(errorDescription))
         {
-            ErrorDescription = errorDescription;
+            ErrorDescription = new List<string>(errorDescription);
         }
 
-        internal Failure(params string[] errorDescription)
-            : this(new List<string>(errorDescription))
-        {
-        }
+        public List<string> ErrorDescription { get; }
 
-        public List<string> ErrorDescription { get; private set; }
-
-        private static string MessageOf(List<string> errorDescription)
+        private static string MessageOf(string[] errorDescription)
         {
-            string details = String.Join(" ", errorDescription.FindAll(s => !String.IsNullOrEmpty(s)));
-            switch (errorDescription.Count > 0 ? errorDescription[0] : null)
+            string details = String.Join(" ", errorDescription.Where(s => !String.IsNullOrEmpty(s)));
+            switch (errorDescription[0])
             {
                 case "HANDLE_INVALID":
                     return "Object has been deleted. " + details;

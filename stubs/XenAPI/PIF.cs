@@ -7,12 +7,6 @@ namespace XenAPI
     public class PIF
     {
         [JsonProperty]
-        internal XenRef<Host> host { get; set; }
-
-        [JsonProperty]
-        internal XenRef<Network> network { get; set; }
-
-        [JsonProperty]
         internal string IP { get; set; }
 
         [JsonProperty]

@@ -41,11 +41,7 @@ namespace XenAPI
                 Dictionary<string, long> files = new DirectoryInfo(folder).GetFiles("*.vhd").ToDictionary(f => Path.GetFileNameWithoutExtension(f.Name), f => f.Length);
                 foreach (XenRef<VDI> gone in Lab.Refs(lab.VDIs, v => v.SR.opaque_ref == srRef && !files.ContainsKey(v.location)))
                 {
-                    foreach (XenRef<VBD> vbd in Lab.Refs(lab.VBDs, b => b.VDI != null && b.VDI.opaque_ref == gone.opaque_ref))
-                    {
-                        lab.VBDs.Remove(vbd);
-                    }
-                    lab.VDIs.Remove(gone);
+                    Forget(lab, gone);
                 }
                 foreach (KeyValuePair<string, long> file in files)
                 {
@@ -136,17 +132,23 @@ namespace XenAPI
             }
             foreach (XenRef<VDI> vdi in Lab.Refs(lab.VDIs, v => v.SR.opaque_ref == srRef))
             {
-                foreach (XenRef<VBD> vbd in Lab.Refs(lab.VBDs, b => b.VDI != null && b.VDI.opaque_ref == vdi.opaque_ref))
-                {
-                    lab.VBDs.Remove(vbd);
-                }
-                lab.VDIs.Remove(vdi);
+                Forget(lab, vdi);
             }
             foreach (XenRef<PBD> pbd in Lab.Refs(lab.PBDs, p => p.SR.opaque_ref == srRef))
             {
                 lab.PBDs.Remove(pbd);
             }
             lab.SRs.Remove(srRef);
+        }
+
+        /// <summary>A disk leaves the pool with the VBDs on it.</summary>
+        private static void Forget(Lab lab, string vdiRef)
+        {
+            foreach (XenRef<VBD> vbd in Lab.Refs(lab.VBDs, b => b.VDI != null && b.VDI.opaque_ref == vdiRef))
+            {
+                lab.VBDs.Remove(vbd);
+            }
+            lab.VDIs.Remove(vdiRef);
         }
 
         private static Dictionary<string, string> DeviceConfig(Lab lab, string srRef)
