@@ -22,16 +22,11 @@ namespace NetApp.Ontapi
         VSERVER_TUNNEL
     }
 
+    /// <summary>The two levels the program logs at, with the numbers the controller gives them.</summary>
     public enum EmsSeverity
     {
-        emergency,
-        alert,
-        critical,
-        error,
-        warning,
-        notice,
-        informational,
-        debug
+        warning = 4,
+        notice = 5
     }
 
     [Serializable]

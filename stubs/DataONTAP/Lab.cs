@@ -256,7 +256,6 @@ namespace DataONTAP.Lab
         public bool vserverRoot;
         public string mirror;
         public string cloneParent;
-        public string cloneSnapshot;
         public Dictionary<string, string> options = new Dictionary<string, string>();
         public LabAutosize autosize = new LabAutosize();
         public LabSis sis = new LabSis();

@@ -21,7 +21,6 @@ namespace DataONTAP.PowerShell.SDK
     public abstract class LabCmdlet : PSCmdlet
     {
         [Parameter]
-        [Alias("Filer")]
         public AbstractController Controller { get; set; }
 
         [Parameter]
@@ -127,7 +126,7 @@ namespace DataONTAP.PowerShell.SDK
             return scope;
         }
 
-        internal LabUser Login(string userName, string password)
+        internal void Login(string userName, string password)
         {
             LabUser user = Ctl.users.FirstOrDefault(u => u.name == userName && u.password == password
                 && (!Ctl.IsCluster || u.vserver == Ctl.AdminVserver || (Owner != null && u.vserver == Owner)));
@@ -135,7 +134,6 @@ namespace DataONTAP.PowerShell.SDK
             {
                 throw new NaAuthException("Incorrect credentials for " + Ctl.address + ".");
             }
-            return user;
         }
 
         /// <summary>The password "ndmpd password" gives a non-root 7-mode user, also taken for NDMP.</summary>

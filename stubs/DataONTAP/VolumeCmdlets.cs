@@ -44,12 +44,6 @@ namespace DataONTAP.PowerShell.SDK
     public class CloneParentInfo
     {
         public string ParentVolumeName { get; set; }
-        public string ParentSnapshotName { get; set; }
-    }
-
-    public class CloneChildInfo
-    {
-        public string CloneChildName { get; set; }
     }
 
     public class VolumeSis
@@ -101,8 +95,8 @@ namespace DataONTAP.PowerShell.SDK
                 SizeAvailable = Math.Max(0, v.DataSize - used),
                 ContainingAggregate = v.aggregate,
                 Autosize = new VolumeAutosize { AutosizeInfo = new AutosizeInfo { IncrementSize = v.autosize.increment, MaximumSize = v.autosize.maximum, IsEnabled = v.autosize.enabled } },
-                CloneParent = v.cloneParent == null ? null : new object[] { new CloneParentInfo { ParentVolumeName = v.cloneParent, ParentSnapshotName = v.cloneSnapshot } },
-                CloneChildren = ctl.volumes.Where(c => c.cloneParent == v.name).Select(c => (object)new CloneChildInfo { CloneChildName = c.name }).ToArray(),
+                CloneParent = v.cloneParent == null ? null : new object[] { new CloneParentInfo { ParentVolumeName = v.cloneParent } },
+                CloneChildren = ctl.volumes.Where(c => c.cloneParent == v.name).Select(c => (object)c.name).ToArray(),
                 Sis = v.sis.state == "disabled" && v.sis.lastEnd == 0 ? null : new VolumeSis
                 {
                     SisInfo = new SisInfo
@@ -702,7 +696,6 @@ namespace DataONTAP.PowerShell.SDK
                     junction = JunctionPath,
                     exportPolicy = parent.exportPolicy,
                     cloneParent = parent.name,
-                    cloneSnapshot = snapshot.name,
                     options = new Dictionary<string, string>(parent.options)
                 };
                 s.Ctl.volumes.Add(clone);

@@ -261,7 +261,6 @@ namespace DataONTAP.PowerShell.SDK
 
     public class UserInfo
     {
-        public string Name { get; set; }
         public object[] AllowedCapabilities { get; set; }
     }
 
@@ -283,7 +282,6 @@ namespace DataONTAP.PowerShell.SDK
             }
             WriteObject(new UserInfo
             {
-                Name = user.name,
                 AllowedCapabilities = GetCapabilities ? user.capabilities.Select(c => (object)new Capability { Name = c }).ToArray() : null
             });
         }
@@ -291,9 +289,6 @@ namespace DataONTAP.PowerShell.SDK
 
     public class NcUserInfo
     {
-        public string UserName { get; set; }
-        public string Vserver { get; set; }
-        public string Application { get; set; }
         public string RoleName { get; set; }
     }
 
@@ -314,14 +309,12 @@ namespace DataONTAP.PowerShell.SDK
         {
             Write(Read(s => s.Ctl.users
                 .Where(u => u.name == Name && (Vserver == null || u.vserver == Vserver) && (Application == null || Application == "ontapi"))
-                .Select(u => new NcUserInfo { UserName = u.name, Vserver = u.vserver, Application = "ontapi", RoleName = u.role }).ToList()));
+                .Select(u => new NcUserInfo { RoleName = u.role }).ToList()));
         }
     }
 
     public class RoleEntry
     {
-        public string RoleName { get; set; }
-        public string Vserver { get; set; }
         public string CommandDirectoryName { get; set; }
         public string AccessLevel { get; set; }
     }
@@ -338,7 +331,7 @@ namespace DataONTAP.PowerShell.SDK
         protected override void Run()
         {
             Write(Read(s => s.Ctl.roles.Where(r => r.name == Role && (Vserver == null || r.vserver == Vserver))
-                .SelectMany(r => r.commands.Select(c => new RoleEntry { RoleName = r.name, Vserver = r.vserver, CommandDirectoryName = c.Key, AccessLevel = c.Value })).ToList()));
+                .SelectMany(r => r.commands.Select(c => new RoleEntry { CommandDirectoryName = c.Key, AccessLevel = c.Value })).ToList()));
         }
     }
 

@@ -18,9 +18,6 @@ namespace XenAPI
         [JsonProperty]
         internal string name_description { get; set; }
 
-        [JsonProperty]
-        internal string content_type { get; set; }
-
         public static List<XenRef<SR>> get_all(Session session)
         {
             return Lab.Read(session, lab => Lab.Refs(lab.SRs));
@@ -94,7 +91,6 @@ namespace XenAPI
                     name_label = name_label,
                     name_description = name_description,
                     type = type,
-                    content_type = content_type,
                     shared = shared,
                     physical_size = physical_size,
                     PBDs = new List<XenRef<PBD>>()
