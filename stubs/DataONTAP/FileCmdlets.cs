@@ -227,9 +227,6 @@ namespace DataONTAP.PowerShell.SDK
             LabClone clone = new LabClone
             {
                 id = s.Ctl.clones.Count == 0 ? 1 : s.Ctl.clones.Max(c => c.id) + 1,
-                source = source,
-                destination = destination,
-                state = "completed",
                 blocks = (new FileInfo(to).Length + 4095) / 4096
             };
             s.Ctl.clones.Add(clone);
@@ -241,9 +238,9 @@ namespace DataONTAP.PowerShell.SDK
             return new CloneStatus
             {
                 CloneId = clone.id,
-                CloneState = clone.state,
+                CloneState = "completed",
                 Error = 0,
-                PercentDone = clone.state == "completed" ? 100 : 0,
+                PercentDone = 100,
                 BlocksCopied = 0,
                 TotalBlocks = clone.blocks
             };
@@ -292,7 +289,7 @@ namespace DataONTAP.PowerShell.SDK
         }
     }
 
-    /// <summary>Clears a finished clone operation from the controller's list.</summary>
+    /// <summary>Clears a (finished) clone operation from the controller's list.</summary>
     [Cmdlet("Clear", "NaClone")]
     public class ClearNaClone : LabCmdlet
     {
@@ -301,18 +298,11 @@ namespace DataONTAP.PowerShell.SDK
 
         protected override void Run()
         {
-            Change(s =>
-            {
-                LabClone clone = FileClone.Find(s, OpsInfo);
-                if (clone.state == "running")
-                {
-                    throw Failed("Clone operation " + clone.id + " is running", 14959);
-                }
-                s.Ctl.clones.Remove(clone);
-            });
+            Change(s => s.Ctl.clones.Remove(FileClone.Find(s, OpsInfo)));
         }
     }
 
+    /// <summary>A clone operation completes when started, so there is none running to stop.</summary>
     [Cmdlet("Stop", "NaClone")]
     public class StopNaClone : LabCmdlet
     {
@@ -321,15 +311,8 @@ namespace DataONTAP.PowerShell.SDK
 
         protected override void Run()
         {
-            Change(s =>
-            {
-                LabClone clone = FileClone.Find(s, OpsInfo);
-                if (clone.state != "running")
-                {
-                    throw Failed("Clone operation " + clone.id + " is not running", 14959);
-                }
-                clone.state = "stopped";
-            });
+            LabClone clone = Read(s => FileClone.Find(s, OpsInfo));
+            throw Failed("Clone operation " + clone.id + " is not running", 14959);
         }
     }
 

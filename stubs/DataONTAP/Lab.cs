@@ -111,7 +111,6 @@ namespace DataONTAP.Lab
         public List<LabExportRule> exportRules = new List<LabExportRule>();
         public List<LabUnixName> unixUsers = new List<LabUnixName>();
         public List<LabUnixName> unixGroups = new List<LabUnixName>();
-        public List<LabIscsiSession> iscsiSessions = new List<LabIscsiSession>();
         public List<LabIscsiAccess> iscsiAccess = new List<LabIscsiAccess>();
         public List<LabClone> clones = new List<LabClone>();
         public List<string> ems = new List<string>();
@@ -254,7 +253,6 @@ namespace DataONTAP.Lab
         public string junction;
         public string exportPolicy;
         public bool vserverRoot;
-        public string mirror;
         public string cloneParent;
         public Dictionary<string, string> options = new Dictionary<string, string>();
         public LabAutosize autosize = new LabAutosize();
@@ -358,24 +356,6 @@ namespace DataONTAP.Lab
         public long groupId;
     }
 
-    internal class LabIscsiSession
-    {
-        public string owner;
-        public string initiator;
-        public string alias;
-        public int tsih;
-        public List<LabIscsiConnection> connections = new List<LabIscsiConnection>();
-    }
-
-    internal class LabIscsiConnection
-    {
-        public string localAddress;
-        public int localPort;
-        public string remoteAddress;
-        public int remotePort;
-        public string interfaceName;
-    }
-
     internal class LabIscsiAccess
     {
         public string owner;
@@ -383,13 +363,10 @@ namespace DataONTAP.Lab
         public List<string> interfaces = new List<string>();
     }
 
-    /// <summary>A file clone operation, kept until cleared.</summary>
+    /// <summary>A file clone operation (it completes when started), kept until cleared.</summary>
     internal class LabClone
     {
         public int id;
-        public string source;
-        public string destination;
-        public string state;
         public long blocks;
     }
 

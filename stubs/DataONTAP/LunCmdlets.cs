@@ -457,63 +457,26 @@ namespace DataONTAP.PowerShell.SDK
         }
     }
 
-    /// <summary>An iSCSI session; the 7-mode toolkit gives its numbers as long?, the cluster one as int?.</summary>
-    public class IscsiSession<T>
+    /// <summary>
+    /// The iSCSI sessions on the target. No host of the lab logs in to a target (the hypervisor
+    /// stand-in attaches iSCSI SRs without sessions), so once the connection is checked there are none.
+    /// </summary>
+    public abstract class GetIscsiSession : LabCmdlet
     {
-        public string InitiatorNodename { get; set; }
-        public string InitiatorAliasname { get; set; }
-        public T TargetSessionId { get; set; }
-        public object[] IscsiSessionConnectionListEntries { get; set; }
-    }
-
-    public class IscsiConnection<T>
-    {
-        public string LocalIpAddress { get; set; }
-        public T LocalIpPort { get; set; }
-        public string RemoteIpAddress { get; set; }
-        public T RemoteIpPort { get; set; }
-        public string InterfaceName { get; set; }
-    }
-
-    public abstract class GetIscsiSession<T> : LabCmdlet
-    {
-        protected abstract T Number(int value);
-
         protected override void Run()
         {
-            Write(Read(s => s.Ctl.iscsiSessions.Where(i => i.owner == s.Owner).Select(i => new IscsiSession<T>
-            {
-                InitiatorNodename = i.initiator,
-                InitiatorAliasname = i.alias,
-                TargetSessionId = Number(i.tsih),
-                IscsiSessionConnectionListEntries = i.connections.Select(c => (object)new IscsiConnection<T>
-                {
-                    LocalIpAddress = c.localAddress,
-                    LocalIpPort = Number(c.localPort),
-                    RemoteIpAddress = c.remoteAddress,
-                    RemoteIpPort = Number(c.remotePort),
-                    InterfaceName = c.interfaceName
-                }).ToArray()
-            }).ToList()));
+            Read(s => 0);
         }
     }
 
     [Cmdlet("Get", "NaIscsiSession")]
-    public class GetNaIscsiSession : GetIscsiSession<long?>
+    public class GetNaIscsiSession : GetIscsiSession
     {
-        protected override long? Number(int value)
-        {
-            return value;
-        }
     }
 
     [Cmdlet("Get", "NcIscsiSession")]
-    public class GetNcIscsiSession : GetIscsiSession<int?>
+    public class GetNcIscsiSession : GetIscsiSession
     {
-        protected override int? Number(int value)
-        {
-            return value;
-        }
     }
 
     /// <summary>Limits the interfaces an initiator may reach the vserver on.</summary>

@@ -268,7 +268,7 @@ namespace DataONTAP.PowerShell.SDK
                     PercentageDeduplicationSpaceSaved = used + saved == 0 ? 0 : (int)(saved * 100 / (used + saved))
                 },
                 VolumeAutosizeAttributes = new VolumeAutosizeAttributes { IncrementSize = v.autosize.increment, MaximumSize = v.autosize.maximum, IsEnabled = v.autosize.enabled },
-                VolumeMirrorAttributes = new VolumeMirrorAttributes { IsDataProtectionMirror = v.mirror == "destination", IsLoadSharingMirror = false },
+                VolumeMirrorAttributes = new VolumeMirrorAttributes { IsDataProtectionMirror = false, IsLoadSharingMirror = false },
                 VolumeExportAttributes = new VolumeExportAttributes { Policy = v.exportPolicy },
                 VolumeCloneAttributes = new VolumeCloneAttributes
                 {
@@ -557,6 +557,7 @@ namespace DataONTAP.PowerShell.SDK
         public bool? IsDestination { get; set; }
     }
 
+    /// <summary>The lab has no SnapMirror relationships: a volume is neither a source nor a destination.</summary>
     [Cmdlet("Test", "NaSnapmirrorVolume")]
     public class TestNaSnapmirrorVolume : LabCmdlet
     {
@@ -565,8 +566,8 @@ namespace DataONTAP.PowerShell.SDK
 
         protected override void Run()
         {
-            string mirror = Read(s => s.Volume(Volume).mirror);
-            WriteObject(new SnapmirrorStatus { IsSource = mirror == "source", IsDestination = mirror == "destination" });
+            Read(s => s.Volume(Volume));
+            WriteObject(new SnapmirrorStatus { IsSource = false, IsDestination = false });
         }
     }
 
