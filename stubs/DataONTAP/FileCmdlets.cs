@@ -205,10 +205,7 @@ namespace DataONTAP.PowerShell.SDK
         /// <summary>Clones a file to a new name in the same volume (FlexClone licence); it completes at once.</summary>
         internal static LabClone Copy(Scope s, string source, string destination)
         {
-            if (!s.Ctl.Licensed(s.Ctl.IsCluster ? "flexclone" : "flex_clone"))
-            {
-                throw LabCmdlet.Failed("FlexClone is not licensed", 13008);
-            }
+            s.NeedsLicence("flex_clone");
             if (source.Split('/')[2] != destination.Split('/')[2])
             {
                 throw LabCmdlet.Failed("Source and destination must be in the same volume", 14955);
@@ -354,9 +351,9 @@ namespace DataONTAP.PowerShell.SDK
     {
         internal override void Apply(Scope s, LabVolume volume)
         {
-            if (!s.Ctl.IsCluster && !s.Ctl.Licensed("a_sis"))
+            if (!s.Ctl.IsCluster)
             {
-                throw Failed("A-SIS is not licensed", 13008);
+                s.NeedsLicence("a_sis");
             }
             if (volume.sis.state != "enabled")
             {

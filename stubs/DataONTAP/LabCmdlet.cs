@@ -150,6 +150,15 @@ namespace DataONTAP.PowerShell.SDK
             }
         }
 
+        /// <summary>Fails as the controller does when the call needs a service that is not licensed.</summary>
+        internal void NeedsLicence(string service)
+        {
+            if (!Ctl.Licensed(service))
+            {
+                throw LabCmdlet.Failed(service + " is not licensed", 13008);
+            }
+        }
+
         internal bool Sees(LabVolume volume)
         {
             return Owner == null || volume.owner == Owner;

@@ -92,7 +92,7 @@ namespace DataONTAP.PowerShell.SDK
     /// An SSH command. To a controller (-Controller): "ndmpd password user" gives that user's NDMP
     /// password. To a hypervisor host (-Name address -Credential): the host is found by address in
     /// the lab's pool.json, its login checked, and the command run in its lab folder hosts/&lt;name&gt;/
-    /// (echo, cat of files or a glob, cp, echo 'text' &gt; file, mkdir -p; commands joined by "; ").
+    /// (echo, cat of files or a glob, cp, echo 'text' &gt; file).
     /// </summary>
     [Cmdlet("Invoke", "NaSsh")]
     public class InvokeNaSsh : LabCmdlet
@@ -136,7 +136,7 @@ namespace DataONTAP.PowerShell.SDK
                 throw new NaAuthException("Permission denied (password) for " + Name + ".");
             }
             string root = Path.Combine(LabFiles.Folder, "hosts", (string)host["name_label"]);
-            WriteObject(String.Concat(Command.Split(new[] { "; " }, StringSplitOptions.None).Select(c => Shell.Run(root, c.Trim()))));
+            WriteObject(Shell.Run(root, Command));
         }
     }
 
@@ -162,9 +162,6 @@ namespace DataONTAP.PowerShell.SDK
                     return String.Concat(words.Skip(1).SelectMany(w => Glob(root, w)).Select(File.ReadAllText));
                 case "cp":
                     File.Copy(Existing(root, words[1]), Local(root, words[2]), true);
-                    return "";
-                case "mkdir":
-                    Directory.CreateDirectory(Local(root, words.Last()));
                     return "";
             }
             throw new NotSupportedException("Unsupported command: " + command);

@@ -668,10 +668,7 @@ namespace DataONTAP.PowerShell.SDK
         {
             Change(s =>
             {
-                if (!s.Ctl.Licensed(s.Ctl.IsCluster ? "flexclone" : "flex_clone"))
-                {
-                    throw Failed("FlexClone is not licensed", 13008);
-                }
+                s.NeedsLicence("flex_clone");
                 LabVolume parent = s.Volume(ParentVolume);
                 LabSnapshot snapshot = parent.snapshots.FirstOrDefault(n => n.name == ParentSnapshot);
                 if (snapshot == null)
