@@ -1,4 +1,4 @@
-// Stands in for the storage vendor's PowerShell toolkit: the simulated controllers, kept in storage.json in the lab folder.
+// Stands in for the storage vendor's PowerShell toolkit: the lab folder and its simulated controllers, kept in storage.json there.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -592,7 +592,6 @@ namespace DataONTAP.PowerShell.SDK
                     throw Failed("Snapshot " + Snapshot + " already exists", 13023);
                 }
                 string folder = s.LocalPath("/", volume);
-                Directory.CreateDirectory(folder);
                 volume.snapshots.Add(new LabSnapshot
                 {
                     name = Snapshot,
