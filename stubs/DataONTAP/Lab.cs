@@ -292,7 +292,6 @@ namespace DataONTAP.Lab
     internal class LabSnapshot
     {
         public string name;
-        public long created;
         public Dictionary<string, long> files = new Dictionary<string, long>();
     }
 

@@ -595,7 +595,6 @@ namespace DataONTAP.PowerShell.SDK
                 volume.snapshots.Add(new LabSnapshot
                 {
                     name = Snapshot,
-                    created = Files.Now,
                     files = new DirectoryInfo(folder).EnumerateFiles("*", SearchOption.AllDirectories)
                         .ToDictionary(f => f.FullName.Substring(folder.Length).TrimStart(System.IO.Path.DirectorySeparatorChar), f => f.Length)
                 });
