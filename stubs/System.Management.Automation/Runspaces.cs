@@ -1,4 +1,4 @@
-// Stands in for PowerShell: runspaces, runspace pools and the session state they open with (modules, variables).
+// Stands in for PowerShell: runspaces, runspace pools and the session state they open with (modules).
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
@@ -30,16 +30,15 @@ namespace System.Management.Automation.Runspaces
         }
     }
 
+    /// <summary>
+    /// A session variable. The program sets only the toolkit's DataONTAP_SkipEmsReport, which no
+    /// script reads and the toolkit stand-in needs not (it sends no EMS report of its own), so it is not kept.
+    /// </summary>
     public class SessionStateVariableEntry
     {
         public SessionStateVariableEntry(string name, object value, string description)
         {
-            Name = name;
-            Value = value;
         }
-
-        internal string Name { get; }
-        internal object Value { get; }
     }
 
     public enum PSThreadOptions
@@ -66,14 +65,13 @@ namespace System.Management.Automation.Runspaces
     }
 
     /// <summary>
-    /// Holds the cmdlets of the imported modules and the session variables. Once open it is only
-    /// read, so several invocations may run in it at once.
+    /// Holds the cmdlets of the imported modules. Once open it is only read, so several invocations
+    /// may run in it at once.
     /// </summary>
     public class Runspace
     {
         private readonly InitialSessionState state;
         internal readonly Dictionary<string, Type> Cmdlets = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
-        internal readonly Dictionary<string, object> Variables = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
 
         internal Runspace(InitialSessionState state)
         {
@@ -84,10 +82,6 @@ namespace System.Management.Automation.Runspaces
 
         public void Open()
         {
-            foreach (SessionStateVariableEntry variable in state.Variables)
-            {
-                Variables[variable.Name] = variable.Value;
-            }
             foreach (string module in state.Modules)
             {
                 Import(Resolve(module, null));

@@ -177,9 +177,9 @@ namespace System.Management.Automation
             {
                 value = false;
             }
-            else if (!scope.Variables.TryGetValue(token.Text, out value))
+            else
             {
-                scope.Runspace.Variables.TryGetValue(token.Text, out value);
+                scope.Variables.TryGetValue(token.Text, out value);
             }
             if (token.Index != null)
             {
