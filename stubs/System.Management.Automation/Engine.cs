@@ -284,10 +284,6 @@ namespace System.Management.Automation
                 Array.Copy(converted, array, converted.Length);
                 return array;
             }
-            if (type.IsEnum)
-            {
-                return value is string ? Enum.Parse(type, (string)value, true) : Enum.ToObject(type, value);
-            }
             if (type == typeof(string))
             {
                 return Convert.ToString(value, CultureInfo.InvariantCulture);
