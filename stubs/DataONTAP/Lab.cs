@@ -33,6 +33,12 @@ namespace DataONTAP.Lab
             }
         }
 
+        /// <summary>A hypervisor host's folder, holding its etc/ and sys/.</summary>
+        internal static string HostFolder(string hostName)
+        {
+            return Path.Combine(Folder, "hosts", hostName);
+        }
+
         internal static T Run<TState, T>(string name, JsonSerializerSettings settings, Func<TState, T> work, bool save)
         {
             lock (Lock)

@@ -135,7 +135,7 @@ namespace DataONTAP.PowerShell.SDK
             {
                 throw new NaAuthException("Permission denied (password) for " + Name + ".");
             }
-            string root = Path.Combine(LabFiles.Folder, "hosts", (string)host["name_label"]);
+            string root = LabFiles.HostFolder((string)host["name_label"]);
             WriteObject(Shell.Run(root, Command));
         }
     }

@@ -187,7 +187,7 @@ namespace XenAPI
                 string iqn = host.other_config == null ? null : Value(host.other_config, "iscsi_iqn");
                 return Storage.Luns(Value(config, "target") ?? "", new[] { iqn });
             }
-            string fcHosts = Path.Combine(LabFiles.Folder, "hosts", host.name_label, "sys", "class", "fc_host");
+            string fcHosts = Path.Combine(LabFiles.HostFolder(host.name_label), "sys", "class", "fc_host");
             IEnumerable<string> ports = Directory.Exists(fcHosts)
                 ? Directory.GetDirectories(fcHosts).Select(d => Path.Combine(d, "port_name")).Where(File.Exists).Select(f => File.ReadAllText(f).Trim().Replace("0x", ""))
                 : Enumerable.Empty<string>();
