@@ -205,10 +205,7 @@ namespace DataONTAP.PowerShell.SDK
         /// <summary>Clones a file to a new name in the same volume (FlexClone licence); it completes at once.</summary>
         internal static LabClone Copy(Scope s, string source, string destination)
         {
-            if (!s.Ctl.Licensed(s.Ctl.IsCluster ? "flexclone" : "flex_clone"))
-            {
-                throw LabCmdlet.Failed("FlexClone is not licensed", 13008);
-            }
+            s.NeedsLicence("flex_clone");
             if (source.Split('/')[2] != destination.Split('/')[2])
             {
                 throw LabCmdlet.Failed("Source and destination must be in the same volume", 14955);
@@ -227,9 +224,6 @@ namespace DataONTAP.PowerShell.SDK
             LabClone clone = new LabClone
             {
                 id = s.Ctl.clones.Count == 0 ? 1 : s.Ctl.clones.Max(c => c.id) + 1,
-                source = source,
-                destination = destination,
-                state = "completed",
                 blocks = (new FileInfo(to).Length + 4095) / 4096
             };
             s.Ctl.clones.Add(clone);
@@ -241,9 +235,9 @@ namespace DataONTAP.PowerShell.SDK
             return new CloneStatus
             {
                 CloneId = clone.id,
-                CloneState = clone.state,
+                CloneState = "completed",
                 Error = 0,
-                PercentDone = clone.state == "completed" ? 100 : 0,
+                PercentDone = 100,
                 BlocksCopied = 0,
                 TotalBlocks = clone.blocks
             };
@@ -292,7 +286,7 @@ namespace DataONTAP.PowerShell.SDK
         }
     }
 
-    /// <summary>Clears a finished clone operation from the controller's list.</summary>
+    /// <summary>Clears a (finished) clone operation from the controller's list.</summary>
     [Cmdlet("Clear", "NaClone")]
     public class ClearNaClone : LabCmdlet
     {
@@ -301,18 +295,11 @@ namespace DataONTAP.PowerShell.SDK
 
         protected override void Run()
         {
-            Change(s =>
-            {
-                LabClone clone = FileClone.Find(s, OpsInfo);
-                if (clone.state == "running")
-                {
-                    throw Failed("Clone operation " + clone.id + " is running", 14959);
-                }
-                s.Ctl.clones.Remove(clone);
-            });
+            Change(s => s.Ctl.clones.Remove(FileClone.Find(s, OpsInfo)));
         }
     }
 
+    /// <summary>A clone operation completes when started, so there is none running to stop.</summary>
     [Cmdlet("Stop", "NaClone")]
     public class StopNaClone : LabCmdlet
     {
@@ -321,15 +308,8 @@ namespace DataONTAP.PowerShell.SDK
 
         protected override void Run()
         {
-            Change(s =>
-            {
-                LabClone clone = FileClone.Find(s, OpsInfo);
-                if (clone.state != "running")
-                {
-                    throw Failed("Clone operation " + clone.id + " is not running", 14959);
-                }
-                clone.state = "stopped";
-            });
+            LabClone clone = Read(s => FileClone.Find(s, OpsInfo));
+            throw Failed("Clone operation " + clone.id + " is not running", 14959);
         }
     }
 
@@ -371,9 +351,9 @@ namespace DataONTAP.PowerShell.SDK
     {
         internal override void Apply(Scope s, LabVolume volume)
         {
-            if (!s.Ctl.IsCluster && !s.Ctl.Licensed("a_sis"))
+            if (!s.Ctl.IsCluster)
             {
-                throw Failed("A-SIS is not licensed", 13008);
+                s.NeedsLicence("a_sis");
             }
             if (volume.sis.state != "enabled")
             {

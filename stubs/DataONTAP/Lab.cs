@@ -1,4 +1,4 @@
-// Stands in for the storage vendor's PowerShell toolkit: the simulated controllers, kept in storage.json in the lab folder.
+// Stands in for the storage vendor's PowerShell toolkit: the lab folder and its simulated controllers, kept in storage.json there.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,20 +7,60 @@ using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 
-// The hypervisor stand-in reads NFS volumes and mapped LUNs from this store.
+// The hypervisor stand-in keeps its pool through LabFiles and reads NFS volumes and mapped LUNs from this store.
 [assembly: InternalsVisibleTo("XenAPI")]
 
 namespace DataONTAP.Lab
 {
     /// <summary>
-    /// $VSC_LAB/storage.json: the controllers. Every call loads the file under one lock, works on it
-    /// and, when it changes something, saves it back. A volume's files live in
+    /// The lab folder and its state files (the pool's pool.json, the controllers' storage.json): a
+    /// call loads the file it needs under the one lock of the lab, works on it and, when it changes
+    /// something, saves it back.
+    /// </summary>
+    internal static class LabFiles
+    {
+        private static readonly object Lock = new object();
+
+        /// <summary>$VSC_LAB, or the folder lab beside the stand-ins.</summary>
+        internal static string Folder
+        {
+            get
+            {
+                string folder = Environment.GetEnvironmentVariable("VSC_LAB");
+                return String.IsNullOrEmpty(folder)
+                    ? Path.Combine(Path.GetDirectoryName(typeof(LabFiles).Assembly.Location), "lab")
+                    : folder;
+            }
+        }
+
+        /// <summary>A hypervisor host's folder, holding its etc/ and sys/.</summary>
+        internal static string HostFolder(string hostName)
+        {
+            return Path.Combine(Folder, "hosts", hostName);
+        }
+
+        internal static T Run<TState, T>(string name, JsonSerializerSettings settings, Func<TState, T> work, bool save)
+        {
+            lock (Lock)
+            {
+                string file = Path.Combine(Folder, name);
+                TState state = JsonConvert.DeserializeObject<TState>(File.ReadAllText(file), settings);
+                T result = work(state);
+                if (save)
+                {
+                    File.WriteAllText(file, JsonConvert.SerializeObject(state, settings));
+                }
+                return result;
+            }
+        }
+    }
+
+    /// <summary>
+    /// $VSC_LAB/storage.json: the controllers. A volume's files live in
     /// $VSC_LAB/volumes/&lt;controller&gt;/&lt;volume&gt;/.
     /// </summary>
     internal class StorageLab
     {
-        private static readonly object Lock = new object();
-
         private static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
             Formatting = Formatting.Indented,
@@ -29,41 +69,14 @@ namespace DataONTAP.Lab
 
         public List<LabController> controllers = new List<LabController>();
 
-        /// <summary>$VSC_LAB, or the folder lab beside this assembly.</summary>
-        internal static string Folder
-        {
-            get
-            {
-                string folder = Environment.GetEnvironmentVariable("VSC_LAB");
-                return String.IsNullOrEmpty(folder)
-                    ? Path.Combine(Path.GetDirectoryName(typeof(StorageLab).Assembly.Location), "lab")
-                    : folder;
-            }
-        }
-
         internal static T Read<T>(Func<StorageLab, T> work)
         {
-            return Run(work, false);
+            return LabFiles.Run("storage.json", Settings, work, false);
         }
 
         internal static T Change<T>(Func<StorageLab, T> work)
         {
-            return Run(work, true);
-        }
-
-        private static T Run<T>(Func<StorageLab, T> work, bool save)
-        {
-            lock (Lock)
-            {
-                string file = Path.Combine(Folder, "storage.json");
-                StorageLab lab = JsonConvert.DeserializeObject<StorageLab>(File.ReadAllText(file), Settings);
-                T result = work(lab);
-                if (save)
-                {
-                    File.WriteAllText(file, JsonConvert.SerializeObject(lab, Settings));
-                }
-                return result;
-            }
+            return LabFiles.Run("storage.json", Settings, work, true);
         }
 
         /// <summary>The controller that answers on an address: its management address or one of its interfaces.</summary>
@@ -104,7 +117,6 @@ namespace DataONTAP.Lab
         public List<LabExportRule> exportRules = new List<LabExportRule>();
         public List<LabUnixName> unixUsers = new List<LabUnixName>();
         public List<LabUnixName> unixGroups = new List<LabUnixName>();
-        public List<LabIscsiSession> iscsiSessions = new List<LabIscsiSession>();
         public List<LabIscsiAccess> iscsiAccess = new List<LabIscsiAccess>();
         public List<LabClone> clones = new List<LabClone>();
         public List<string> ems = new List<string>();
@@ -144,7 +156,7 @@ namespace DataONTAP.Lab
 
         internal string VolumeFolder(LabVolume volume)
         {
-            return Path.Combine(StorageLab.Folder, "volumes", name, volume.name);
+            return Path.Combine(LabFiles.Folder, "volumes", name, volume.name);
         }
 
         /// <summary>What a volume holds: its files (less what dedupe saved) and its space-reserved LUNs.</summary>
@@ -247,9 +259,7 @@ namespace DataONTAP.Lab
         public string junction;
         public string exportPolicy;
         public bool vserverRoot;
-        public string mirror;
         public string cloneParent;
-        public string cloneSnapshot;
         public Dictionary<string, string> options = new Dictionary<string, string>();
         public LabAutosize autosize = new LabAutosize();
         public LabSis sis = new LabSis();
@@ -288,7 +298,6 @@ namespace DataONTAP.Lab
     internal class LabSnapshot
     {
         public string name;
-        public long created;
         public Dictionary<string, long> files = new Dictionary<string, long>();
     }
 
@@ -352,24 +361,6 @@ namespace DataONTAP.Lab
         public long groupId;
     }
 
-    internal class LabIscsiSession
-    {
-        public string owner;
-        public string initiator;
-        public string alias;
-        public int tsih;
-        public List<LabIscsiConnection> connections = new List<LabIscsiConnection>();
-    }
-
-    internal class LabIscsiConnection
-    {
-        public string localAddress;
-        public int localPort;
-        public string remoteAddress;
-        public int remotePort;
-        public string interfaceName;
-    }
-
     internal class LabIscsiAccess
     {
         public string owner;
@@ -377,13 +368,10 @@ namespace DataONTAP.Lab
         public List<string> interfaces = new List<string>();
     }
 
-    /// <summary>A file clone operation, kept until cleared.</summary>
+    /// <summary>A file clone operation (it completes when started), kept until cleared.</summary>
     internal class LabClone
     {
         public int id;
-        public string source;
-        public string destination;
-        public string state;
         public long blocks;
     }
 

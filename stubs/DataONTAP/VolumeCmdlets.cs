@@ -44,12 +44,6 @@ namespace DataONTAP.PowerShell.SDK
     public class CloneParentInfo
     {
         public string ParentVolumeName { get; set; }
-        public string ParentSnapshotName { get; set; }
-    }
-
-    public class CloneChildInfo
-    {
-        public string CloneChildName { get; set; }
     }
 
     public class VolumeSis
@@ -101,8 +95,8 @@ namespace DataONTAP.PowerShell.SDK
                 SizeAvailable = Math.Max(0, v.DataSize - used),
                 ContainingAggregate = v.aggregate,
                 Autosize = new VolumeAutosize { AutosizeInfo = new AutosizeInfo { IncrementSize = v.autosize.increment, MaximumSize = v.autosize.maximum, IsEnabled = v.autosize.enabled } },
-                CloneParent = v.cloneParent == null ? null : new object[] { new CloneParentInfo { ParentVolumeName = v.cloneParent, ParentSnapshotName = v.cloneSnapshot } },
-                CloneChildren = ctl.volumes.Where(c => c.cloneParent == v.name).Select(c => (object)new CloneChildInfo { CloneChildName = c.name }).ToArray(),
+                CloneParent = v.cloneParent == null ? null : new object[] { new CloneParentInfo { ParentVolumeName = v.cloneParent } },
+                CloneChildren = ctl.volumes.Where(c => c.cloneParent == v.name).Select(c => (object)c.name).ToArray(),
                 Sis = v.sis.state == "disabled" && v.sis.lastEnd == 0 ? null : new VolumeSis
                 {
                     SisInfo = new SisInfo
@@ -274,7 +268,7 @@ namespace DataONTAP.PowerShell.SDK
                     PercentageDeduplicationSpaceSaved = used + saved == 0 ? 0 : (int)(saved * 100 / (used + saved))
                 },
                 VolumeAutosizeAttributes = new VolumeAutosizeAttributes { IncrementSize = v.autosize.increment, MaximumSize = v.autosize.maximum, IsEnabled = v.autosize.enabled },
-                VolumeMirrorAttributes = new VolumeMirrorAttributes { IsDataProtectionMirror = v.mirror == "destination", IsLoadSharingMirror = false },
+                VolumeMirrorAttributes = new VolumeMirrorAttributes { IsDataProtectionMirror = false, IsLoadSharingMirror = false },
                 VolumeExportAttributes = new VolumeExportAttributes { Policy = v.exportPolicy },
                 VolumeCloneAttributes = new VolumeCloneAttributes
                 {
@@ -563,6 +557,7 @@ namespace DataONTAP.PowerShell.SDK
         public bool? IsDestination { get; set; }
     }
 
+    /// <summary>The lab has no SnapMirror relationships: a volume is neither a source nor a destination.</summary>
     [Cmdlet("Test", "NaSnapmirrorVolume")]
     public class TestNaSnapmirrorVolume : LabCmdlet
     {
@@ -571,8 +566,8 @@ namespace DataONTAP.PowerShell.SDK
 
         protected override void Run()
         {
-            string mirror = Read(s => s.Volume(Volume).mirror);
-            WriteObject(new SnapmirrorStatus { IsSource = mirror == "source", IsDestination = mirror == "destination" });
+            Read(s => s.Volume(Volume));
+            WriteObject(new SnapmirrorStatus { IsSource = false, IsDestination = false });
         }
     }
 
@@ -597,11 +592,9 @@ namespace DataONTAP.PowerShell.SDK
                     throw Failed("Snapshot " + Snapshot + " already exists", 13023);
                 }
                 string folder = s.LocalPath("/", volume);
-                Directory.CreateDirectory(folder);
                 volume.snapshots.Add(new LabSnapshot
                 {
                     name = Snapshot,
-                    created = Files.Now,
                     files = new DirectoryInfo(folder).EnumerateFiles("*", SearchOption.AllDirectories)
                         .ToDictionary(f => f.FullName.Substring(folder.Length).TrimStart(System.IO.Path.DirectorySeparatorChar), f => f.Length)
                 });
@@ -673,10 +666,7 @@ namespace DataONTAP.PowerShell.SDK
         {
             Change(s =>
             {
-                if (!s.Ctl.Licensed(s.Ctl.IsCluster ? "flexclone" : "flex_clone"))
-                {
-                    throw Failed("FlexClone is not licensed", 13008);
-                }
+                s.NeedsLicence("flex_clone");
                 LabVolume parent = s.Volume(ParentVolume);
                 LabSnapshot snapshot = parent.snapshots.FirstOrDefault(n => n.name == ParentSnapshot);
                 if (snapshot == null)
@@ -702,7 +692,6 @@ namespace DataONTAP.PowerShell.SDK
                     junction = JunctionPath,
                     exportPolicy = parent.exportPolicy,
                     cloneParent = parent.name,
-                    cloneSnapshot = snapshot.name,
                     options = new Dictionary<string, string>(parent.options)
                 };
                 s.Ctl.volumes.Add(clone);
