@@ -70,6 +70,40 @@ namespace Tests
         }
 
         [Fact]
+        public void ClonesAreMadeOntoANewRepositoryOnAnotherControllersVserver()
+        {
+            GuiLab lab = new GuiLab();
+            lab.Filer7();
+            lab.Cluster1();
+            List<string> captions = RunWizard(lab, window =>
+            {
+                if (window.Text == VSC.Properties.Resources.Add_New_Storage_Repository)
+                {
+                    Type(window, "storageRepositoryNameTextBox", "svmsr");
+                    Click(window, "Finish");
+                    return;
+                }
+                ComboBox controllers = GuiLab.Find<ComboBox>(window, "controllerComboBox");
+                controllers.SelectedItem = controllers.Items.Cast<AlbeZo.data.ElsatraController>().Single(c => c.Name == "cluster1");
+                Click(window, "Next >");
+                Type(window, "numberOfClonesTextBox", "2");
+                Type(window, "baseNameTextBox", "svmclone");
+                Click(window, "Next >");
+                Click(window, "Next >");
+                GuiLab.Find<Button>(window, "addButton").PerformClick();
+                DataGridView grid = Grid(window);
+                grid.CurrentCell = grid.Rows[grid.Rows.Count - 1].Cells[0];
+                Click(window, "Next >");
+                Click(window, "Finish");
+            });
+
+            Assert.Equal(new[] { VSC.Properties.Resources.Add_New_Storage_Repository }, captions.Where(c => c != "Cloning"));
+            Assert.Equal(new[] { "svmsr", "svmsr" }, new[] { "svmclone1", "svmclone2" }.Select(lab.CloneSr));
+            // No temporary VM is left.
+            Assert.Equal(new[] { "labvm", "svmclone1", "svmclone2" }, VM.get_all(lab.Session).Select(vm => VM.get_name_label(lab.Session, vm)).OrderBy(n => n));
+        }
+
+        [Fact]
         public void ARunningVmIsRefusedWithError1101()
         {
             GuiLab lab = new GuiLab();

@@ -107,16 +107,15 @@ namespace XenAPI
             return new XenRef<VDI>(copyRef);
         }
 
+        /// <summary>VDI.destroy: the disk leaves the pool with its file and its VBDs; the SR's other disks stay as they are.</summary>
         internal static void DeleteDisk(Lab lab, string vdiRef)
         {
-            string srRef = lab.VDIs[vdiRef].SR.opaque_ref;
             string file = DiskFile(lab, lab.VDIs[vdiRef]);
             if (file != null && File.Exists(file))
             {
                 File.Delete(file);
             }
-            lab.VDIs.Remove(vdiRef);
-            Scan(lab, srRef);
+            Forget(lab, vdiRef);
         }
 
         /// <summary>
