@@ -358,7 +358,7 @@ namespace Tests
             GuiLab lab = new GuiLab();
             StorageControllers form = Open(lab);
             RolesPanel roles = null;
-            string missing = null;
+            string missing = null, required = null;
 
             Dialog<WizardWindow>(() => Press(form, "addButton"), w =>
             {
@@ -366,6 +366,7 @@ namespace Tests
                 Press(w, "nextButton");
                 roles = (RolesPanel)Panel(w, 1);
                 missing = Get<TextBox>(roles, "missingZapis").Text;
+                required = Get<TextBox>(roles, "zapis").Text;
                 Press(w, "cancelButton");
             });
 
@@ -375,6 +376,8 @@ namespace Tests
             string[] lines = missing.Split('\n').Select(l => l.Trim()).ToArray();
             Assert.Contains(lacking, lines);
             Assert.DoesNotContain(granted, lines);
+            // Only what Create Clones itself requires, not what the other capabilities lack.
+            Assert.Empty(lines.Except(required.Split('\n').Select(l => l.Trim())));
             form.Close();
         }
 
@@ -395,13 +398,14 @@ namespace Tests
             foreach (string name in new[] { "labnfs", "iscsi1" })
             {
                 Select(grid, "srName", name);
-                details[name] = new[] { "srTypeLabel", "srSizeLabel", "volumeNameLabel", "lunPathLabel" }.Select(l => Get<Label>(form, l).Text).ToArray();
+                details[name] = new[] { "srTypeLabel", "srSizeLabel", "volumeNameLabel", "lunPathLabel", "lunMaxResizeLabel" }.Select(l => Get<Label>(form, l).Text).ToArray();
             }
-            Assert.Equal(new[] { Resources.nfs, "10.00 " + Resources.GB, "labnfs", "" }, details["labnfs"]);
+            Assert.Equal(new[] { Resources.nfs, "10.00 " + Resources.GB, "labnfs", "", "" }, details["labnfs"]);
             Assert.Equal(Resources.iscsi, details["iscsi1"][0]);
             Assert.Equal("1.00 " + Resources.GB, details["iscsi1"][1]);
             Assert.Equal("lunvol", details["iscsi1"][2]);
             Assert.StartsWith("/vol/lunvol/", details["iscsi1"][3]);
+            Assert.Equal("10.00 " + Resources.GB, details["iscsi1"][4]);
             form.Close();
         }
 

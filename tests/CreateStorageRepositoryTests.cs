@@ -60,9 +60,7 @@ namespace Tests
             /// <summary>The message the current panel's error (or warning) provider shows beside the control, or "".</summary>
             public string Error(string name, string provider = "errorProvider")
             {
-                WizardPanel panel = GuiLab.All(Window).OfType<WizardPanel>().Single();
-                ErrorProvider errors = (ErrorProvider)typeof(WizardPanel).GetField(provider, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
-                return errors.GetError(Field<Control>(name));
+                return GuiLab.Error(GuiLab.All(Window).OfType<WizardPanel>().Single(), name, provider);
             }
 
             /// <summary>The first step: the controller (its vserver or vfiler as the panel picks it).</summary>

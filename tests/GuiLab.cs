@@ -253,6 +253,13 @@ namespace Tests
             return (T)parent.Controls.Find(name, true).Single();
         }
 
+        /// <summary>The message a wizard panel's error (or warning) provider shows beside its control, or "".</summary>
+        public static string Error(VSC.Wizard.WizardPanel panel, string name, string provider = "errorProvider")
+        {
+            ErrorProvider errors = (ErrorProvider)typeof(VSC.Wizard.WizardPanel).GetField(provider, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+            return errors.GetError(Find<Control>(panel, name));
+        }
+
         /// <summary>The button with that text inside a window or panel.</summary>
         public static Button Button(Control parent, string text)
         {

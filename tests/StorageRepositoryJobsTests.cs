@@ -135,6 +135,7 @@ namespace Tests
             Assert.Equal((Math.Truncate(room * 100) / 100).ToString("F2") + " GB", Text(panel, "storageRepositoryMaxSizeLabel"));
             newSize.Text = "0.05";
             Assert.False(FinishEnabled(panel));
+            Assert.Equal("The new size must be at least the minimum size.", GuiLab.Error(panel, "sizeComboBox"));
             newSize.Text = (Math.Truncate(room * 100) / 100 + 0.01).ToString();
             Assert.False(FinishEnabled(panel));
             newSize.Text = "twelve";

@@ -739,7 +739,7 @@ namespace VSC.View {
                 if (lunPath != null && controller.Luns.ContainsKey(lunPath)) {
                     lun = controller.Luns[lunPath];
                     if (lun != null && !this.updatedLuns.Contains(lunPath)) {
-                        this.controllerManager.UpdateLun(controller, lun.Path);
+                        this.controllerManager.UpdateLun(controller, lun.Path, false);
                         this.updatedLuns.Add(lunPath);
 
                         // Read again after UpdateLun, which may replace the dictionary entry.

@@ -32,8 +32,9 @@ namespace VSC.Wizard.Controller
 		private Image checkImage = IBMResources.Check;
 		private Image crossImage = IBMResources.Delete;
 		private Image warningImage = IBMResources.Warning;
-		private List<String> missingPrivs;
-		private Dictionary<string, List<string>> missingCmds;
+		// What each capability's check found missing, by the capability's name (Resources.CreateClones, ...).
+		private Dictionary<string, List<String>> missingPrivs = new Dictionary<string, List<String>>();
+		private Dictionary<string, Dictionary<string, List<string>>> missingCmds = new Dictionary<string, Dictionary<string, List<string>>>();
 
 		private IContainer components;
 		private Label descriptionLabel;
@@ -156,20 +157,30 @@ namespace VSC.Wizard.Controller
 			if (sevenMode)
 			{
 				ElsatraFiler filer = (ElsatraFiler)controller;
+				List<String> clones, create, modify, destroy;
 
-				this.canCreateClones = Role.CanCreateClones(filer, out missingPrivs);
-				this.canCreateStorage = Role.CanCreateStorage(filer, out missingPrivs);
-				this.canModifyStorage = Role.CanModifyStorage(filer, out missingPrivs);
-				this.canDestroyStorage = Role.CanDestroyStorage(filer, out missingPrivs);
+				this.canCreateClones = Role.CanCreateClones(filer, out clones);
+				this.canCreateStorage = Role.CanCreateStorage(filer, out create);
+				this.canModifyStorage = Role.CanModifyStorage(filer, out modify);
+				this.canDestroyStorage = Role.CanDestroyStorage(filer, out destroy);
+				this.missingPrivs[Resources.CreateClones] = clones;
+				this.missingPrivs[Resources.CreateStorage] = create;
+				this.missingPrivs[Resources.ModifyStorage] = modify;
+				this.missingPrivs[Resources.DestroyStorage] = destroy;
 			}
 			else
 			{
 				ElsatraAdminVServer vserverAdmin = (ElsatraAdminVServer)controller;
+				Dictionary<string, List<string>> clones, create, modify, destroy;
 
-				this.canCreateClones = Role.CanCreateClones(vserverAdmin, out missingCmds);
-				this.canCreateStorage = Role.CanCreateStorage(vserverAdmin, out missingCmds);
-				this.canModifyStorage = Role.CanModifyStorage(vserverAdmin, out missingCmds);
-				this.canDestroyStorage = Role.CanDestroyStorage(vserverAdmin, out missingCmds);
+				this.canCreateClones = Role.CanCreateClones(vserverAdmin, out clones);
+				this.canCreateStorage = Role.CanCreateStorage(vserverAdmin, out create);
+				this.canModifyStorage = Role.CanModifyStorage(vserverAdmin, out modify);
+				this.canDestroyStorage = Role.CanDestroyStorage(vserverAdmin, out destroy);
+				this.missingCmds[Resources.CreateClones] = clones;
+				this.missingCmds[Resources.CreateStorage] = create;
+				this.missingCmds[Resources.ModifyStorage] = modify;
+				this.missingCmds[Resources.DestroyStorage] = destroy;
 			}
 
 			this.createClonesImage.Image = this.canCreateClones ? this.checkImage : this.crossImage;
@@ -295,7 +306,7 @@ namespace VSC.Wizard.Controller
 
 		/// <summary>
 		/// Called only when a capability check failed, after LoadRoles has filled missingPrivs
-		/// (seven mode) or missingCmds (cluster mode).
+		/// (seven mode) or missingCmds (cluster mode); lists what that capability's check found missing.
 		/// </summary>
 		private string GetMissingPrivsText(string access)
 		{
@@ -305,7 +316,7 @@ namespace VSC.Wizard.Controller
 
 			if (this.sevenMode)
 			{
-				foreach (string role in this.missingPrivs)
+				foreach (string role in this.missingPrivs[access])
 				{
 					sb.Append(role).Append(Environment.NewLine);
 				}
@@ -314,11 +325,12 @@ namespace VSC.Wizard.Controller
 			{
 				// An access level appears only if its key is present. An empty dictionary yields
 				// just the header.
-				if (this.missingCmds.ContainsKey(Role.RO))
+				Dictionary<string, List<string>> missingCmds = this.missingCmds[access];
+				if (missingCmds.ContainsKey(Role.RO))
 				{
 					sb.Append("[ ").Append(Resources.ReadOnly).Append(" ]").Append(Environment.NewLine);
 
-					foreach (string role in this.missingCmds[Role.RO])
+					foreach (string role in missingCmds[Role.RO])
 					{
 						sb.Append(role).Append(Environment.NewLine);
 					}
@@ -326,11 +338,11 @@ namespace VSC.Wizard.Controller
 					sb.Append(Environment.NewLine);
 				}
 				
-				if (this.missingCmds.ContainsKey(Role.RW))
+				if (missingCmds.ContainsKey(Role.RW))
 				{
 					sb.Append("[ ").Append(Resources.ReadWrite).Append(" ]").Append(Environment.NewLine);
 
-					foreach (string role in this.missingCmds[Role.RW])
+					foreach (string role in missingCmds[Role.RW])
 					{
 						sb.Append(role).Append(Environment.NewLine);
 					}
