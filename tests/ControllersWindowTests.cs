@@ -445,7 +445,7 @@ namespace Tests
             Assert.All(hosts.Rows.Cast<DataGridViewRow>(), r => Assert.Same(cross, r.Cells["xenIscsiSettings"].Value));
             form.Close();
             Assert.True(File.Exists(HostsFile()));
-            GuiLab.ForgetHostLogins();
+            GuiLab.ForgetHosts();
             Assert.True(HostUtil.GetXenHosts(lab.Session).Values.All(h => h.Username == "root" && h.Password == "xenpass"));
         }
 

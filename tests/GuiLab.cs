@@ -42,16 +42,19 @@ namespace Tests
                 VSC.Program.InitializePowershell();
             }
             Session = new Session("https://127.0.0.11/", SessionRef);
-            ForgetHostLogins();
+            ForgetHosts();
         }
 
         /// <summary>
-        /// Empties the host logins HostUtil keeps in memory once read from hosts.dat, as a new start of the program
-        /// has them (they belong to the process's HOME).
+        /// Empties what 001 keeps in memory about the hosts once read, as a new start of the program has it: the
+        /// logins HostUtil read from hosts.dat (they belong to the process's HOME) and the LUN maps LunUtil read from
+        /// the hosts.
         /// </summary>
-        public static void ForgetHostLogins()
+        public static void ForgetHosts()
         {
             ((System.Collections.IDictionary)typeof(Chronophasia.HostUtil).GetField("persistedHosts",
+                System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+            ((System.Collections.IDictionary)typeof(LunUtil).GetField("LunUtils",
                 System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
         }
 

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Management.Automation;
 using System.Windows.Forms;
 using AlbeZo;
 using AlbeZo.data;
+using Newtonsoft.Json.Linq;
 using Quatero.Cmdlets;
 using VSC;
 using VSC.Properties;
@@ -296,6 +298,59 @@ namespace Tests
             Assert.NotNull(lab.Volume("filer7", "lunvol"));
             Assert.DoesNotContain(inVolume, File.ReadAllText(map));
             Assert.DoesNotContain(inWrapper, File.ReadAllText(map));
+        }
+
+        /// <summary>The LUN map the hosts' SSH stand-in keeps in a host's folder.</summary>
+        private static JObject LunMap(GuiLab lab, string host)
+        {
+            return JObject.Parse(File.ReadAllText(Path.Combine(lab.Folder, "hosts", host, "var/lib/vsc/lunmap.json")));
+        }
+
+        [Fact]
+        public void HostsLunMapHoldsTheIscsiRepositorysSerialUntilItIsDestroyed()
+        {
+            GuiLab lab = new GuiLab();
+            lab.SaveHostLogins();
+            ElsatraPhysicalFiler filer = lab.Filer7();
+            Process ssh = Process.Start(new ProcessStartInfo("/usr/bin/python3", "hostssh.py " + lab.Folder)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            });
+            try
+            {
+                Assert.Equal("listening", ssh.StandardOutput.ReadLine());
+                string uuid = NewSr(lab, filer, "iscsi3", "lunvol", SrProtocols.ISCSI);
+                string sr = SR.get_by_uuid(lab.Session, uuid).opaque_ref;
+                Dictionary<string, string> config = PBD.get_device_config(lab.Session, SR.get_PBDs(lab.Session, sr)[0]);
+                Assert.Equal(config["serial"], (string)LunMap(lab, "xenhost1")[config["SCSIid"]]);
+                Assert.Equal(config["serial"], (string)LunMap(lab, "xenhost2")[config["SCSIid"]]);
+
+                // The PBDs hold only the SCSIid, no serial; the program starts anew.
+                string file = Path.Combine(lab.Folder, "pool.json");
+                JObject pool = JObject.Parse(File.ReadAllText(file));
+                foreach (JToken pbd in pool["PBDs"].Children<JProperty>().Select(p => p.Value).Where(p => (string)p["SR"] == sr))
+                {
+                    ((JObject)pbd["device_config"]).Remove("serial");
+                }
+                File.WriteAllText(file, pool.ToString());
+                GuiLab.ForgetHosts();
+
+                DestroyPanel panel = null;
+                Assert.Empty(GuiLab.Answering(() => panel = Destroy(lab, uuid, "iscsi3")));
+                Assert.Equal(new[] { "Warning" }, Finish(panel));
+                GuiLab.Manager.UpdateLuns(filer);
+                Assert.DoesNotContain(filer.Luns.Values, l => l.SerialNumber == config["serial"]);
+                Assert.Empty(LunMap(lab, "xenhost1"));
+                Assert.Empty(LunMap(lab, "xenhost2"));
+            }
+            finally
+            {
+                if (!ssh.HasExited)
+                {
+                    ssh.Kill();
+                }
+                ssh.WaitForExit();
+            }
         }
     }
 }
