@@ -44,24 +44,13 @@ namespace Tests
         {
             GuiLab lab = new GuiLab();
             lab.Filer7();
-            List<string> captions = RunWizard(lab, window =>
+            List<string> captions = RunWizard(lab, OntoANewRepository("clonesr", window =>
             {
-                if (window.Text == VSC.Properties.Resources.Add_New_Storage_Repository)
-                {
-                    Type(window, "storageRepositoryNameTextBox", "clonesr");
-                    Click(window, "Finish");
-                    return;
-                }
                 Click(window, "Next >");
                 GuiLab.Find<CheckBox>(window, "powerOnCheckBox").Checked = true;
                 Click(window, "Next >");
                 Click(window, "Next >");
-                GuiLab.Find<Button>(window, "addButton").PerformClick();
-                DataGridView grid = Grid(window);
-                grid.CurrentCell = grid.Rows[grid.Rows.Count - 1].Cells[0];
-                Click(window, "Next >");
-                Click(window, "Finish");
-            });
+            }));
 
             Assert.Equal(new[] { VSC.Properties.Resources.Add_New_Storage_Repository }, captions.Where(c => c != "Cloning"));
             Assert.Equal("clonesr", lab.CloneSr("labvm_clone"));
@@ -75,14 +64,8 @@ namespace Tests
             GuiLab lab = new GuiLab();
             lab.Filer7();
             lab.Cluster1();
-            List<string> captions = RunWizard(lab, window =>
+            List<string> captions = RunWizard(lab, OntoANewRepository("svmsr", window =>
             {
-                if (window.Text == VSC.Properties.Resources.Add_New_Storage_Repository)
-                {
-                    Type(window, "storageRepositoryNameTextBox", "svmsr");
-                    Click(window, "Finish");
-                    return;
-                }
                 ComboBox controllers = GuiLab.Find<ComboBox>(window, "controllerComboBox");
                 controllers.SelectedItem = controllers.Items.Cast<AlbeZo.data.ElsatraController>().Single(c => c.Name == "cluster1");
                 Click(window, "Next >");
@@ -90,12 +73,7 @@ namespace Tests
                 Type(window, "baseNameTextBox", "svmclone");
                 Click(window, "Next >");
                 Click(window, "Next >");
-                GuiLab.Find<Button>(window, "addButton").PerformClick();
-                DataGridView grid = Grid(window);
-                grid.CurrentCell = grid.Rows[grid.Rows.Count - 1].Cells[0];
-                Click(window, "Next >");
-                Click(window, "Finish");
-            });
+            }));
 
             Assert.Equal(new[] { VSC.Properties.Resources.Add_New_Storage_Repository }, captions.Where(c => c != "Cloning"));
             Assert.Equal(new[] { "svmsr", "svmsr" }, new[] { "svmclone1", "svmclone2" }.Select(lab.CloneSr));
@@ -179,6 +157,30 @@ namespace Tests
                 throw new Exception("A wizard step failed", failure);
             }
             return captions.Skip(1).ToList();
+        }
+
+        /// <summary>
+        /// Wizard steps that clone onto a new repository of that name: on the new repository's window, the name and
+        /// Finish; on the clone wizard, the given steps up to the Storage Repository page, then Add..., the new
+        /// repository picked, Next and Finish.
+        /// </summary>
+        private static Action<WizardWindow> OntoANewRepository(string name, Action<WizardWindow> toRepositoryPage)
+        {
+            return window =>
+            {
+                if (window.Text == VSC.Properties.Resources.Add_New_Storage_Repository)
+                {
+                    Type(window, "storageRepositoryNameTextBox", name);
+                    Click(window, "Finish");
+                    return;
+                }
+                toRepositoryPage(window);
+                GuiLab.Find<Button>(window, "addButton").PerformClick();
+                DataGridView grid = Grid(window);
+                grid.CurrentCell = grid.Rows[grid.Rows.Count - 1].Cells[0];
+                Click(window, "Next >");
+                Click(window, "Finish");
+            };
         }
 
         private static DataGridView Grid(Control window)
