@@ -261,7 +261,6 @@ namespace VSC.Wizard.Clone
             this.vCPUsUpAndDown.Name = "vCPUsUpAndDown";
             this.vCPUsUpAndDown.Size = new System.Drawing.Size(111, 21);
             this.vCPUsUpAndDown.TabIndex = 9;
-            this.vCPUsUpAndDown.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.vCPUsUpAndDown.Value = new decimal(new int[] {
             1,
             0,
