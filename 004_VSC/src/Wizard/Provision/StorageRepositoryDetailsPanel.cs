@@ -207,11 +207,7 @@ namespace VSC.Wizard.Provision
             {
                 // Cloning can only occur to an NFS storage repository.
                 aggVolLabel.Text = Resources.Aggregate + ":";
-                // The label is repositioned for each caption so that its right edge stays next to
-                // the combo box.
-                aggVolLabel.Location = new System.Drawing.Point(137, 73);
                 autoGrowVolWrapperLabel.Text = Resources.Auto_Grow + ":";
-                autoGrowVolWrapperLabel.Location = new System.Drawing.Point(133, 131);
                 sizeAdjustable = true;
 
                 // Load the aggregates, since NFS doesn't need volume wrappers.
@@ -220,9 +216,7 @@ namespace VSC.Wizard.Provision
             else if (wizardModel.srProtocol.Equals(SrProtocols.NFS))
             {
                 aggVolLabel.Text = Resources.Aggregate + ":";
-                aggVolLabel.Location = new System.Drawing.Point(137, 73);
                 autoGrowVolWrapperLabel.Text = Resources.Auto_Grow + ":";
-                autoGrowVolWrapperLabel.Location = new System.Drawing.Point(133, 131);
                 sizeAdjustable = true;
 
                 // Load the aggregates, since NFS doesn't need volume wrappers.
@@ -232,12 +226,10 @@ namespace VSC.Wizard.Provision
             else
             {
                 autoGrowVolWrapperLabel.Text = Resources.Volume_Wrapper + ":";
-                autoGrowVolWrapperLabel.Location = new System.Drawing.Point(60, 131);
 
                 if (wizardModel.createVolumeWrapper)
                 {
                     aggVolLabel.Text = Resources.Aggregate + ":";
-                    aggVolLabel.Location = new System.Drawing.Point(137, 73);
 
                     // This method takes care of loading aggregates as well.
                     loadAggregates(sizeType, GetSizeString(sizeType));
@@ -245,11 +237,14 @@ namespace VSC.Wizard.Provision
                 else
                 {
                     aggVolLabel.Text = Resources.Volume + ":";
-                    aggVolLabel.Location = new System.Drawing.Point(152, 73);
 
                     loadVolumes(sizeType, GetSizeString(sizeType));
                 }
             }
+
+            // Each caption ends 6 px before its field, wherever font scaling has put the field.
+            aggVolLabel.Left = aggVolComboBox.Left - 6 - aggVolLabel.Width;
+            autoGrowVolWrapperLabel.Left = autoGrowVolWrapperCheckBox.Left - 6 - autoGrowVolWrapperLabel.Width;
 
             growIncrementLabel.Visible = sizeAdjustable;
             growIncrementTextBox.Visible = sizeAdjustable;

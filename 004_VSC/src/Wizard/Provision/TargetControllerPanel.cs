@@ -494,7 +494,8 @@ namespace VSC.Wizard.Provision
             // TargetControllerPanel
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 18F);
-            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            // Not scaled: the Data Vserver / vFiler label is placed in code at design-time coordinates.
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
             this.AutoSize = true;
             this.Controls.Add(this.passThroughComboBox);
             this.Controls.Add(this.vFilerContextCheckBox);
