@@ -327,7 +327,8 @@ namespace VSC.Wizard.Provision
 			// DeduplicationPanel
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 18F);
-			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			// Not scaled: the settings labels are placed in code at design-time coordinates.
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
 			this.AutoSize = true;
 			this.Controls.Add(this.tableLayoutPanel1);
 			this.Controls.Add(this.descriptionLabel);
