@@ -579,6 +579,7 @@ namespace VSC.Wizard.Controller
 			this.zapis.ScrollBars = ScrollBars.Vertical;
 			this.zapis.Size = new Size(219, 176);
 			this.zapis.TabIndex = 0;
+			this.zapis.WordWrap = false;
 			// 
 			// missingZapisGroupBox
 			// 
@@ -603,11 +604,15 @@ namespace VSC.Wizard.Controller
 			this.missingZapis.ScrollBars = ScrollBars.Vertical;
 			this.missingZapis.Size = new Size(219, 176);
 			this.missingZapis.TabIndex = 0;
+			this.missingZapis.WordWrap = false;
 			// 
 			// RolesPanel
 			// 
 			this.AutoScaleDimensions = new SizeF(6F, 13F);
-			this.AutoScaleMode = AutoScaleMode.Font;
+			// Not scaled: scaled to Mono's default font, the Missing box ran past the wizard. Unscaled,
+			// Mono wrapped the text render puts in the two boxes before they are shown at about half
+			// their width; they hold one name a line, so they do not wrap.
+			this.AutoScaleMode = AutoScaleMode.None;
 			this.Controls.Add(this.missingZapisGroupBox);
 			this.Controls.Add(this.zapisGroupBox);
 			this.Controls.Add(this.rolesGroupBox);
