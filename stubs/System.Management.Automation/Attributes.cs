@@ -76,16 +76,16 @@ namespace System.Management.Automation
 
     public enum ConfirmImpact
     {
-        Low,
-        Medium,
-        High
+        Low = 1,
+        Medium = 2,
+        High = 3
     }
 
     public enum ErrorCategory
     {
-        NotSpecified,
-        InvalidArgument,
-        InvalidOperation
+        NotSpecified = 0,
+        InvalidArgument = 5,
+        InvalidOperation = 7
     }
 
     public static class VerbsCommon
