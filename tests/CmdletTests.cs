@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Management.Automation;
 using AlbeZo.data;
@@ -280,6 +282,58 @@ namespace Tests
             Run(ps, out errors);
             Assert.Equal("Cannot clone a powered on VM.", Assert.Single(errors).Exception.Message);
             Assert.Empty(VM.get_by_name_label(lab.Session, "clone1"));
+        }
+
+        /// <summary>
+        /// The module as its users run it, in PowerShell 7 (pwsh on PATH) with the hosts' SSH stand-in and the hosts'
+        /// login saved by the program: an iSCSI SR made and removed with each host's LUN map, Remove asking first
+        /// (refused without a console), and an unknown name's error category.
+        /// </summary>
+        [Fact]
+        public void ModuleInPowerShellAsksBeforeDestroyingAndKeepsTheHostsLunMap()
+        {
+            GuiLab lab = new GuiLab();
+            lab.SaveHostLogins();
+            string script = Path.Combine(lab.Folder, "..", "job.ps1");
+            File.WriteAllText(script, string.Join("\n",
+                "Import-Module ./VSCX.psd1",
+                "$xen = New-Object XenAPI.Session 'https://127.0.0.11/', '" + GuiLab.SessionRef + "'",
+                "$c = Connect-NaController 127.0.0.21 -Credential (New-Object PSCredential 'root', (ConvertTo-SecureString 'filerpass' -AsPlainText -Force))",
+                "$sr = @{ Controller = $c; XenSession = $xen; Name = 'psiscsi' }",
+                "New-VscxStorageRepository @sr -Size 1g -Container lunvol -Protocol ISCSI | Out-Null",
+                "$map = { foreach ($h in 'xenhost1', 'xenhost2') { @((Get-Content \"$env:VSC_LAB/hosts/$h/var/lib/vsc/lunmap.json\" | ConvertFrom-Json).PSObject.Properties).Count } }",
+                "& $map",
+                "try { Remove-VscxStorageRepository @sr -ErrorAction Stop } catch { }",
+                "[XenAPI.SR]::get_by_name_label($xen, 'psiscsi').Count",
+                "Set-VscxStorageRepositorySize @sr -Name nosuchsr -NewSize 2g -ErrorVariable e -ErrorAction SilentlyContinue",
+                "$e[0].CategoryInfo.Category.ToString()",
+                "Remove-VscxStorageRepository @sr -Confirm:$false",
+                "[XenAPI.SR]::get_by_name_label($xen, 'psiscsi').Count",
+                "& $map"));
+            Process ssh = Process.Start(new ProcessStartInfo("/usr/bin/python3", "hostssh.py " + lab.Folder)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            });
+            try
+            {
+                Assert.Equal("listening", ssh.StandardOutput.ReadLine());
+                Process pwsh = Process.Start(new ProcessStartInfo("pwsh", "-NonInteractive -NoProfile -File " + script)
+                {
+                    UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+                });
+                string output = pwsh.StandardOutput.ReadToEnd();
+                pwsh.WaitForExit();
+                Assert.Equal(new[] { "1", "1", "1", "InvalidArgument", "0", "0", "0" },
+                    output.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries));
+            }
+            finally
+            {
+                if (!ssh.HasExited)
+                {
+                    ssh.Kill();
+                }
+                ssh.WaitForExit();
+            }
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Chronophasia
             get
             {
                 string hostsFileName = "hosts.dat";
-                var vscPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), OEM + "\\Virtual Storage Console for Citrix XenServer\\Data");
+                var vscPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), OEM, "Virtual Storage Console for Citrix XenServer", "Data");
                 return Path.Combine(vscPath, hostsFileName);
             }
         }
