@@ -310,13 +310,9 @@ namespace Tests
                 "Remove-VscxStorageRepository @sr -Confirm:$false",
                 "[XenAPI.SR]::get_by_name_label($xen, 'psiscsi').Count",
                 "& $map"));
-            Process ssh = Process.Start(new ProcessStartInfo("/usr/bin/python3", "hostssh.py " + lab.Folder)
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
-            });
+            Process ssh = lab.StartHostSsh();
             try
             {
-                Assert.Equal("listening", ssh.StandardOutput.ReadLine());
                 Process pwsh = Process.Start(new ProcessStartInfo("pwsh", "-NonInteractive -NoProfile -File " + script)
                 {
                     UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
@@ -328,10 +324,7 @@ namespace Tests
             }
             finally
             {
-                if (!ssh.HasExited)
-                {
-                    ssh.Kill();
-                }
+                ssh.Kill();
                 ssh.WaitForExit();
             }
         }

@@ -69,6 +69,17 @@ namespace Tests
             }
         }
 
+        /// <summary>The hosts' SSH stand-in started on this lab, as vsc.sh starts it, once it listens.</summary>
+        public System.Diagnostics.Process StartHostSsh()
+        {
+            System.Diagnostics.Process ssh = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/bin/python3", "hostssh.py " + Folder)
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            });
+            Assert.Equal("listening", ssh.StandardOutput.ReadLine());
+            return ssh;
+        }
+
         public static ControllerManager Manager
         {
             get { return VSC.Program.CONTROLLER_MANAGER; }

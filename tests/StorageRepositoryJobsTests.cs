@@ -313,13 +313,9 @@ namespace Tests
             GuiLab lab = new GuiLab();
             lab.SaveHostLogins();
             ElsatraPhysicalFiler filer = lab.Filer7();
-            Process ssh = Process.Start(new ProcessStartInfo("/usr/bin/python3", "hostssh.py " + lab.Folder)
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
-            });
+            Process ssh = lab.StartHostSsh();
             try
             {
-                Assert.Equal("listening", ssh.StandardOutput.ReadLine());
                 string uuid = NewSr(lab, filer, "iscsi3", "lunvol", SrProtocols.ISCSI);
                 string sr = SR.get_by_uuid(lab.Session, uuid).opaque_ref;
                 Dictionary<string, string> config = PBD.get_device_config(lab.Session, SR.get_PBDs(lab.Session, sr)[0]);
@@ -346,10 +342,7 @@ namespace Tests
             }
             finally
             {
-                if (!ssh.HasExited)
-                {
-                    ssh.Kill();
-                }
+                ssh.Kill();
                 ssh.WaitForExit();
             }
         }
