@@ -324,7 +324,10 @@ namespace Tests
             }
             finally
             {
-                ssh.Kill();
+                if (!ssh.HasExited)
+                {
+                    ssh.Kill();
+                }
                 ssh.WaitForExit();
             }
         }

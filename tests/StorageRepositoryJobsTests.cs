@@ -342,7 +342,10 @@ namespace Tests
             }
             finally
             {
-                ssh.Kill();
+                if (!ssh.HasExited)
+                {
+                    ssh.Kill();
+                }
                 ssh.WaitForExit();
             }
         }
