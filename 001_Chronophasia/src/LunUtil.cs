@@ -44,7 +44,7 @@ namespace Chronophasia
                     _lunMap = LoadLunMap(XenHost);
 
                 }
-                return _lunMap;
+                return _lunMap ?? new Dictionary<string, string>();
             }
         }
 
@@ -52,8 +52,13 @@ namespace Chronophasia
         {
 
 
-            LunMap[scsiId] = serial;
-            bool success = SaveLunMap(XenHost, LunMap);
+            Dictionary<string, string> map = LunMap;
+            if (_lunMap == null)
+            {
+                return false;
+            }
+            map[scsiId] = serial;
+            bool success = SaveLunMap(XenHost, map);
 
             return success;
         }
@@ -102,7 +107,7 @@ namespace Chronophasia
                     }
                     catch (Exception)
                     {
-                        return new Dictionary<string, string>();
+                        return null;
                     }
                 }
                 else
@@ -112,7 +117,7 @@ namespace Chronophasia
             }
             catch (Exception)
             {
-                return new Dictionary<string, string>();
+                return null;
             }
         }
 
