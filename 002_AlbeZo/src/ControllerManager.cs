@@ -9,8 +9,8 @@ namespace AlbeZo
 
     /// <summary>
     /// Holds controllers keyed by Id and connection infos keyed by connect IP address, mirrored to
-    /// the persistor. The dictionaries are plain Dictionary instances with no locking, yet
-    /// AddConnections writes to them from thread-pool threads.
+    /// the persistor. The dictionaries are plain Dictionary instances; AddConnections writes to
+    /// them from thread-pool threads, one at a time under a lock on the controllers.
     /// </summary>
     public class ControllerManager
     {
@@ -233,12 +233,15 @@ namespace AlbeZo
                     // Authenticated is what ControllerIsOurs(ElsatraController) checks, so it must be
                     // set before any later update will act on this controller.
                     controller.Authenticated = true;
-                    this.connectionInfos[connectionInfo.ConnectIpAddress] = connectionInfo;
-                    this.persistor.AddConnectionInfo(connectionInfo, false);
-                    this.controllerUtil.PopulateController(controller, this.controllers);
-                    // Persists the whole controller set, not just this one, because populating may
-                    // have added child controllers.
-                    this.persistor.AddControllers(this.controllers.Values);
+                    lock (this.controllers)
+                    {
+                        this.connectionInfos[connectionInfo.ConnectIpAddress] = connectionInfo;
+                        this.persistor.AddConnectionInfo(connectionInfo, false);
+                        this.controllerUtil.PopulateController(controller, this.controllers);
+                        // Persists the whole controller set, not just this one, because populating may
+                        // have added child controllers.
+                        this.persistor.AddControllers(this.controllers.Values);
+                    }
                     this.logger.Debug("Finished adding connection to a controller with ID: " + controller.Id);
                 }
 
