@@ -510,11 +510,10 @@ namespace AlbeZo
                 vol.ExportPolicyName = exportPolicyName;
                 vol.IsVServerRoot = isVserverRoot;
                 vol.IsInconsistent = isInconsistent;
-                // Both flags are set to the same combined value: a volume that is either a
-                // data-protection or a load-sharing mirror is marked as both source and
-                // destination.
+                // A volume that is either a data-protection or a load-sharing mirror is marked
+                // as a destination; these attributes do not identify a source.
                 vol.IsSnapMirrorDestination = isSnapMirrorSource || isSnapMirrorDestination;
-                vol.IsSnapMirrorSource = isSnapMirrorSource || isSnapMirrorDestination;
+                vol.IsSnapMirrorSource = false;
                 vol.SisSavedSize = sisSavedSize;
                 vol.SisSavedPercentage = sisSavedPercentage;
 
