@@ -105,11 +105,11 @@ namespace AlbeZo
 	                    args.Add(filer.ConnectionInfo.PSObject);
 	                    args.Add(path);
 	                    ICollection<PSObject> geometryResults = powerShellAccessor.InvokeScript(query.ToString(), args.ToArray());
-	                    if (geometryResults != null)
+	                    if (geometryResults != null && geometryResults.Count > 0)
 	                    {             
-	                        // Unlike the data-vserver overload, this checks only for null. An
-	                        // empty collection makes First() throw and aborts the rest of the
-	                        // refresh.
+	                        // Like the data-vserver overload, the Count check guards First()
+	                        // against an empty geometry result. When no row comes back,
+	                        // maxResize stays -1.
 	                        PSObject geoObject = geometryResults.First();
 	                        maxResize = (long)((long?)geoObject.Properties["MaxResizeSize"].Value ?? -1);
 	                    }
@@ -337,13 +337,13 @@ namespace AlbeZo
 
             DateTime zapiDateTimeParsed;
             // The two-digit day format is tried first. A single-digit day padded with two spaces
-            // falls through to the second format. Parsing uses CurrentCulture, so day and month
-            // names only match if the host culture uses English abbreviations.
-            if (DateTime.TryParseExact(zapiDate, "ddd MMM dd HH:mm:ss yyyy", CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out zapiDateTimeParsed))
+            // falls through to the second format. Parsing uses InvariantCulture, so English day
+            // and month abbreviations match whatever the host culture is.
+            if (DateTime.TryParseExact(zapiDate, "ddd MMM dd HH:mm:ss yyyy", CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out zapiDateTimeParsed))
             {
                 return zapiDateTimeParsed;
             }
-            else if (DateTime.TryParseExact(zapiDate, "ddd MMM  d HH:mm:ss yyyy", CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out zapiDateTimeParsed))
+            else if (DateTime.TryParseExact(zapiDate, "ddd MMM  d HH:mm:ss yyyy", CultureInfo.InvariantCulture, DateTimeStyles.AllowWhiteSpaces, out zapiDateTimeParsed))
             {
                 return zapiDateTimeParsed;
             }
