@@ -524,8 +524,8 @@ namespace AlbeZo {
             if ("completed" != cloneState) {
                 bool running = true;
                 // The loop ends when the clone leaves the running state, a fallback copy is
-                // requested, or errorCore reaches 10. An auth failure sets errorCore to 99, which
-                // ends the loop at once.
+                // requested, or errorCore reaches 10. An auth failure or a failed clone sets
+                // errorCore to 99, which ends the loop at once.
                 while (running && errorCore < 10) {
                     try {
                         const string script = "Get-NaClone -Controller $args[0] -OpsInfo $args[1]";
@@ -533,7 +533,7 @@ namespace AlbeZo {
                         ICollection<PSObject> psObjects = powerShellAccessor.InvokeScript(script, parameters);
                         // Polling passes the start result's BaseObject as OpsInfo, so each query
                         // targets the same clone operation.
-                        psObject = psObjects.First();
+                        psObject = psObjects.FirstOrDefault();
                         if (psObject == null) {
                             logger.Debug("we are running RR, just end");
                             break;
@@ -564,9 +564,9 @@ namespace AlbeZo {
                                         logger.Debug("trying cloneclear again", e);
                                         CloneClear(filer, psObject);
                                     }
-                                    // Only a failure that carries a reason is turned into an
-                                    // exception here. That exception is then handled by the outer
-                                    // catch like any other.
+                                    // The clone has failed, with or without a reason, so the
+                                    // loop ends and the failure is thrown below.
+                                    errorCore = 99;
                                     string reason = (string)psObject.Properties["Reason"].Value;
                                     if (!String.IsNullOrEmpty(reason)) {
                                         throw new Exception("Unable to create clone: " + reason);
