@@ -22,7 +22,7 @@ namespace AlbeZo
             logger.DebugFormat("CloneStart {0}, {1}, {2}", sourcePath, destinationPath, snapshotFirst);
 
             string command = "Start-NaClone -Controller $args[0] -SourcePath $args[1] -DestinationPath $args[2] -ErrorAction Stop";
-            if (snapshotFirst)
+            if (!snapshotFirst)
             {
                 command += " -NoSnap";
             }
@@ -257,10 +257,9 @@ namespace AlbeZo
                 string tempFolderNative = destinationFolderNative + "/.tmpNdmpDir";
 
                 // Swaps "vol" for the vserver name to form the NDMP path. For example, "/vol/v1/f"
-                // on vserver "svm1" becomes "/svm1/v1/f". Replace acts on every occurrence, not
-                // only the first.
-                string sourcePathEncoded = sourcePath.Replace("vol", dataVServer.Name);
-                string tempFolderNativeEncoded = tempFolderNative.Replace("vol", dataVServer.Name);
+                // on vserver "svm1" becomes "/svm1/v1/f". Only the first occurrence is replaced.
+                string sourcePathEncoded = new Regex("vol").Replace(sourcePath, m => dataVServer.Name, 1);
+                string tempFolderNativeEncoded = new Regex("vol").Replace(tempFolderNative, m => dataVServer.Name, 1);
                 string ndmpCopyIPAddress = this.GetNdmpCopyIpAddress(dataVServer, restrictedNetworks);
                 if (ndmpCopyIPAddress == null)
                 {
