@@ -100,6 +100,12 @@ namespace Tests
         public void NfsRepositoryIsCreatedOnTheClusterVserverWithAutogrow()
         {
             GuiLab lab = new GuiLab();
+            // A vserver with two aggregates: the wizard's refresh asks for both by name.
+            string storage = Path.Combine(lab.Folder, "storage.json");
+            JObject state = JObject.Parse(File.ReadAllText(storage));
+            JToken vserver = state["controllers"].Single(c => (string)c["name"] == "cluster1")["vservers"].Single(v => (string)v["name"] == "svm1");
+            ((JArray)vserver["aggregates"]).Add("aggr0_cluster1_01");
+            File.WriteAllText(storage, state.ToString());
             ElsatraDataVServer svm = lab.Cluster1().DataVServers["svm1"];
             using (Wizard wizard = new Wizard(lab))
             {

@@ -397,10 +397,10 @@ namespace AlbeZo
                 {
                     return;
                 }
-                // All known aggregate names are joined into one comma-separated argument, so a
+                // All known aggregate names are passed as one array argument, so a
                 // refresh returns only aggregates this vserver already lists and never discovers
                 // new ones.
-                paramList.Add(String.Join(",", dataVServer.Aggregates.Keys.ToArray()));
+                paramList.Add(dataVServer.Aggregates.Keys.ToArray());
             }
 
             ICollection<PSObject> pso = powerShellAccessor.InvokeScript(script, paramList.ToArray());

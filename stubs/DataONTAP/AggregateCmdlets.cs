@@ -91,14 +91,14 @@ namespace DataONTAP.PowerShell.SDK
     }
 
     /// <summary>
-    /// Cluster aggregates, by name or comma-separated names; a vserver sees those assigned to it.
+    /// Cluster aggregates, by one or more names; a vserver sees those assigned to it.
     /// -Template gives an empty attributes object; every attribute is returned.
     /// </summary>
     [Cmdlet("Get", "NcAggr")]
     public class GetNcAggr : LabCmdlet
     {
         [Parameter]
-        public string Name { get; set; }
+        public string[] Name { get; set; }
 
         [Parameter]
         public SwitchParameter Template { get; set; }
@@ -113,9 +113,8 @@ namespace DataONTAP.PowerShell.SDK
                 WriteObject(new AggrAttributes());
                 return;
             }
-            string[] names = Name == null ? null : Name.Split(',').Select(n => n.Trim()).ToArray();
             Write(Read(s => s.Ctl.aggregates
-                .Where(a => (names == null || names.Contains(a.name)) && (s.Owner == null || s.Ctl.Vserver(s.Owner).aggregates.Contains(a.name)))
+                .Where(a => (Name == null || Name.Contains(a.name)) && (s.Owner == null || s.Ctl.Vserver(s.Owner).aggregates.Contains(a.name)))
                 .Select(a =>
                 {
                     long used = s.Ctl.AggregateUsed(a);
