@@ -112,8 +112,10 @@ namespace AlbeZo
 					// size elements before them are filed under that empty key.
 					ReleasePlatform rel = new ReleasePlatform("", "");
 					VolSizes sizes = null;
-					while (reader.Read())
+					bool advanced = false;
+					while (advanced || reader.Read())
 					{
+						advanced = false;
 						if (reader.NodeType == XmlNodeType.Element)
 						{
 							if (reader.Name == "ontap")
@@ -164,6 +166,7 @@ namespace AlbeZo
 								{
 									sizes.max64bitdensesharedvol = reader.ReadElementContentAsDouble();
 								}
+								advanced = true;
 							}
 						}
 					}
