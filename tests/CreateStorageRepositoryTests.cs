@@ -100,11 +100,13 @@ namespace Tests
         public void NfsRepositoryIsCreatedOnTheClusterVserverWithAutogrow()
         {
             GuiLab lab = new GuiLab();
-            // A vserver with two aggregates: the wizard's refresh asks for both by name.
+            // A vserver with two aggregates, which the wizard's refresh asks for by name, and no rule in its
+            // default export policy.
             string storage = Path.Combine(lab.Folder, "storage.json");
             JObject state = JObject.Parse(File.ReadAllText(storage));
-            JToken vserver = state["controllers"].Single(c => (string)c["name"] == "cluster1")["vservers"].Single(v => (string)v["name"] == "svm1");
-            ((JArray)vserver["aggregates"]).Add("aggr0_cluster1_01");
+            JToken cluster = state["controllers"].Single(c => (string)c["name"] == "cluster1");
+            ((JArray)cluster["vservers"].Single(v => (string)v["name"] == "svm1")["aggregates"]).Add("aggr0_cluster1_01");
+            ((JArray)cluster["exportRules"]).Clear();
             File.WriteAllText(storage, state.ToString());
             ElsatraDataVServer svm = lab.Cluster1().DataVServers["svm1"];
             using (Wizard wizard = new Wizard(lab))
@@ -128,6 +130,9 @@ namespace Tests
                 Assert.True(svm.Volumes["nfscm"].IsAutoSizeEnabled);
                 Assert.Equal(4L << 30, svm.Volumes["nfscm"].AutoSizeMaximum);
                 Assert.True(Persisted(lab, "nfscm", svm));
+                // The rule made lets every client reach the junctions but write nowhere.
+                JToken rule = JObject.Parse(File.ReadAllText(storage))["controllers"].Single(c => (string)c["name"] == "cluster1")["exportRules"].Single();
+                Assert.Equal(new[] { "0.0.0.0/0", "never" }, new[] { (string)rule["clientMatch"], (string)rule["rw"].Single() });
             }
         }
 

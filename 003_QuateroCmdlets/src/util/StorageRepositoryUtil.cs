@@ -1052,7 +1052,7 @@ namespace Quatero.Cmdlets.util {
 				// Create the a default export policy rule if we do not have one.
 				if (!foundRule) {
 					logger.Debug("ConfigureDefaultExportPolicy: default export rule not configured, creating it");
-					Invoker.CreateDefaultExportRule(controller, "default", "any", "0.0.0.0/0", "any", "any", "none", true, true);
+					Invoker.CreateDefaultExportRule(controller, "default", "any", "0.0.0.0/0", "any", "never", "none", true, true);
 				}
 			}
 		}
