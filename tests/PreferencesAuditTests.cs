@@ -153,6 +153,8 @@ namespace Tests
             Assert.Equal(new List<string> { "Save Preferences" }, GuiLab.Answering(window.Close, ask => Answer(ask, DialogResult.Cancel)));
             Assert.True(window.Visible);
             Assert.Equal(new List<string> { "Save Preferences" }, GuiLab.Answering(window.Close, ask => Answer(ask, DialogResult.Yes)));
+            Assert.True(window.Visible);
+            Assert.Equal(new List<string> { "Save Preferences" }, GuiLab.Answering(window.Close, ask => Answer(ask, DialogResult.No)));
             Assert.False(window.Visible);
             Settings.Default.Reload();
             Assert.Equal(60, Settings.Default.ps_ontapi_timeout);

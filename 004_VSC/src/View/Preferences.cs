@@ -404,20 +404,21 @@ namespace VSC.View
             {
                 DialogResult action = MessageBox.Show(Resources.Preferences_Changed_Question,
                     Resources.Save_Preferences, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-                // Answering Yes while the grid is invalid neither saves nor cancels. The window
-                // closes and the edits are discarded.
+                // Answering Yes while the grid is invalid does not save. The close is cancelled so
+                // the edits are kept.
                 if (action == DialogResult.Yes && isGridDataValid())
                 {
                     save();
                 }
-                else if (action == DialogResult.Cancel)
+                else if (action == DialogResult.Cancel || action == DialogResult.Yes)
                 {
                     e.Cancel = true;
                     return;
                 }
             }
-            // This runs after Yes or No, or when there were no edits, but never after Cancel. The
-            // timeout changes only if it was saved earlier in this session.
+            // This runs after a successful Yes, after No, or when there were no edits, but never
+            // when the close is cancelled. The timeout changes only if it was saved earlier in this
+            // session.
             updateControllerTimeout();
         }
 
