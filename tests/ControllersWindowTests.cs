@@ -482,6 +482,8 @@ namespace Tests
             string etc = Path.Combine(lab.Folder, "hosts", "xenhost1", "etc");
             string iscsi = File.ReadAllText(Path.Combine(etc, "iscsi", "iscsid.conf"));
             string multipath = File.ReadAllText(Path.Combine(etc, "multipath.conf"));
+            string noDevices = Path.Combine(lab.Folder, "hosts", "xenhost2", "etc", "multipath.conf");
+            File.WriteAllText(noDevices, "defaults {\n\tuser_friendly_names no\n}\n");
             StorageControllers form = Open(lab);
             Get<TabControl>(form, "mainControl").SelectedIndex = 1;
             DataGridView hosts = Grid(form, "hostsGrid");
@@ -501,6 +503,11 @@ namespace Tests
             Assert.Same(check, rows["xenhost1"].Cells["xenMultipathSettings"].Value);
             Assert.Same(check, rows["xenhost1"].Cells["xenIscsiSettings"].Value);
             Assert.Same(cross, rows["xenhost2"].Cells["xenMultipathSettings"].Value);
+
+            // A file without a devices section gets one around the vendor's device block.
+            Select(hosts, "xenName", "xenhost2");
+            Assert.Equal(new[] { Resources.Warning }, Answer(() => Press(form, "applyMultipathSettingsButton"), DialogResult.OK));
+            Assert.Matches("devices \\{\\s*device \\{\\s*vendor \"GALDALOR\"", File.ReadAllText(noDevices));
             form.Close();
         }
     }

@@ -197,8 +197,8 @@ namespace VSC.View {
                                 progressBar1.Visible = false;
                                 addButton.Enabled = true;
                             } else if (progressBar1.Value < addEvent.ActionsDone) {
-                                progressBar1.Value = addEvent.ActionsDone;
                                 progressBar1.Maximum = addEvent.TotalActions;
+                                progressBar1.Value = addEvent.ActionsDone;
                             }
                         }
                     }
@@ -547,6 +547,9 @@ namespace VSC.View {
                     // data vServer. continue skips the physical filer branch.
                     if (controller is ElsatraAdminVServer) {
                         ElsatraAdminVServer cluster = (ElsatraAdminVServer)controller;
+                        if (cluster.DataVServers == null) {
+                            continue;
+                        }
                         foreach (var vserver in cluster.DataVServers.Values) {
                             IDictionary<string, XenAPI.SR> storageRepositories =
                                 SRControllerFinder.GetStorageRepositories(session, vserver,
@@ -753,7 +756,9 @@ namespace VSC.View {
             if (controller is ElsatraVFiler) {
                 ElsatraVFiler vFiler = (ElsatraVFiler)controller;
                 ElsatraPhysicalFiler filer = (ElsatraPhysicalFiler)vFiler.PhysicalFiler;
-                aggr = filer.Aggregates[volume.ContainingAggregateName];
+                if (filer != null) {
+                    aggr = filer.Aggregates[volume.ContainingAggregateName];
+                }
             } else {
                 aggr = controller.Aggregates[volume.ContainingAggregateName];
             }
@@ -892,13 +897,14 @@ namespace VSC.View {
             }
             int srPercentage = (int)(100.0 * xenSr.physical_utilisation / xenSr.physical_size);
             int volumePercentage = (int)(100.0 * volume.UsedSize / volume.TotalSize);
-            int aggrPercentage = (int)(100.0 * aggr.UsedSize / aggr.TotalSize);
+            int aggrPercentage = aggr == null ? -1 : (int)(100.0 * aggr.UsedSize / aggr.TotalSize);
 
             this.srCapacityPercentage.Text = srPercentage + "%";
             this.srCapacityPercentage.Refresh();
             this.volumeCapacityPercentage.Text = volumePercentage + "%";
             this.volumeCapacityPercentage.Refresh();
-            // A negative result, from a negative used or total size, is shown as N/A.
+            // A missing aggregate, or a negative result from a negative used or total size, is
+            // shown as N/A.
             if (aggrPercentage < 0) {
                 this.aggregateCapacityPercentage.Text = Resources.NA;
             } else {
@@ -1554,10 +1560,14 @@ namespace VSC.View {
                 text += "\n\n" + Resources.multipath_defaults_block;
             }
             if (string.IsNullOrEmpty(GetGaldaLorBlock(text))) {
-                var devicesIndex = text.IndexOf("devices") + "devices".Length;
-                var devicesOpenBracketIndex = text.IndexOf("{", devicesIndex) + "{".Length;
                 var toAppend = "\n" + Resources.multipath_device_alua_block + "\n";
-                text = text.Insert(devicesOpenBracketIndex, toAppend);
+                if (text.IndexOf("devices") < 0) {
+                    text += "\n\ndevices {" + toAppend + "}\n";
+                } else {
+                    var devicesIndex = text.IndexOf("devices") + "devices".Length;
+                    var devicesOpenBracketIndex = text.IndexOf("{", devicesIndex) + "{".Length;
+                    text = text.Insert(devicesOpenBracketIndex, toAppend);
+                }
             }
             text = QuoteForShell(text);
 
@@ -1611,10 +1621,14 @@ namespace VSC.View {
                 text += "\n\n" + Resources.multipath_defaults_block_xs_62;
             }
             if (string.IsNullOrEmpty(GetGaldaLorBlock(text))) {
-                var devicesIndex = text.IndexOf("devices") + "devices".Length;
-                var devicesOpenBracketIndex = text.IndexOf("{", devicesIndex) + "{".Length;
                 var toAppend = "\n" + Resources.multipath_device_alua_block_xs_62 + "\n";
-                text = text.Insert(devicesOpenBracketIndex, toAppend);
+                if (text.IndexOf("devices") < 0) {
+                    text += "\n\ndevices {" + toAppend + "}\n";
+                } else {
+                    var devicesIndex = text.IndexOf("devices") + "devices".Length;
+                    var devicesOpenBracketIndex = text.IndexOf("{", devicesIndex) + "{".Length;
+                    text = text.Insert(devicesOpenBracketIndex, toAppend);
+                }
             }
             text = QuoteForShell(text);
 
@@ -1718,6 +1732,10 @@ namespace VSC.View {
         }
 
         protected override void Dispose(bool disposing) {
+            if (disposing) {
+                controllerManager.AddEvent -= refreshEvent;
+                controllerManager.RemoveEvent -= refreshEvent;
+            }
             if (disposing && (components != null)) {
                 components.Dispose();
             }
