@@ -111,11 +111,22 @@ namespace VSC.Wizard.Clone
             // dialog goes back through Invoke because the form must be touched on its own thread.
             ThreadPool.QueueUserWorkItem(o =>
             {
-                cloneVirtualMachines(progress);
-                this.Invoke(new MethodInvoker(() =>
+                try
                 {
-                    progress.Dispose();
-                }));
+                    cloneVirtualMachines(progress);
+                }
+                catch (Exception ex)
+                {
+                    log.Error("Error cloning virtual machines", ex);
+                    MessageBox.Show(ex.Message, Properties.Resources.Error, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
+                finally
+                {
+                    this.Invoke(new MethodInvoker(() =>
+                    {
+                        progress.Dispose();
+                    }));
+                }
             });
 
             // ShowDialog blocks here until the worker disposes the progress window.
