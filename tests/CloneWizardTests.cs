@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using System.Windows.Forms;
 using VSC.Wizard;
 using VSC.Wizard.Clone;
@@ -21,6 +23,12 @@ namespace Tests
         {
             GuiLab lab = new GuiLab();
             lab.Filer7();
+            // The VM starts with more vCPUs than the smaller host has (4): the clones get 4.
+            string pool = Path.Combine(lab.Folder, "pool.json");
+            JObject state = JObject.Parse(File.ReadAllText(pool));
+            JToken vm = state["VMs"].Values<JProperty>().Single(v => (string)v.Value["name_label"] == "labvm").Value;
+            vm["VCPUs_max"] = vm["VCPUs_at_startup"] = 16;
+            File.WriteAllText(pool, state.ToString());
             List<string> offered = null;
             List<string> captions = RunWizard(lab, window =>
             {
@@ -37,6 +45,7 @@ namespace Tests
             Assert.DoesNotContain(captions, c => c != "Cloning");
             Assert.Equal(new[] { "labnfs", "labnfs" }, new[] { "labvm_clone1", "labvm_clone2" }.Select(lab.CloneSr));
             Assert.Equal(6, SR.get_VDIs(lab.Session, SR.get_by_uuid(lab.Session, GuiLab.LabNfsUuid)).Count);
+            Assert.Equal(4, VM.get_VCPUs_at_startup(lab.Session, VM.get_by_name_label(lab.Session, "labvm_clone1").Single()));
         }
 
         [Fact]

@@ -63,7 +63,7 @@ namespace VSC.Wizard.Clone
                 // Maximum is set before Value because NumericUpDown throws if Value is above
                 // Maximum.
                 vCPUsUpAndDown.Maximum = getMaxNumberVCPUs();
-                vCPUsUpAndDown.Value = GetCurrentVCPUs();
+                vCPUsUpAndDown.Value = Math.Min(GetCurrentVCPUs(), vCPUsUpAndDown.Maximum);
                 // The text is shown in MB, matching the combo's starting index 0, and the cast
                 // drops any fraction.
                 memoryTextBox.Text = ((long)Sizes.Convert(GetCurrentMemory(), AlbeZo.Size.BYTE, AlbeZo.Size.MEGABYTE)).ToString();
