@@ -260,7 +260,9 @@ namespace VSC.Wizard.Controller
                 wizardModel.Protocol = ControllerWizardModel.ProtocolType.HTTP;
             }
 
-            this.wizardModel.IpAddress = this.startAddressTextBox.Text;
+            this.wizardModel.IpAddress = this.wizardModel.Discovery == ControllerWizardModel.DiscoveryType.Single ? this.hostAddressTextBox.Text
+                : this.wizardModel.Discovery == ControllerWizardModel.DiscoveryType.Masked ? this.maskStartAddressTextBox.Text
+                : this.startAddressTextBox.Text;
 
             // OtherAddress holds the mode's second value: null for Single, the end address for
             // Range, the mask for Masked.
