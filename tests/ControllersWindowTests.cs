@@ -316,6 +316,19 @@ namespace Tests
             Assert.True(saved.ConnectionInfo.IsConnectSSL);
             Assert.Equal(2, saved.UsableInterfaces.Count);
             Assert.Equal(2, saved.UsableAggregates.Count);
+
+            // An aggregate left out at the next edit is no longer usable on the vFiler either.
+            form = Open(lab);
+            Select(Grid(form, "controllersGrid"), "ControllerName", "filer7");
+            Dialog<WizardWindow>(() => Press(form, "editButton"), w =>
+            {
+                Press(w, "nextButton");
+                Press(w, "nextButton");
+                Select(Get<DataGridView>(Panel(w, 2), "usableAggregatesGrid"), "AggregateName", "aggr1");
+                Press(w, "finishButton");
+            });
+            form.Close();
+            Assert.Equal(new[] { "aggr1" }, Saved().OfType<ElsatraVFiler>().Single().UsableAggregates.Keys);
         }
 
         [Fact]

@@ -258,6 +258,12 @@ namespace VSC.Wizard.Controller
             controller.UsableInterfaces.Clear();
             controller.UsableVolumes.Clear();
 
+            foreach (ElsatraVFiler filer in controller.VFilers.Values)
+            {
+                filer.UsableInterfaces.Clear();
+                filer.UsableAggregates.Clear();
+            }
+
             // Configure the usable interfaces.
             foreach (string interfaceName in wizardModel.UsableInterfaceNames)
             {
