@@ -155,7 +155,8 @@ namespace VSC.Wizard.Provision
             Cursor.Current = Cursors.Default;
         }
         /// <summary>
-        /// Returns false on "No" or when no controllers are known. Once the script has run it
+        /// Returns false on "No", when no controllers are known or when none was found for the
+        /// repository. Once the script has run it
         /// returns true; script errors are reported in message boxes inside
         /// destroyStorageRepository.
         /// </summary>
@@ -165,7 +166,7 @@ namespace VSC.Wizard.Provision
             if (res.Equals(DialogResult.Yes))
             {
                 ICollection <AlbeZo.data.ElsatraController> controllers = this.controllerManager.GetControllers();
-                if (controllers.Count == 0)
+                if (controllers.Count == 0 || this.dataController == null)
                 {
 			        MessageBox.Show(String.Format(VSC.Properties.Resources.ERR1104, "IBM N series"), VSC.Properties.Resources.Error + " 1104", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;
