@@ -132,7 +132,7 @@ namespace VSC.Wizard.Provision {
             // check.
             foreach (XenRef<PBD> pbdRef in sr.PBDs) {
                 if (!PBD.get_currently_attached(session, pbdRef)) {
-                    string msg = "1118|" + String.Format(Properties.Resources.ERR1118, volume.Name);
+                    string msg = "1118|" + String.Format(Properties.Resources.ERR1118, volume.Name, VSC.Properties.Resources.Offline.ToLower());
                     throw new Exception(msg);
                 }
             }
