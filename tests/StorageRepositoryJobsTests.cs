@@ -150,6 +150,19 @@ namespace Tests
             GuiLab.Find<ComboBox>(panel, "sizeComboBox").SelectedIndex = 2;
             newSize.Text = "1000";
             Assert.False(FinishEnabled(panel));
+
+            // With 1 GB used and a 20% snapshot reserve, the volume must hold 1.1 GB in its 80%:
+            // 1.375 GB, plus 100 MB.
+            string storage = Path.Combine(lab.Folder, "storage.json");
+            JObject state = JObject.Parse(File.ReadAllText(storage));
+            state["controllers"].Single(c => (string)c["name"] == "filer7")["volumes"].Single(v => (string)v["name"] == "labnfs")["snapReserve"] = 20;
+            File.WriteAllText(storage, state.ToString());
+            using (FileStream data = File.Create(Path.Combine(lab.Folder, "volumes", "filer7", "labnfs", "data")))
+            {
+                data.SetLength(1L << 30);
+            }
+            GuiLab.Manager.UpdateVolume(filer.Id, "labnfs");
+            Assert.Equal("1.47 GB", Text(Resize(lab, GuiLab.LabNfsUuid, "labnfs"), "storageRepositoryMinSizeLabel"));
         }
 
         [Fact]

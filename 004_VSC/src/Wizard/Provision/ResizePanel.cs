@@ -208,12 +208,12 @@ namespace VSC.Wizard.Provision
                 snapshotReserveLabel.Visible = true;
                 thinProvisionedLabel.Text = volume.SpaceGuarantee.Equals(ElsatraVolume.SpaceGuarantees.NONE) ? VSC.Properties.Resources.Yes : VSC.Properties.Resources.No;
 
-                // NFS minimum: used plus snapshot space with 10% headroom, scaled down by the
-                // snapshot reserve share, plus 100 MB. Example: 40 GB used, 10 GB snapshots and
-                // 20% reserve give 50 × 1.10 × 0.8 = 44 GB, plus 100 MB.
+                // NFS minimum: used plus snapshot space with 10% headroom, divided by the share
+                // left after the snapshot reserve, plus 100 MB. Example: 40 GB used, 10 GB snapshots
+                // and 20% reserve give 50 × 1.10 / 0.8 = 68.75 GB, plus 100 MB.
                 double factor = 1 - (((double)volume.SnapshotReservePercentage) / 100);
                 double minSizeBeforeAdjusting = (volume.UsedSize + volume.TotalSnapshotSize) * 1.10;
-                long min = (long)(minSizeBeforeAdjusting * factor);
+                long min = (long)(minSizeBeforeAdjusting / factor);
 
                 minSize = AlbeZo.Sizes.Convert(min, AlbeZo.Size.BYTE, size) + extraSpace;
                 // The minimum is rounded to the digits shown, so the label and the check in
