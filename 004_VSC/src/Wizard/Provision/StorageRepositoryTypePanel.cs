@@ -282,10 +282,10 @@ namespace VSC.Wizard.Provision
                     log.Debug("WWPN found for: " + host.Name + Environment.NewLine + sshOutput);
                     if (sshOutput != null)
                     {
-                        // Split() with no arguments splits on any whitespace. "0x10\n0x20" yields
-                        // "10" and "20". Output that trims to nothing yields one empty entry.
+                        // Splits on any whitespace and drops empty entries. "0x10\n0x20" yields
+                        // "10" and "20". Output that trims to nothing yields no entries.
                         // Duplicates across hosts are kept.
-                        foreach (String wwpn in sshOutput.Trim().Split())
+                        foreach (String wwpn in sshOutput.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
                         {
                             // Clean WWPN string
                             if (wwpn.StartsWith("0x"))
