@@ -117,6 +117,11 @@ namespace VSC.Wizard.Provision
                 errorProvider.SetError(controllerComboBox, VSC.Properties.Resources.Validation_Select_From_Dropdown);
                 return false;
             }
+            if (wizardModel.controller is ElsatraAdminVServer && wizardModel.passThroughController == null)
+            {
+                errorProvider.SetError(passThroughComboBox, VSC.Properties.Resources.Validation_Select_From_Dropdown);
+                return false;
+            }
             return true;
         }
 
@@ -292,6 +297,14 @@ namespace VSC.Wizard.Provision
             System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
             bool result = false;
             ElsatraController ret = controllerManager.ConnectivityChecker.verifyConnectivity(wizardModel.controller.ConnectionInfo);
+            if (ret == null)
+            {
+                MessageBox.Show(VSC.Properties.Resources.ERR1113, VSC.Properties.Resources.Error + " 1113", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                // Clears the hosts, so the next render or a passing check loads them again.
+                wizardModel.hosts = null;
+                System.Windows.Forms.Cursor.Current = Cursors.Default;
+                return false;
+            }
             if (control.Equals(Program.Control.CreateStorageRepository)
             &&!Role.CanCreateStorage(wizardModel.controller))
             {
@@ -373,19 +386,10 @@ namespace VSC.Wizard.Provision
                     controllerManager.UpdateLuns(physFiler);
                 }
             }
-            if (ret == null)
+            result = true;
+            if (wizardModel.hosts == null || wizardModel.hosts.Count == 0)
             {
-                MessageBox.Show(VSC.Properties.Resources.ERR1113, VSC.Properties.Resources.Error + " 1113", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                // Clears the hosts, so the next render or a passing check loads them again.
-                wizardModel.hosts = null;
-            }
-            else
-            {
-                result = true;
-                if (wizardModel.hosts == null || wizardModel.hosts.Count == 0)
-                {
-                    wizardModel.hosts = Chronophasia.HostUtil.GetXenHosts(session).Values;
-                }
+                wizardModel.hosts = Chronophasia.HostUtil.GetXenHosts(session).Values;
             }
             System.Windows.Forms.Cursor.Current = Cursors.Default;
             return result;
