@@ -316,6 +316,19 @@ namespace Tests
             Assert.True(saved.ConnectionInfo.IsConnectSSL);
             Assert.Equal(2, saved.UsableInterfaces.Count);
             Assert.Equal(2, saved.UsableAggregates.Count);
+
+            // An aggregate left out at the next edit is no longer usable on the vFiler either.
+            form = Open(lab);
+            Select(Grid(form, "controllersGrid"), "ControllerName", "filer7");
+            Dialog<WizardWindow>(() => Press(form, "editButton"), w =>
+            {
+                Press(w, "nextButton");
+                Press(w, "nextButton");
+                Select(Get<DataGridView>(Panel(w, 2), "usableAggregatesGrid"), "AggregateName", "aggr1");
+                Press(w, "finishButton");
+            });
+            form.Close();
+            Assert.Equal(new[] { "aggr1" }, Saved().OfType<ElsatraVFiler>().Single().UsableAggregates.Keys);
         }
 
         [Fact]
@@ -482,6 +495,8 @@ namespace Tests
             string etc = Path.Combine(lab.Folder, "hosts", "xenhost1", "etc");
             string iscsi = File.ReadAllText(Path.Combine(etc, "iscsi", "iscsid.conf"));
             string multipath = File.ReadAllText(Path.Combine(etc, "multipath.conf"));
+            string noDevices = Path.Combine(lab.Folder, "hosts", "xenhost2", "etc", "multipath.conf");
+            File.WriteAllText(noDevices, "defaults {\n\tuser_friendly_names no\n}\n");
             StorageControllers form = Open(lab);
             Get<TabControl>(form, "mainControl").SelectedIndex = 1;
             DataGridView hosts = Grid(form, "hostsGrid");
@@ -501,6 +516,11 @@ namespace Tests
             Assert.Same(check, rows["xenhost1"].Cells["xenMultipathSettings"].Value);
             Assert.Same(check, rows["xenhost1"].Cells["xenIscsiSettings"].Value);
             Assert.Same(cross, rows["xenhost2"].Cells["xenMultipathSettings"].Value);
+
+            // A file without a devices section gets one around the vendor's device block.
+            Select(hosts, "xenName", "xenhost2");
+            Assert.Equal(new[] { Resources.Warning }, Answer(() => Press(form, "applyMultipathSettingsButton"), DialogResult.OK));
+            Assert.Matches("devices \\{\\s*device \\{\\s*vendor \"GALDALOR\"", File.ReadAllText(noDevices));
             form.Close();
         }
     }
