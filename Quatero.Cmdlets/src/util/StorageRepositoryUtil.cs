@@ -541,7 +541,6 @@ namespace Quatero.Cmdlets.util {
 					VM.destroy(session, vm.XenRef);
 				}
 
-				//SAN187355
 				SR.scan(session, sr);
 
 				// Clean up VDI strays
@@ -568,7 +567,7 @@ namespace Quatero.Cmdlets.util {
 				Invoker.LogToEms(controller, "Removing SR " + srName, (int)EmsSeverity.notice, ApplicationName, Version, HomeNodeName);
 
 				List<XenRef<PBD>> pbds = SR.get_PBDs(session, sr);
-				//MG42337 - clean up lunInfo immediately after un-mapping lun
+				// clean up lunInfo immediately after un-mapping lun
 				foreach (XenRef<PBD> pbdRef in pbds) {
 					Dictionary<String, String> configuration = PBD.get_device_config(session, pbdRef);
 					String scsiId;
@@ -597,7 +596,6 @@ namespace Quatero.Cmdlets.util {
 					SR.forget(session, sr);
 				}
 
-				//moved to end of block due to SAN183495
 				if (lun != null) {
 					Invoker.LogToEms(controller, "Offline and destroy LUN.", (int)EmsSeverity.notice, ApplicationName, Version, HomeNodeName);
 					if (preferences.OnlyOffline) {
@@ -954,12 +952,12 @@ namespace Quatero.Cmdlets.util {
 					if (!unixGroups.ContainsKey("vscx")) {
 						Invoker.CreateUnixGroup(controller, "vscx", groupId);
 					} else {
-						// MG40781 - It seems okay to assume that vscx is what we should use here.
+						// It seems okay to assume that vscx is what we should use here.
 						groupId = unixGroups["vscx"].Id;
 					}
 					Invoker.CreateUnixUser(controller, "root", GetNextAvailableUserId(unixUsers), groupId);
 				}
-				// MG40781 - We can have a root that doesn't have a group.. when this happens, the root will have
+				// We can have a root that doesn't have a group.. when this happens, the root will have
 				// a group that is on another system... so don't assume
 				else {
 					logger.Debug("Found root user");
@@ -1040,7 +1038,7 @@ namespace Quatero.Cmdlets.util {
 		private void ConfigureDefaultExportPolicy() {
 			if (controller is NcController) {
 				NcController ncController = (NcController)controller;
-				// MG35702, 36067 - Check for existing export rule
+				// Check for existing export rule
 				Boolean foundRule = false;
 				HashSet<ElsatraExportRule> exportRules = Invoker.GetExportRules(controller);
 				foreach (ElsatraExportRule rule in exportRules) {

@@ -176,7 +176,7 @@ namespace VSC.View
         }
 
         /// <summary>
-        /// retrieves the subset of parameters as defined by XC requirement #14044
+        /// retrieves the volume options among the preferences
         /// </summary>
         /// <returns>A hashtable of preferences</returns>
         public static Hashtable getVolumePreferences()
@@ -256,7 +256,7 @@ namespace VSC.View
         }
 
         /// <summary>
-        /// Checks to see if the field is valid (valid = limits as specified in issue #16022)
+        /// Checks to see if the field is valid
         /// </summary>
         /// <param name="key"> the row name</param>
         /// <returns>T or F</returns>
