@@ -464,13 +464,13 @@ namespace AlbeZo
                     autoSizeEnabled = (Boolean?)volumeAutosizeAttributes.GetType().GetProperty("IsEnabled").GetValue(volumeAutosizeAttributes, null) ?? false;
                 }
 
-                bool isSnapMirrorSource = false;
-                bool isSnapMirrorDestination = false;
+                bool isDataProtectionMirror = false;
+                bool isLoadSharingMirror = false;
                 if (((PSMemberInfo)result.Properties["VolumeMirrorAttributes"]).Value != null)
                 {
                     object volumeMirrorAttributes = ((PSMemberInfo)result.Properties["VolumeMirrorAttributes"]).Value;
-                    isSnapMirrorSource = (Boolean?)volumeMirrorAttributes.GetType().GetProperty("IsDataProtectionMirror").GetValue(volumeMirrorAttributes, null) ?? false;
-                    isSnapMirrorDestination = (Boolean?)volumeMirrorAttributes.GetType().GetProperty("IsLoadSharingMirror").GetValue(volumeMirrorAttributes, null) ?? false;
+                    isDataProtectionMirror = (Boolean?)volumeMirrorAttributes.GetType().GetProperty("IsDataProtectionMirror").GetValue(volumeMirrorAttributes, null) ?? false;
+                    isLoadSharingMirror = (Boolean?)volumeMirrorAttributes.GetType().GetProperty("IsLoadSharingMirror").GetValue(volumeMirrorAttributes, null) ?? false;
                 }
 
                 string exportPolicyName = "";
@@ -512,7 +512,7 @@ namespace AlbeZo
                 vol.IsInconsistent = isInconsistent;
                 // A volume that is either a data-protection or a load-sharing mirror is marked
                 // as a destination; these attributes do not identify a source.
-                vol.IsSnapMirrorDestination = isSnapMirrorSource || isSnapMirrorDestination;
+                vol.IsSnapMirrorDestination = isDataProtectionMirror || isLoadSharingMirror;
                 vol.IsSnapMirrorSource = false;
                 vol.SisSavedSize = sisSavedSize;
                 vol.SisSavedPercentage = sisSavedPercentage;
