@@ -396,9 +396,9 @@ namespace AlbeZo
                 string uuid = "";
                 string aggregate = "";
                 string junctionPath = "";
-                if (((PSMemberInfo)result.Properties["VolumeIdAttributes"]).Value != null)
+                if (result.Properties["VolumeIdAttributes"].Value != null)
                 {
-                    object volumeIdAttributes = ((PSMemberInfo)result.Properties["VolumeIdAttributes"]).Value;
+                    object volumeIdAttributes = result.Properties["VolumeIdAttributes"].Value;
                     name = (string)volumeIdAttributes.GetType().GetProperty("Name").GetValue(volumeIdAttributes, null) ?? "";
                     uuid = (string)volumeIdAttributes.GetType().GetProperty("Uuid").GetValue(volumeIdAttributes, null) ?? "";
                     aggregate = (string)volumeIdAttributes.GetType().GetProperty("ContainingAggregateName").GetValue(volumeIdAttributes, null) ?? "";
@@ -409,9 +409,9 @@ namespace AlbeZo
                 ElsatraVolume.States state = ElsatraVolume.States.OFFLINE;
                 bool isInconsistent = false;
                 bool isVserverRoot = false;
-                if (((PSMemberInfo)result.Properties["VolumeStateAttributes"]).Value != null)
+                if (result.Properties["VolumeStateAttributes"].Value != null)
                 {
-                    object volumeStateAttributes = ((PSMemberInfo)result.Properties["VolumeStateAttributes"]).Value;
+                    object volumeStateAttributes = result.Properties["VolumeStateAttributes"].Value;
                     // A missing state is treated as "offline", in line with the 7-mode path.
                     string stateString = (String)volumeStateAttributes.GetType().GetProperty("State").GetValue(volumeStateAttributes, null) ?? "offline";
                     state = (ElsatraVolume.States)Enum.Parse(typeof(ElsatraVolume.States), stateString, true);
@@ -429,9 +429,9 @@ namespace AlbeZo
                 bool spaceReserveEnabled = false;
                 int percentageFractionalReserve = 0;
 
-                if (((PSMemberInfo)result.Properties["VolumeSpaceAttributes"]).Value != null)
+                if (result.Properties["VolumeSpaceAttributes"].Value != null)
                 {
-                    object volumeSpaceAttributes = ((PSMemberInfo)result.Properties["VolumeSpaceAttributes"]).Value;
+                    object volumeSpaceAttributes = result.Properties["VolumeSpaceAttributes"].Value;
                     snapshotReservePercentage = (Int32?)volumeSpaceAttributes.GetType().GetProperty("PercentageSnapshotReserve").GetValue(volumeSpaceAttributes, null) ?? 0;
                     snapshotReserveSize = Decimal.ToInt64((Decimal?)volumeSpaceAttributes.GetType().GetProperty("SnapshotReserveSize").GetValue(volumeSpaceAttributes, null) ?? 0);
                     totalSize = Decimal.ToInt64((Decimal?)volumeSpaceAttributes.GetType().GetProperty("SizeTotal").GetValue(volumeSpaceAttributes, null) ?? 0);
@@ -446,9 +446,9 @@ namespace AlbeZo
 
                 int sisSavedPercentage = 0;
                 Int64 sisSavedSize = 0;
-                if (((PSMemberInfo)result.Properties["VolumeSisAttributes"]).Value != null)
+                if (result.Properties["VolumeSisAttributes"].Value != null)
                 {
-                    object volumeSisAttributes = ((PSMemberInfo)result.Properties["VolumeSisAttributes"]).Value;
+                    object volumeSisAttributes = result.Properties["VolumeSisAttributes"].Value;
                     sisSavedPercentage = (Int32?)volumeSisAttributes.GetType().GetProperty("PercentageDeduplicationSpaceSaved").GetValue(volumeSisAttributes, null) ?? 0;
                     sisSavedSize = Decimal.ToInt64((Decimal?)volumeSisAttributes.GetType().GetProperty("DeduplicationSpaceSaved").GetValue(volumeSisAttributes, null) ?? 0);
                 }
@@ -456,9 +456,9 @@ namespace AlbeZo
                 Int64 autoSizeIncrementSize = 0;
                 Int64 autoSizeMaximumSize = 0;
                 bool autoSizeEnabled = false;
-                if (((PSMemberInfo)result.Properties["VolumeAutosizeAttributes"]).Value != null)
+                if (result.Properties["VolumeAutosizeAttributes"].Value != null)
                 {
-                    object volumeAutosizeAttributes = ((PSMemberInfo)result.Properties["VolumeAutosizeAttributes"]).Value;
+                    object volumeAutosizeAttributes = result.Properties["VolumeAutosizeAttributes"].Value;
                     autoSizeIncrementSize = Decimal.ToInt64((Decimal?)volumeAutosizeAttributes.GetType().GetProperty("IncrementSize").GetValue(volumeAutosizeAttributes, null) ?? 0);
                     autoSizeMaximumSize = Decimal.ToInt64((Decimal?)volumeAutosizeAttributes.GetType().GetProperty("MaximumSize").GetValue(volumeAutosizeAttributes, null) ?? 0);
                     autoSizeEnabled = (Boolean?)volumeAutosizeAttributes.GetType().GetProperty("IsEnabled").GetValue(volumeAutosizeAttributes, null) ?? false;
@@ -466,17 +466,17 @@ namespace AlbeZo
 
                 bool isDataProtectionMirror = false;
                 bool isLoadSharingMirror = false;
-                if (((PSMemberInfo)result.Properties["VolumeMirrorAttributes"]).Value != null)
+                if (result.Properties["VolumeMirrorAttributes"].Value != null)
                 {
-                    object volumeMirrorAttributes = ((PSMemberInfo)result.Properties["VolumeMirrorAttributes"]).Value;
+                    object volumeMirrorAttributes = result.Properties["VolumeMirrorAttributes"].Value;
                     isDataProtectionMirror = (Boolean?)volumeMirrorAttributes.GetType().GetProperty("IsDataProtectionMirror").GetValue(volumeMirrorAttributes, null) ?? false;
                     isLoadSharingMirror = (Boolean?)volumeMirrorAttributes.GetType().GetProperty("IsLoadSharingMirror").GetValue(volumeMirrorAttributes, null) ?? false;
                 }
 
                 string exportPolicyName = "";
-                if (((PSMemberInfo)result.Properties["VolumeExportAttributes"]).Value != null)
+                if (result.Properties["VolumeExportAttributes"].Value != null)
                 {
-                    object volumeExportAttributes = ((PSMemberInfo)result.Properties["VolumeExportAttributes"]).Value;
+                    object volumeExportAttributes = result.Properties["VolumeExportAttributes"].Value;
                     // Policy is not set in the template, so exportPolicyName depends on what the
                     // toolkit returns for an initialized but empty export group and can stay "".
                     exportPolicyName = (String)volumeExportAttributes.GetType().GetProperty("Policy").GetValue(volumeExportAttributes, null) ?? "";
@@ -484,9 +484,9 @@ namespace AlbeZo
 
                 string cloneParentVolume = null;
                 Int64 cloneChildCount = 0;
-                if (((PSMemberInfo)result.Properties["VolumeCloneAttributes"]).Value != null)
+                if (result.Properties["VolumeCloneAttributes"].Value != null)
                 {
-                    object volumeCloneAttributes = ((PSMemberInfo)result.Properties["VolumeCloneAttributes"]).Value;
+                    object volumeCloneAttributes = result.Properties["VolumeCloneAttributes"].Value;
                     // Convert.ToInt64 turns null into 0, so a missing child count needs no
                     // separate check.
                     cloneChildCount = Convert.ToInt64(volumeCloneAttributes.GetType().GetProperty("CloneChildCount").GetValue(volumeCloneAttributes, null));
