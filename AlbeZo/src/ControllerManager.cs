@@ -473,7 +473,7 @@ namespace AlbeZo
         {
             if (ControllerIsOurs(controllerId))
             {
-                ElsatraController c = (ElsatraController)this.controllers[controllerId];
+                ElsatraController c = this.controllers[controllerId];
                 if (c is ElsatraPhysicalFiler)
                 {
                     ElsatraPhysicalFiler pf = (ElsatraPhysicalFiler)c;

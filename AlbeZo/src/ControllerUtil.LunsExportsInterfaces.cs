@@ -111,7 +111,7 @@ namespace AlbeZo
 	                        // against an empty geometry result. When no row comes back,
 	                        // maxResize stays -1.
 	                        PSObject geoObject = geometryResults.First();
-	                        maxResize = (long)((long?)geoObject.Properties["MaxResizeSize"].Value ?? -1);
+	                        maxResize = (long?)geoObject.Properties["MaxResizeSize"].Value ?? -1;
 	                    }
                     }
                     
@@ -216,7 +216,7 @@ namespace AlbeZo
 	                    if (geometryResults != null && geometryResults.Count > 0)
 	                    {             
 	                        PSObject geoObject = geometryResults.First();
-	                        maxResize = (long)((long?)geoObject.Properties["MaxResizeSize"].Value ?? -1);
+	                        maxResize = (long?)geoObject.Properties["MaxResizeSize"].Value ?? -1;
 	                    }
                     }
                     

@@ -287,7 +287,7 @@ namespace AlbeZo
                 ElsatraAggregate.Types type = (ElsatraAggregate.Types)Enum.Parse(typeof(ElsatraAggregate.Types), (string)o.Properties["Type"].Value, true);
                 // A missing State falls back to the name of UNKNOWN so Enum.Parse always gets a
                 // string. A state string that matches no enum member still throws.
-                ElsatraAggregate.States state = (ElsatraAggregate.States)Enum.Parse(typeof(ElsatraAggregate.States), (string)((string)o.Properties["State"].Value ?? Enum.GetName(typeof(ElsatraAggregate.States), ElsatraAggregate.States.UNKNOWN)), true);
+                ElsatraAggregate.States state = (ElsatraAggregate.States)Enum.Parse(typeof(ElsatraAggregate.States), (string)o.Properties["State"].Value ?? Enum.GetName(typeof(ElsatraAggregate.States), ElsatraAggregate.States.UNKNOWN), true);
                 // Sizes come back as nullable decimals. A null becomes 0, and decimal.ToInt64
                 // drops any fraction.
                 long sizeUsed = decimal.ToInt64((decimal?)o.Properties["SizeUsed"].Value ?? 0);

@@ -91,7 +91,7 @@ namespace Quatero.Cmdlets
 
                 // The source name is looked up only to word the confirmation prompt; it needs a
                 // live session even when -WhatIf declines the work.
-                string sourceVmName = (string)VM.get_name_label(XenSession, CloneSpec.Source);
+                string sourceVmName = VM.get_name_label(XenSession, CloneSpec.Source);
                 if (!ShouldProcess(string.Format("Creating virtual machine clones from {0}", sourceVmName), string.Format("Are you sure you want to create new virtual machine clones from source VM {0}", sourceVmName), "Creating virtual machine clones"))
                 {
                     return;

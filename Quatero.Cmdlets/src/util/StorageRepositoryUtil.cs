@@ -469,7 +469,7 @@ namespace Quatero.Cmdlets.util {
 		/// cmdlet's ShouldProcess confirms, which covers WhatIf and Confirm.
 		/// </summary>
 		internal void DestroyStorageRepository(XenRef<SR> sr) {
-			String srName = (String)SR.get_name_label(session, sr);
+			String srName = SR.get_name_label(session, sr);
 			String volumeName = null;
 			ElsatraLun lun = null;
 			String srType = SR.get_type(session, sr);

@@ -374,8 +374,8 @@ namespace VSC.RBAC
             // missingPrivs first, and the storage gaps are added to it.
             bool canCreateClones = CanCreateClones(controller, out missingPrivs, availablePrivs);
 
-            if (((ElsatraController)controller).OntapiMajorVersion < 1 || 
-                (((ElsatraController)controller).OntapiMajorVersion == 1 && ((ElsatraController)controller).OntapiMinorVersion < 20))
+            if (controller.OntapiMajorVersion < 1 || 
+                (controller.OntapiMajorVersion == 1 && controller.OntapiMinorVersion < 20))
             { 
                 // Union drops names that appear in both requirement sets. Each missing API is then
                 // listed once, for example {a,b} ∪ {b,c} = {a,b,c}.
@@ -429,8 +429,8 @@ namespace VSC.RBAC
             // every missing API from all levels that apply.
             bool canCreateStorage = CanCreateStorage(controller, out missingPrivs, availablePrivs);
 
-            if (((ElsatraController)controller).OntapiMajorVersion < 1 || 
-                (((ElsatraController)controller).OntapiMajorVersion == 1 && ((ElsatraController)controller).OntapiMinorVersion < 20))
+            if (controller.OntapiMajorVersion < 1 || 
+                (controller.OntapiMajorVersion == 1 && controller.OntapiMinorVersion < 20))
             { 
                 missingPrivs = missingPrivs.Union(GetMissingPrivs(sevenModeModifyStorage, availablePrivs)).ToList();
             }
@@ -480,8 +480,8 @@ namespace VSC.RBAC
             // re-resolve to the same controller.
             bool canModifyStorage = CanModifyStorage(controller, out missingPrivs, availablePrivs);
 
-            if (((ElsatraController)controller).OntapiMajorVersion < 1 || 
-                (((ElsatraController)controller).OntapiMajorVersion == 1 && ((ElsatraController)controller).OntapiMinorVersion < 20))
+            if (controller.OntapiMajorVersion < 1 || 
+                (controller.OntapiMajorVersion == 1 && controller.OntapiMinorVersion < 20))
             { 
                 missingPrivs = missingPrivs.Union(GetMissingPrivs(sevenModeDestroyStorage, availablePrivs)).ToList();
             }

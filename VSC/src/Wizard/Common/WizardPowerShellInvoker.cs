@@ -45,7 +45,7 @@ namespace VSC.Wizard.Common
             {
                 if (Errors.Count > 0)
                 {
-                    foreach (WizardPowerShellError err in (List<WizardPowerShellError>)Errors)
+                    foreach (WizardPowerShellError err in Errors)
                     {
                         Exception exception = err.Exception;
                         while (exception != null)
@@ -69,7 +69,7 @@ namespace VSC.Wizard.Common
             {
                 if (Errors.Count > 0)
                 {
-                    foreach (WizardPowerShellError err in (List<WizardPowerShellError>)Errors)
+                    foreach (WizardPowerShellError err in Errors)
                     {
                         Exception exception = err.Exception;
 

@@ -623,7 +623,7 @@ namespace VSC.Wizard.Controller
                             // unchanged here, and the clone goes onto a new ElsatraConnectionInfo
                             // built from ci.
                             Object fakeConnForClone = ci.PSObject.GetType().GetMethod("GetMemberwiseClone").Invoke(ci.PSObject, null);
-                            fakeConnForClone.GetType().GetProperty("Vfiler").SetValue(fakeConnForClone, ((ElsatraObject)controllerFromConnection).Name, null);
+                            fakeConnForClone.GetType().GetProperty("Vfiler").SetValue(fakeConnForClone, controllerFromConnection.Name, null);
                             ElsatraConnectionInfo acutalConnForSSL = new ElsatraConnectionInfo(ci);
                             acutalConnForSSL.PSObject = fakeConnForClone;
                             controllerFromConnection.ConnectionInfo = acutalConnForSSL;
@@ -633,7 +633,7 @@ namespace VSC.Wizard.Controller
                             // Same as the vfiler branch, but the cloned PSObject gets its Vserver
                             // property set to the data vserver's name.
                             Object fakeConnForClone = ci.PSObject.GetType().GetMethod("GetMemberwiseClone").Invoke(ci.PSObject, null);
-                            fakeConnForClone.GetType().GetProperty("Vserver").SetValue(fakeConnForClone, ((ElsatraObject)controllerFromConnection).Name, null);
+                            fakeConnForClone.GetType().GetProperty("Vserver").SetValue(fakeConnForClone, controllerFromConnection.Name, null);
                             ElsatraConnectionInfo acutalConnForSSL = new ElsatraConnectionInfo(ci);
                             acutalConnForSSL.PSObject = fakeConnForClone;
                             controllerFromConnection.ConnectionInfo = acutalConnForSSL;

@@ -1108,7 +1108,7 @@ namespace VSC.Wizard.Provision
                 // Without a wrapper the combo lists volumes, so the first token is a volume name,
                 // and the SR must fit in that volume's free space.
                 ElsatraVolume volume = elsatraController.Volumes[volAgg[0].Trim()];
-                double availableVolSize = Math.Min((double)volume.AvailableSize, managementMax);
+                double availableVolSize = Math.Min(volume.AvailableSize, managementMax);
                 if (srSizeInBytes > availableVolSize)
                 {
                     String displaySize = Sizes.Convert(availableVolSize, AlbeZo.Size.BYTE, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString("F" + numDecimals);
