@@ -141,12 +141,9 @@ namespace AlbeZo
                     // Autosize settings are read by reflection from a nested AutosizeInfo object.
                     // Each missing leaf value falls back to 0 or false.
                     Object autoSizeInfo = autoSizeStuff.GetType().GetProperty("AutosizeInfo").GetValue(autoSizeStuff, null);
-                    Decimal? nee = (Decimal?)autoSizeInfo.GetType().GetProperty("IncrementSize").GetValue(autoSizeInfo, null);
-                    autoSizeIncrementSize = Decimal.ToInt64(nee ?? 0);
-                    nee = (Decimal?)autoSizeInfo.GetType().GetProperty("MaximumSize").GetValue(autoSizeInfo, null);
-                    autoSizeMaximumSize = Decimal.ToInt64(nee ?? 0);
-                    Boolean? nable = (Boolean?)autoSizeInfo.GetType().GetProperty("IsEnabled").GetValue(autoSizeInfo, null);
-                    autoSizeEnabled = nable ?? false;
+                    autoSizeIncrementSize = Decimal.ToInt64((Decimal?)autoSizeInfo.GetType().GetProperty("IncrementSize").GetValue(autoSizeInfo, null) ?? 0);
+                    autoSizeMaximumSize = Decimal.ToInt64((Decimal?)autoSizeInfo.GetType().GetProperty("MaximumSize").GetValue(autoSizeInfo, null) ?? 0);
+                    autoSizeEnabled = (Boolean?)autoSizeInfo.GetType().GetProperty("IsEnabled").GetValue(autoSizeInfo, null) ?? false;
                 }
 
                 String cloneParentVolume = null;
@@ -249,11 +246,11 @@ namespace AlbeZo
             // just added them as new usable volumes.
             if (filer is ElsatraPhysicalFiler)
             {
-                foreach (string vfilerVolument in ((ElsatraPhysicalFiler)filer).VfilerVolumes)
+                foreach (string vfilerVolume in ((ElsatraPhysicalFiler)filer).VfilerVolumes)
                 {
-                    if (((ElsatraPhysicalFiler)filer).UsableVolumes.ContainsKey(vfilerVolument))
+                    if (((ElsatraPhysicalFiler)filer).UsableVolumes.ContainsKey(vfilerVolume))
                     {
-                        ((ElsatraPhysicalFiler)filer).UsableVolumes.Remove(vfilerVolument);
+                        ((ElsatraPhysicalFiler)filer).UsableVolumes.Remove(vfilerVolume);
                     }
                 }
             }
