@@ -29,10 +29,10 @@ namespace VSC.Wizard.Provision
         private double maxSize;
         private double minSize;
         /// <summary>
-        /// Holds a combo index. The switches treat that index as a ControllerUtil.Sizes value, so
+        /// Holds a combo index. The switches treat that index as a SizeUnits value, so
         /// the combo item order must match those constants.
         /// </summary>
-        private int newSizeType = ControllerUtil.Sizes.GB;
+        private int newSizeType = SizeUnits.GB;
         private ElsatraVolume volume;
         private ElsatraLun lun;
         private XenHost masterHost;
@@ -52,7 +52,7 @@ namespace VSC.Wizard.Provision
             sizeComboBox.Items.Add(VSC.Properties.Resources.TB);
             // Setting the index fires SelectedIndexChanged. refreshValues returns early here
             // because no controller has been found yet.
-            sizeComboBox.SelectedIndex = 1; // GB
+            sizeComboBox.SelectedIndex = SizeUnits.GB;
         }
 
         /// <summary>
@@ -448,17 +448,17 @@ namespace VSC.Wizard.Provision
             // reset sizes based on new denomination
             switch (sizeComboBox.SelectedIndex)
             {
-                case ControllerUtil.Sizes.MB:
+                case SizeUnits.MB:
                     {
                         setValues(dataController, AlbeZo.Size.MEGABYTE, VSC.Properties.Resources.MB, resetNewSize);
                         break;
                     }
-                case ControllerUtil.Sizes.TB:
+                case SizeUnits.TB:
                     {
                         setValues(dataController, AlbeZo.Size.TERABYTE, VSC.Properties.Resources.TB, resetNewSize);
                         break;
                     }
-                case ControllerUtil.Sizes.GB:
+                case SizeUnits.GB:
                 default:
                     {
                         setValues(dataController, AlbeZo.Size.GIGABYTE, VSC.Properties.Resources.GB, resetNewSize);
@@ -529,15 +529,15 @@ namespace VSC.Wizard.Provision
 
             switch (newSizeType)
             {
-                case ControllerUtil.Sizes.MB:
+                case SizeUnits.MB:
                     resizedValue = (long)(AlbeZo.Sizes.Convert(newSize, AlbeZo.Size.MEGABYTE, AlbeZo.Size.BYTE));
                     denomination = "MB";
                     break;
-                case ControllerUtil.Sizes.TB:
+                case SizeUnits.TB:
                     resizedValue = (long)(AlbeZo.Sizes.Convert(newSize, AlbeZo.Size.TERABYTE, AlbeZo.Size.BYTE));
                     denomination = "TB";
                     break;
-                case ControllerUtil.Sizes.GB:
+                case SizeUnits.GB:
                 default:
                     resizedValue = (long)(AlbeZo.Sizes.Convert(newSize, AlbeZo.Size.GIGABYTE, AlbeZo.Size.BYTE));
                     denomination = "GB";
