@@ -156,9 +156,8 @@ namespace VSC.Wizard.Provision
         }
         /// <summary>
         /// Returns false on "No", when no controllers are known or when none was found for the
-        /// repository. Once the script has run it
-        /// returns true; script errors are reported in message boxes inside
-        /// destroyStorageRepository.
+        /// repository. Once the script has run it returns true; script errors are reported in
+        /// message boxes inside destroyStorageRepository.
         /// </summary>
         public override Boolean finish()
         {
