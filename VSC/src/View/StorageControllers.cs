@@ -1422,6 +1422,20 @@ namespace VSC.View {
         /// Matches the vendor line literally, with quotes and a single space. The block ends at the
         /// first "}", which closes the device entry and not the surrounding devices section.
         /// </summary>
+        /// <summary>
+        /// Puts the device block right after the first "{" that follows "devices", or adds a devices
+        /// section holding it when the text has none.
+        /// </summary>
+        private static string InsertDeviceBlock(string text, string deviceBlock) {
+            var toAppend = "\n" + deviceBlock + "\n";
+            if (text.IndexOf("devices") < 0) {
+                return text + "\n\ndevices {" + toAppend + "}\n";
+            }
+            var devicesIndex = text.IndexOf("devices") + "devices".Length;
+            var devicesOpenBracketIndex = text.IndexOf("{", devicesIndex) + "{".Length;
+            return text.Insert(devicesOpenBracketIndex, toAppend);
+        }
+
         private static string GetGaldaLorBlock(string multipath) {
             multipath = RemoveCommentsAndWhitespace(multipath);
 
@@ -1550,8 +1564,8 @@ namespace VSC.View {
                     }
                 }
             }
-            // Blocks still missing after the pass are appended. The vendor entry is inserted right
-            // after the first "{" that follows "devices".
+            // Blocks still missing after the pass are appended. The vendor entry goes into the
+            // devices section (InsertDeviceBlock).
             String text = sb.ToString();
             if (string.IsNullOrEmpty(GetBlacklistBlock(text))) {
                 text += "\n\n" + Resources.multipath_blacklist_block;
@@ -1560,14 +1574,7 @@ namespace VSC.View {
                 text += "\n\n" + Resources.multipath_defaults_block;
             }
             if (string.IsNullOrEmpty(GetGaldaLorBlock(text))) {
-                var toAppend = "\n" + Resources.multipath_device_alua_block + "\n";
-                if (text.IndexOf("devices") < 0) {
-                    text += "\n\ndevices {" + toAppend + "}\n";
-                } else {
-                    var devicesIndex = text.IndexOf("devices") + "devices".Length;
-                    var devicesOpenBracketIndex = text.IndexOf("{", devicesIndex) + "{".Length;
-                    text = text.Insert(devicesOpenBracketIndex, toAppend);
-                }
+                text = InsertDeviceBlock(text, Resources.multipath_device_alua_block);
             }
             text = QuoteForShell(text);
 
@@ -1621,14 +1628,7 @@ namespace VSC.View {
                 text += "\n\n" + Resources.multipath_defaults_block_xs_62;
             }
             if (string.IsNullOrEmpty(GetGaldaLorBlock(text))) {
-                var toAppend = "\n" + Resources.multipath_device_alua_block_xs_62 + "\n";
-                if (text.IndexOf("devices") < 0) {
-                    text += "\n\ndevices {" + toAppend + "}\n";
-                } else {
-                    var devicesIndex = text.IndexOf("devices") + "devices".Length;
-                    var devicesOpenBracketIndex = text.IndexOf("{", devicesIndex) + "{".Length;
-                    text = text.Insert(devicesOpenBracketIndex, toAppend);
-                }
+                text = InsertDeviceBlock(text, Resources.multipath_device_alua_block_xs_62);
             }
             text = QuoteForShell(text);
 
