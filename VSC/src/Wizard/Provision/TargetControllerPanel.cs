@@ -295,7 +295,6 @@ namespace VSC.Wizard.Provision
         public override bool isNextAllowed()
         {
             System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
-            bool result = false;
             ElsatraController ret = controllerManager.ConnectivityChecker.verifyConnectivity(wizardModel.controller.ConnectionInfo);
             if (ret == null)
             {
@@ -386,13 +385,12 @@ namespace VSC.Wizard.Provision
                     controllerManager.UpdateLuns(physFiler);
                 }
             }
-            result = true;
             if (wizardModel.hosts == null || wizardModel.hosts.Count == 0)
             {
                 wizardModel.hosts = Chronophasia.HostUtil.GetXenHosts(session).Values;
             }
             System.Windows.Forms.Cursor.Current = Cursors.Default;
-            return result;
+            return true;
         }
         
         protected override void Dispose(bool disposing)
