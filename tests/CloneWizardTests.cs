@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using System.Windows.Forms;
@@ -24,11 +23,11 @@ namespace Tests
             GuiLab lab = new GuiLab();
             lab.Filer7();
             // The VM starts with more vCPUs than the smaller host has (4): the clones get 4.
-            string pool = Path.Combine(lab.Folder, "pool.json");
-            JObject state = JObject.Parse(File.ReadAllText(pool));
-            JToken vm = state["VMs"].Values<JProperty>().Single(v => (string)v.Value["name_label"] == "labvm").Value;
-            vm["VCPUs_max"] = vm["VCPUs_at_startup"] = 16;
-            File.WriteAllText(pool, state.ToString());
+            lab.Edit("pool.json", pool =>
+            {
+                JToken vm = pool["VMs"].Values<JProperty>().Single(v => (string)v.Value["name_label"] == "labvm").Value;
+                vm["VCPUs_max"] = vm["VCPUs_at_startup"] = 16;
+            });
             List<string> offered = null;
             List<string> captions = RunWizard(lab, window =>
             {

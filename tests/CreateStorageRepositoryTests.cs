@@ -102,12 +102,12 @@ namespace Tests
             GuiLab lab = new GuiLab();
             // A vserver with two aggregates, which the wizard's refresh asks for by name, and no rule in its
             // default export policy.
-            string storage = Path.Combine(lab.Folder, "storage.json");
-            JObject state = JObject.Parse(File.ReadAllText(storage));
-            JToken cluster = state["controllers"].Single(c => (string)c["name"] == "cluster1");
-            ((JArray)cluster["vservers"].Single(v => (string)v["name"] == "svm1")["aggregates"]).Add("aggr0_cluster1_01");
-            ((JArray)cluster["exportRules"]).Clear();
-            File.WriteAllText(storage, state.ToString());
+            lab.Edit("storage.json", storage =>
+            {
+                JToken cluster = storage["controllers"].Single(c => (string)c["name"] == "cluster1");
+                ((JArray)cluster["vservers"].Single(v => (string)v["name"] == "svm1")["aggregates"]).Add("aggr0_cluster1_01");
+                ((JArray)cluster["exportRules"]).Clear();
+            });
             ElsatraDataVServer svm = lab.Cluster1().DataVServers["svm1"];
             using (Wizard wizard = new Wizard(lab))
             {
@@ -131,7 +131,7 @@ namespace Tests
                 Assert.Equal(4L << 30, svm.Volumes["nfscm"].AutoSizeMaximum);
                 Assert.True(Persisted(lab, "nfscm", svm));
                 // The rule made lets every client reach the junctions but write nowhere.
-                JToken rule = JObject.Parse(File.ReadAllText(storage))["controllers"].Single(c => (string)c["name"] == "cluster1")["exportRules"].Single();
+                JToken rule = JObject.Parse(File.ReadAllText(Path.Combine(lab.Folder, "storage.json")))["controllers"].Single(c => (string)c["name"] == "cluster1")["exportRules"].Single();
                 Assert.Equal(new[] { "0.0.0.0/0", "never" }, new[] { (string)rule["clientMatch"], (string)rule["rw"].Single() });
             }
         }
@@ -216,10 +216,7 @@ namespace Tests
             GuiLab lab = new GuiLab();
             lab.Filer7();
             lab.Cluster1();
-            string pool = Path.Combine(lab.Folder, "pool.json");
-            JObject state = JObject.Parse(File.ReadAllText(pool));
-            state["hosts"].Values<JProperty>().Last().Value["other_config"]["multipathing"] = "true";
-            File.WriteAllText(pool, state.ToString());
+            lab.Edit("pool.json", pool => pool["hosts"].Values<JProperty>().Last().Value["other_config"]["multipathing"] = "true");
             using (Wizard wizard = new Wizard(lab))
             {
                 wizard.Target("filer7");

@@ -184,13 +184,20 @@ namespace Tests
                 .SingleOrDefault(v => (string)v["name"] == volume);
         }
 
+        /// <summary>Changes one of the lab's JSON files (pool.json, storage.json) in place.</summary>
+        public void Edit(string file, Action<JObject> change)
+        {
+            string path = Path.Combine(Folder, file);
+            JObject state = JObject.Parse(File.ReadAllText(path));
+            change(state);
+            File.WriteAllText(path, state.ToString());
+        }
+
         /// <summary>Puts a dedupe run in progress on a volume of the lab (runs in the lab end at once).</summary>
         public void SetSisRunning(string controller, string volume)
         {
-            string file = Path.Combine(Folder, "storage.json");
-            JObject storage = JObject.Parse(File.ReadAllText(file));
-            storage["controllers"].Single(c => (string)c["name"] == controller)["volumes"].Single(v => (string)v["name"] == volume)["sis"]["status"] = "active";
-            File.WriteAllText(file, storage.ToString());
+            Edit("storage.json", storage =>
+                storage["controllers"].Single(c => (string)c["name"] == controller)["volumes"].Single(v => (string)v["name"] == volume)["sis"]["status"] = "active");
         }
 
         /// <summary>

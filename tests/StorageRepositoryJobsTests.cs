@@ -153,10 +153,8 @@ namespace Tests
 
             // With 1 GB used and a 20% snapshot reserve, the volume must hold 1.1 GB in its 80%:
             // 1.375 GB, plus 100 MB.
-            string storage = Path.Combine(lab.Folder, "storage.json");
-            JObject state = JObject.Parse(File.ReadAllText(storage));
-            state["controllers"].Single(c => (string)c["name"] == "filer7")["volumes"].Single(v => (string)v["name"] == "labnfs")["snapReserve"] = 20;
-            File.WriteAllText(storage, state.ToString());
+            lab.Edit("storage.json", storage =>
+                storage["controllers"].Single(c => (string)c["name"] == "filer7")["volumes"].Single(v => (string)v["name"] == "labnfs")["snapReserve"] = 20);
             using (FileStream data = File.Create(Path.Combine(lab.Folder, "volumes", "filer7", "labnfs", "data")))
             {
                 data.SetLength(1L << 30);
@@ -336,13 +334,13 @@ namespace Tests
                 Assert.Equal(config["serial"], (string)LunMap(lab, "xenhost2")[config["SCSIid"]]);
 
                 // The PBDs hold only the SCSIid, no serial; the program starts anew.
-                string file = Path.Combine(lab.Folder, "pool.json");
-                JObject pool = JObject.Parse(File.ReadAllText(file));
-                foreach (JToken pbd in pool["PBDs"].Children<JProperty>().Select(p => p.Value).Where(p => (string)p["SR"] == sr))
+                lab.Edit("pool.json", pool =>
                 {
-                    ((JObject)pbd["device_config"]).Remove("serial");
-                }
-                File.WriteAllText(file, pool.ToString());
+                    foreach (JToken pbd in pool["PBDs"].Children<JProperty>().Select(p => p.Value).Where(p => (string)p["SR"] == sr))
+                    {
+                        ((JObject)pbd["device_config"]).Remove("serial");
+                    }
+                });
                 GuiLab.ForgetHosts();
 
                 DestroyPanel panel = null;
