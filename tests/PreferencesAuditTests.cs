@@ -212,11 +212,26 @@ namespace Tests
 
             DateTime start = DateTime.UtcNow.AddSeconds(-1);
             Assert.Equal(new List<string> { "Export Support Logs" }, GuiLab.Answering(Button(audit, "toolExportSupportLogs").PerformClick));
-            audit.Close();
             using (ZipFile zip = SupportZip(start))
             {
                 Assert.Contains("Logs/Quatero_Audit.log", zip.EntryFileNames);
             }
+
+            // While the log can't be read, a reload for a change tells so from the window's own thread and closes
+            // the window. The logger lets go of the log meanwhile.
+            LogManager.GetRepository(typeof(VSC.Program).Assembly).ResetConfiguration();
+            bool otherThread = true;
+            using (FileStream held = new FileStream(Path.Combine(VSC.ProgramFolders.Logs, "Quatero_Audit.log"), FileMode.Append, FileAccess.Write, FileShare.None))
+            {
+                Assert.Equal(new List<string> { "" }, GuiLab.Answering(() =>
+                {
+                    held.WriteByte((byte)'\n');
+                    held.Flush();
+                    Assert.True(GuiLab.Pump(() => audit.IsDisposed, 10000));
+                }, box => { otherThread = box.InvokeRequired; box.Close(); }));
+            }
+            Assert.False(otherThread);
+            ProgramLogging();
         }
 
         [Fact]

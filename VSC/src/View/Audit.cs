@@ -146,8 +146,13 @@ namespace VSC.View
                 {
                     if (count >= 5)
                     {
-                        MessageBox.Show("Could not read audit log file.");
-                        this.Close();
+                        // A reload for a change runs on the watcher's thread, so the message and
+                        // the close go through the window's own thread.
+                        this.Invoke(new MethodInvoker(delegate()
+                        {
+                            MessageBox.Show("Could not read audit log file.");
+                            this.Close();
+                        }));
                         break;
                     }
                     else
