@@ -204,8 +204,16 @@ namespace Tests
             Assert.Empty(Finish(panel));
             Assert.Equal("enabled", (string)lab.Volume("filer7", "labnfs")["sis"]["state"]);
 
+            // The scan box ticked and unticked again leaves a plain start, which leaves out the data written before.
             panel = Dedupe(lab, GuiLab.LabNfsUuid, "labnfs");
             Assert.Equal("Enabled", Text(panel, "dedupeStateLabel"));
+            Tick(panel, "startDedupeCheckBox");
+            Tick(panel, "scanCheckBox");
+            Tick(panel, "scanCheckBox");
+            Assert.Empty(Finish(panel));
+            Assert.Equal(0, (long)lab.Volume("filer7", "labnfs")["sis"]["saved"]);
+
+            panel = Dedupe(lab, GuiLab.LabNfsUuid, "labnfs");
             Tick(panel, "startDedupeCheckBox");
             Tick(panel, "scanCheckBox");
             Assert.Empty(Finish(panel));

@@ -332,9 +332,14 @@ namespace VSC.Wizard.Provision
 
 		private void scanCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
+			// The scan box is usable only while the action is Start, so unticking it goes back to Start.
 			if (scanCheckBox.Checked)
 			{
 				action = DedupeActions.SCAN;
+			}
+			else
+			{
+				action = DedupeActions.START;
 			}
 
 			startDedupeCheckBox.Enabled = !scanCheckBox.Checked;
