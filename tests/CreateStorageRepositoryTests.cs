@@ -233,7 +233,7 @@ namespace Tests
         public void DetailsRefuseBadNamesAndSizes()
         {
             GuiLab lab = new GuiLab();
-            lab.Filer7();
+            ElsatraPhysicalFiler filer = lab.Filer7();
             using (Wizard wizard = new Wizard(lab))
             {
                 wizard.Target("filer7", "nfsRadioButton");
@@ -261,6 +261,15 @@ namespace Tests
                 Assert.Equal(new[] { "Error 1138" }, wizard.Click("Next >"));
                 Assert.NotNull(wizard.Field<TextBox>("storageRepositoryNameTextBox"));
             }
+
+            // With no aggregate to use, auto-grow leaves the missing aggregate as the error.
+            filer.UsableAggregates.Clear();
+            using (Wizard wizard = new Wizard(lab))
+            {
+                wizard.Target("filer7", "nfsRadioButton");
+                wizard.Field<CheckBox>("autoGrowVolWrapperCheckBox").Checked = true;
+                Assert.Equal(Resources.Validation_No_Aggregates, wizard.Error("aggVolComboBox"));
+            }
         }
 
         [Fact]
@@ -268,9 +277,25 @@ namespace Tests
         {
             GuiLab lab = new GuiLab();
             lab.Filer7();
+            // Another server's NFS SR with labnfs's export path.
+            lab.Edit("pool.json", pool =>
+            {
+                JObject sr = (JObject)pool["SRs"].Values().Single().DeepClone();
+                JObject pbd = (JObject)pool["PBDs"][(string)sr["PBDs"][0]].DeepClone();
+                sr["uuid"] = Guid.NewGuid().ToString();
+                sr["name_label"] = "othernfs";
+                sr["PBDs"] = new JArray("OpaqueRef:othernfs-pbd");
+                pbd["uuid"] = Guid.NewGuid().ToString();
+                pbd["SR"] = "OpaqueRef:othernfs";
+                pbd["device_config"]["server"] = "127.0.0.99";
+                pool["SRs"]["OpaqueRef:othernfs"] = sr;
+                pool["PBDs"]["OpaqueRef:othernfs-pbd"] = pbd;
+            });
             using (Wizard wizard = new Wizard(lab))
             {
                 wizard.Target("filer7", "iscsiRadioButton");
+                // The volume behind labnfs is left out.
+                Assert.Equal(new[] { "lunvol" }, wizard.Field<ComboBox>("aggVolComboBox").Items.Cast<string>().Select(c => c.Split(' ')[0]));
                 wizard.Details("iscsi8", "40", "lunvol");
                 Assert.Equal(string.Format(Resources.Validation_Size_Must_Be_Maximum, "30.00", Resources.GB), wizard.Error("sizeComboBox"));
 

@@ -29,7 +29,7 @@ namespace VSC.Wizard.Provision
         private bool cloning;
         private bool multipleClones;
         private readonly ControllerManager controllerManager = Program.CONTROLLER_MANAGER;
-        private IDictionary<String, String> nfsSrVolumePaths = new Dictionary<String, String>();
+        private IList<KeyValuePair<String, String>> nfsSrVolumePaths = new List<KeyValuePair<String, String>>();
         private IDictionary<string, StorageRepository> srCache;
         // This flag is to prevent the events from being fired while the panel is loaded.
         private bool loading = true;
@@ -118,17 +118,17 @@ namespace VSC.Wizard.Provision
             // The map is keyed by SR name, which is what isValid looks names up by.
             this.srCache = StorageRepositoryUtil.GetStorageRepositoriesMap(session);
 
-            nfsSrVolumePaths = new Dictionary<String, String>();
-            // This builds a map from export path to server for each existing NFS SR, with one
-            // server call per SR. loadVolumes uses it to hide volumes that already back an NFS SR.
-            // Dictionary.Add throws if two SRs report the same serverPath.
+            nfsSrVolumePaths = new List<KeyValuePair<String, String>>();
+            // This lists the export path and server of each existing NFS SR, with one server call
+            // per SR. loadVolumes uses it to hide volumes that already back an NFS SR. Two SRs on
+            // different servers may share an export path.
             foreach (StorageRepository sr in srCache.Values)
             {
                 XenRef<SR> staticSR = SR.get_by_uuid(session, sr.Uuid);
                 IDictionary<String, String> device_config = StorageRepositoryUtil.GetSRDeviceConfig(session, staticSR);
                 if (device_config != null && device_config.ContainsKey("serverPath"))
                 {
-                    nfsSrVolumePaths.Add(device_config["serverPath"], device_config["server"]);
+                    nfsSrVolumePaths.Add(new KeyValuePair<String, String>(device_config["serverPath"], device_config["server"]));
                 }
             }
         }
@@ -443,8 +443,8 @@ namespace VSC.Wizard.Provision
                 volumeMountPath = volPath + "/" + name;
 
                 // Ignore this volume if it is associated with an existing NFS SR.
-                if (nfsSrVolumePaths.ContainsKey(volumeMountPath) &&
-                    dataController.Owns(nfsSrVolumePaths[volumeMountPath], volumeMountPath))
+                if (nfsSrVolumePaths.Any(path => path.Key == volumeMountPath &&
+                    dataController.Owns(path.Value, volumeMountPath)))
                 {
                     log.DebugFormat("Ignoring volume {0} because it belongs to an NFS SR", name);
                     continue;
@@ -940,17 +940,20 @@ namespace VSC.Wizard.Provision
                     error = true;
                 }
 
-                ElsatraDataController elsatraController = GetDataController();
-                String[] aggName = aggVolComboBox.SelectedItem.ToString().Split(' ');
                 // The maximum auto-grow size may not exceed the largest dense volume the selected
-                // aggregate allows.
-                double maxVolSize = VolumeMaximums.GetMaxDenseVolSize(elsatraController, elsatraController.Aggregates[aggName[0].Trim()]);
-                if (getSizeInBytes(maxSize) > maxVolSize)
+                // aggregate allows. Without an aggregate to choose, the error above stands alone.
+                if (aggVolComboBox.SelectedItem != null)
                 {
-                    String maxDisplaySize = Sizes.Convert(maxVolSize, AlbeZo.Size.BYTE, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString();
-                    String displayType = GetSizeStringFromIndex(sizeComboBox.SelectedIndex);
-                    errorProvider.SetError(maxStorageRepositorySizeTypeLabel, String.Format(Resources.Validation_Max_Size_Too_Large, maxDisplaySize, displayType));
-                    error = true;
+                    ElsatraDataController elsatraController = GetDataController();
+                    String[] aggName = aggVolComboBox.SelectedItem.ToString().Split(' ');
+                    double maxVolSize = VolumeMaximums.GetMaxDenseVolSize(elsatraController, elsatraController.Aggregates[aggName[0].Trim()]);
+                    if (getSizeInBytes(maxSize) > maxVolSize)
+                    {
+                        String maxDisplaySize = Sizes.Convert(maxVolSize, AlbeZo.Size.BYTE, GetSizeFromIndex(sizeComboBox.SelectedIndex)).ToString();
+                        String displayType = GetSizeStringFromIndex(sizeComboBox.SelectedIndex);
+                        errorProvider.SetError(maxStorageRepositorySizeTypeLabel, String.Format(Resources.Validation_Max_Size_Too_Large, maxDisplaySize, displayType));
+                        error = true;
+                    }
                 }
             }
 
