@@ -941,7 +941,7 @@ namespace VSC.Wizard.Provision
                 }
 
                 // The maximum auto-grow size may not exceed the largest dense volume the selected
-                // aggregate allows. Without an aggregate to choose, the error above stands alone.
+                // aggregate allows. With no aggregate to choose, the missing-aggregate error above is shown.
                 if (aggVolComboBox.SelectedItem != null)
                 {
                     ElsatraDataController elsatraController = GetDataController();
